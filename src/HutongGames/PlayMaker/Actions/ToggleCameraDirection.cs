@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace HutongGames.PlayMaker.Actions
+{
+[ActionCategory (ActionCategory.RenderTexture)]
+[Tooltip("Toggles the Camera Direction")]
+public class ToggleCameraDirection : FsmStateAction {
+
+	public ToggleCameraDirection()
+	{
+	}
+	
+	public override void OnEnter ()
+	{
+		// Without a ColARManager it logs and finishes, leaving the direction as it was.
+		if (ColARManager.Instance == null)
+		{
+			Logger.Log(this, "Cannot Find ColARManager");
+			Finish();
+			return;
+		}
+
+		ColARManager.Instance.ToggleCameraDirection();
+		Finish ();
+	}
+}
+}
