@@ -139,7 +139,7 @@ public class AccountManager : MonoBehaviour
     IEnumerator LogOutCO(string email, string deviceID, LogoutCallback callback)
     {
         //Access Url
-        string postScoreURL = "http://203.0.113.10/webserver/logout.php";
+        string postScoreURL = AppSettings.Instance.accountServerURL + "logout.php";
         jsonAccount account = new jsonAccount
         {
             accountname = string.Empty,
@@ -175,7 +175,7 @@ public class AccountManager : MonoBehaviour
     IEnumerator LoginCO(string email, string passwordHash, string deviceID, LoginCallback callback)
     {
         //Access Url
-        string postScoreURL = "http://203.0.113.10/webserver/login.php";
+        string postScoreURL = AppSettings.Instance.accountServerURL + "login.php";
         jsonAccount account = new jsonAccount
         {
             accountname = string.Empty,
@@ -234,7 +234,7 @@ public class AccountManager : MonoBehaviour
     IEnumerator CreateAccountCO(string accountName, string email, string passwordHash, string deviceID, CreateAccountCallback callback)
     {
         //Access Url
-        string postScoreURL = "http://203.0.113.10/webserver/createaccount.php";
+        string postScoreURL = AppSettings.Instance.accountServerURL + "createaccount.php";
         jsonAccount account = new jsonAccount
         {
             accountname = accountName,
@@ -318,7 +318,7 @@ public class AccountManager : MonoBehaviour
     IEnumerator AddIAP(string email, string passwordHash, List<string> purchasedPacks, AddIAPCallback callback)
     {
         //Access Url
-        string postScoreURL = "http://203.0.113.10/webserver/addiap.php";
+        string postScoreURL = AppSettings.Instance.accountServerURL + "addiap.php";
 
         string iapCodes = string.Empty;
         foreach (string iapCode in purchasedPacks)

@@ -73,7 +73,7 @@ public class AnalyticsManager : MonoBehaviour
 		
 	}
 
-	public void RecordGoogleAnalyticsEvent(string category, string action, string label, long value)
+	public void RecordGoogleAnalyticsEvent(string category, string action, string label, long value = 0)
 	{
 		// In the Editor the event is only logged and never sent, so Editor play sessions do not
 		// add to the analytics data.

@@ -2,7 +2,6 @@ using UnityEngine;
 using Vuforia;
 using System.Collections;
 using System.Collections.Generic;
-using QuiverColoringEngine;
 
 public class ColARMultiPage : ColARTarget {
 

@@ -598,6 +598,19 @@ public class ColARPage : ColARTarget {
         return true;
     }
 
+    public bool GetAverageColorFromExtractedTexture(int x, int y, int windowSize, ref Color32 color) {
+        // The window is clamped to the texture; false when none of it is inside.
+        int n = 0, r = 0, g = 0, b = 0;
+        for (int j = Math.Max(y - windowSize, 0); extractedPixels != null && j <= Math.Min(y + windowSize, extractedTextureSize - 1); j++) {
+            for (int i = Math.Max(x - windowSize, 0); i <= Math.Min(x + windowSize, extractedTextureSize - 1); i++, n++) {
+                Color32 c = extractedPixels[(j * extractedTextureSize) + i];
+                r += c.r; g += c.g; b += c.b;
+            }
+        }
+        if (n > 0) color = new Color32((byte)(r / n), (byte)(g / n), (byte)(b / n), 255);
+        return n > 0;
+    }
+
     public bool GetAverageColorFromExtractedTextureNorm(float nx, float ny, int windowSize, ref Color32 color) {
         // Normalised coordinates are scaled by the texture size. For example, 0.5 on a 512 texture
         // gives pixel 256.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DotDayScene : MonoBehaviour {
 
-	private IxlaZaPage _DotDayPage;
+	private ColARPage _DotDayPage;
 
 	public GameObject effectsHolderGO;
 	private int currentEffectIndex;
@@ -11,12 +11,12 @@ public class DotDayScene : MonoBehaviour {
 
 	#region Properties
 
-	public IxlaZaPage DotDayPage {
+	public ColARPage DotDayPage {
 		get {
 			// Looked up once and cached; if the lookup returns null it is tried again on the next
 			// access.
 			if (_DotDayPage == null) {
-				_DotDayPage = IxlaZaManager.Instance.FindPageByCode("dotday") as IxlaZaPage;
+				_DotDayPage = ColARManager.Instance.FindPageByCode("dotday") as ColARPage;
 			}
 			return _DotDayPage;
 		}

@@ -32,7 +32,7 @@ public class FavoriteUploader : MonoBehaviour {
 		
 		
 		// DO THE UPLOADING
-		IxlaZaPage p = IxlaZaManager.Instance.ActivePage as IxlaZaPage;
+		ColARPage p = ColARManager.Instance.ActivePage as ColARPage;
 		if(p == null) {
 			Logger.Log(this,"Can't upload favorite, no active page");
 		} else {
@@ -47,7 +47,7 @@ public class FavoriteUploader : MonoBehaviour {
 				// uploads of the same page get distinct names.
 				form.AddBinaryData("file", bytes, p.PageCode + "_" + DateTime.Now.Ticks.ToString() + ".png", "image/png");
 				
-				WWW w = new WWW("http://captures.example/quiverchars/uploadcapture.php", form);
+				WWW w = new WWW(AppSettings.Instance.favoriteUploadURL, form);
 				
 				yield return w;
 			}

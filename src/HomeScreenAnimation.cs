@@ -14,7 +14,7 @@ public class HomeScreenAnimation : MonoBehaviour {
 
 	private void ApplyTexture() {
 		// Only the page with code "pukeko" is used as the preview source.
-		IxlaZaPage p = IxlaZaManager.Instance.FindPageByCode("pukeko") as IxlaZaPage;
+		ColARPage p = ColARManager.Instance.FindPageByCode("pukeko") as ColARPage;
 		
 		if(p != null) {
 			Texture2D tex = p.GetLastTexture();
@@ -68,25 +68,25 @@ public class HomeScreenAnimation : MonoBehaviour {
 	/////// note certain pages we keep around and only rerender to texture when requested
 	/////// thus we need to have logic which will render out when they are needed
 	private void Awake() {
-		IxlaZaManager.Instance.OnPageRegistered += HandleOnPageRegistered;
+		ColARManager.Instance.OnPageRegistered += HandleOnPageRegistered;
 	}
 	
-	private void HandleOnPageRegistered(IxlaZaTarget page) {
+	private void HandleOnPageRegistered(ColARTarget page) {
 		if(page.PageCode == "pukeko") {
 			ApplyTexture();
 			// Swaps between the two handlers, so only one of them is subscribed at any moment.
-			IxlaZaManager.Instance.OnPageDeregistered += HandleOnPageDeregistered;
-			IxlaZaManager.Instance.OnPageRegistered -= HandleOnPageRegistered;
+			ColARManager.Instance.OnPageDeregistered += HandleOnPageDeregistered;
+			ColARManager.Instance.OnPageRegistered -= HandleOnPageRegistered;
 		}
 	}
 
 	
-	private void HandleOnPageDeregistered(IxlaZaTarget page) {
+	private void HandleOnPageDeregistered(ColARTarget page) {
 		if(page.PageCode == "pukeko") {
 			materialToTexture.mainTexture = defaultTexture;
 			pageTexture.mainTexture = defaultTexture;
-			IxlaZaManager.Instance.OnPageDeregistered -= HandleOnPageDeregistered;
-			IxlaZaManager.Instance.OnPageRegistered += HandleOnPageRegistered;
+			ColARManager.Instance.OnPageDeregistered -= HandleOnPageDeregistered;
+			ColARManager.Instance.OnPageRegistered += HandleOnPageRegistered;
 		}
 	}
 }

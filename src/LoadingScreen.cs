@@ -41,12 +41,12 @@ public class LoadingScreen : MonoBehaviour {
 				if (AppSettings.Instance != null) {
 					if (AppSettings.Instance.launchDirectlyToAR) {
 						if (UIController.Instance != null) {
-							UIController.Instance.GoToPlayScreen();
+							UIController.Instance.GoToPlayScreen(null);
 						}
 					} else {
 						if (UIController.Instance != null) {
 							// go to the home screen
-							UIController.Instance.GoToHomeScreen();
+							UIController.Instance.GoToHomeScreen(null);
 						}
 
 						// step 5: login automatically if there are cached credentials, else display not logged in and login screen (if applicable)

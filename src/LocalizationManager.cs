@@ -15,7 +15,7 @@ public class LocalizationManager : MonoBehaviour {
 	
 	public Dictionary<string, LanguageInfo> languages = new Dictionary<string, LanguageInfo>();
 	
-	private string localizationDataURL = "https://localization.example/pub/localization_quiver.csv";
+	private string localizationDataURL { get { return AppSettings.LocalizationCSVURL; } }
 	
 	#region Getters/setters
 	

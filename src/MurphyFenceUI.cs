@@ -96,7 +96,7 @@ public class MurphyFenceUI : MonoBehaviour {
 
 	private void OnCloseButtonClick (GameObject sender) {
 		gameScene.RecordGameAnalyticsEvent("GameExit", string.Empty, 0);
-		IxlaZaManager.Instance.UnlockFromPage();
+		ColARManager.Instance.UnlockFromPage();
 	}
 
 	private void OnPlayButtonClick (GameObject sender) {

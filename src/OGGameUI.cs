@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using AnimationOrTween;
-using TMPro;
 
 /// <summary>
 /// Screen controller for the mission flow; each Show* coroutine turns its group on, waits for a
@@ -51,7 +50,7 @@ public class OGGameUI : MonoBehaviour
 	/// Fades to opaque; at speed 1 the fade takes about one second after the delay, and the final
 	/// alpha can overshoot past 1.
 	/// </summary>
-	public IEnumerator FadeOut(float delay, float speed)
+	public IEnumerator FadeOut(float delay = 0f, float speed = 1f)
 	{
 		yield return new WaitForSeconds(delay);
 		float a = 0.0f;
@@ -68,7 +67,7 @@ public class OGGameUI : MonoBehaviour
 	/// Fades to clear; the final alpha can end slightly below 0 because the loop stops only after
 	/// crossing it.
 	/// </summary>
-	public IEnumerator FadeIn(float delay, float speed)
+	public IEnumerator FadeIn(float delay = 0f, float speed = 1f)
 	{
 		yield return new WaitForSeconds(delay);
 		float a = 1.0f;

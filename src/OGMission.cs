@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using TMPro;
 
 /// <summary>
 /// One mission's timed run: travel the set distance before power runs out.

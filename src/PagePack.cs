@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.IO;
 using System.Linq;
-using IxlaZaInAppPurchase;
 using Vuforia;
 using System.Collections.Generic;
 using System;
@@ -84,7 +83,7 @@ public class PagePack
 
     // IAP code
     public string iapCode;
-    public IxlaZaInAppPurchase.Product iapProduct { get; private set; }
+    public ColARInAppPurchase.Product iapProduct { get; private set; }
 
     // The original node that defined this pack in the catalog data
     public Catalog.PagePackNode PagePackNode { get; private set; }
@@ -635,7 +634,7 @@ public class PagePack
 
             if (p.pageGO != null)
             {
-                IxlaZaPage cp = p.pageGO.GetComponent<IxlaZaPage>();
+                ColARPage cp = p.pageGO.GetComponent<ColARPage>();
                 if (cp != null)
                 {
                     cp.Forget();
@@ -643,7 +642,7 @@ public class PagePack
                     UnityEngine.Object.Destroy(cp);
                 }
 
-                IxlaZaMultiPage cmp = p.pageGO.GetComponent<IxlaZaMultiPage>();
+                ColARMultiPage cmp = p.pageGO.GetComponent<ColARMultiPage>();
                 if (cmp != null)
                 {
                     cmp.Forget();

@@ -186,7 +186,7 @@ public class PagePackManager : MonoBehaviour, Download.DownloadListener
   {
     for (int i = 0; i < pagePacks.Count; i++)
     {
-      if (pagePacks[i].DataSetActiveStatus != PagePack.DataSetActiveState.NotSet)
+      if (pagePacksLoading.Contains(pagePacks[i]) || pagePackTrackingLoadQueue.Contains(pagePacks[i]))
       {
         return true;
       }

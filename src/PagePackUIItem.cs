@@ -63,7 +63,7 @@ public class PagePackUIItem : MonoBehaviour {
 		
 		pageCountLabel.text = pagePack.pages.Count.ToString();
 
-		TextureManager.Instance.RequestTexture(pagePack.thumbnail, ThumbnailLoaded, AssetBundles.AssetBundleManager.AssetBundleCacheTag.Catalog);
+		TextureManager.Instance.RequestTexture(pagePack.thumbnail, ThumbnailLoaded, 10);
 
 		// Set the maximum items per row.
 		pagesGrid.maxPerLine = UIController.Instance.pagesScreen.numPagesPerRow;

@@ -219,7 +219,7 @@ using System.IO;
 
                 rp.PinPostCameraAdjust(PinObjectTransform);
 
-                if (IxlaZaManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
+                if (ColARManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
                     rp.PinnableContent.transform.Rotate(new Vector3(0, 0, 180.0f));
 
                 ApplyChildTransformToParent(PinObjectTransform, rp.PinnableContent.transform);
@@ -294,7 +294,7 @@ using System.IO;
                 Transform t = rp.PinnableContent.transform;
                 // Uses the mirrored scale only when the camera is mirrored, and applies it after
                 // every reparent so it is not folded into the pin object.
-                Vector3 mirrorScale = IxlaZaManager.Instance.CameraMirrored ? rp.cameraMirroredScaleTransform : Vector3.one;
+                Vector3 mirrorScale = ColARManager.Instance.CameraMirrored ? rp.cameraMirroredScaleTransform : Vector3.one;
                 rp.PinnableContent.transform.localScale = mirrorScale;
                 t.localScale = mirrorScale;
 
@@ -382,7 +382,7 @@ using System.IO;
         void ApplyGyroRotation()
         {
             // Apply gyro rotation. 
-            if (IxlaZaManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
+            if (ColARManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
             {
                 // The front camera negates X and Z of the attitude euler angles to match the
                 // mirrored view. A second 180 degree Z turn below completes the correction.
@@ -400,7 +400,7 @@ using System.IO;
             ARCameraGO.transform.Rotate(90f, 180f, 0f, Space.World); // Rotate to make sense as down is down
 
 
-            if (IxlaZaManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
+            if (ColARManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
             {
                 ARCameraGO.transform.Rotate(0f, 0f, 180f, Space.Self);
             }
@@ -608,7 +608,7 @@ using System.IO;
             {
                 Ray objectRay = cam.ScreenPointToRay(ScreenPosition);
 
-                float vFov = IxlaZaManager.Instance.ARCamera.fieldOfView;
+                float vFov = ColARManager.Instance.ARCamera.fieldOfView;
 
                 // Abs guards against a negative FOV, for example from a flipped projection, before
                 // the tangent is taken.
@@ -633,7 +633,7 @@ using System.IO;
 
                 float z_correction = rp.UntrackedPinRotation.z;
 
-                if(IxlaZaManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
+                if(ColARManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT)
                 {
                     // The front camera needs an extra half turn about Z, as Pin also adds for the
                     // front camera.
@@ -681,7 +681,7 @@ using System.IO;
             // Give the lighting object the correct texture
             rp.PostPinSceneLighting(PinnedSceneLightingTransform);
 
-            rp.PinnableContent.transform.localScale = IxlaZaManager.Instance.CameraMirrored ? rp.cameraMirroredScaleTransform : Vector3.one;
+            rp.PinnableContent.transform.localScale = ColARManager.Instance.CameraMirrored ? rp.cameraMirroredScaleTransform : Vector3.one;
 
 
             ResetZoomValues();

@@ -10,6 +10,7 @@ public class Resource : Download.DownloadListener, System.IComparable<Resource>
     public enum DownloadBehaviour
     {
         AlwaysDownload,
+        DownloadOnAppLoad = AlwaysDownload,
 		DownloadOnDemand
     }
 

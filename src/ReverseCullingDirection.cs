@@ -43,7 +43,7 @@ public class ReverseCullingDirection : MonoBehaviour, IVideoBackgroundEventHandl
     public void SetReversedCulling(bool value)
     {
 #if !UNITY_EDITOR
-        if (value && IxlaZaManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT && origProjMatrix.m11 < 0)
+        if (value && ColARManager.Instance.CameraDirection == CameraDevice.CameraDirection.CAMERA_FRONT && origProjMatrix.m11 < 0)
 #else
         if (value && origProjMatrix.m11 < 0)
 #endif

@@ -4,7 +4,6 @@ using AOT;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
-using ColARApp;
 using UnityEngine.Audio;
 
 public class ScreenCaptureManager : MonoBehaviour 

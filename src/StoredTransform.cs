@@ -17,7 +17,7 @@ public class StoredTransform
 	{
 	}
 
-	public static StoredTransform CreateFrom(Transform t, bool local)
+	public static StoredTransform CreateFrom(Transform t, bool local = true)
 	{
 		StoredTransform st = new StoredTransform();
 		st.From(t, local);

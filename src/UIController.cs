@@ -65,7 +65,7 @@ public class UIController : MonoBehaviour
     #endregion
 
     #region Page UI
-    [Tooltip("Default sound to play when the AR scene pops up off the page")]
+    [UnityEngine.Tooltip("Default sound to play when the AR scene pops up off the page")]
     public AudioClip pagePopupSound;
     
     public GameObject backgroundGameObject;
@@ -770,7 +770,7 @@ public class UIController : MonoBehaviour
 				SetPurchasePanelVisible(true);
                 SetUpdatePanelVisible(false);
 			}
-            else if (page.page.ownerPack.currentUpdateStrategy == PagePack.UpdateStrategy.NoUpdateStrategy || page.page.ownerPack.skipUpdatePromptTime > pauseTime) { 
+            else if (page.page.ownerPack.currentUpdateStrategy == PagePack.UpdateStrategy.NotRequired || page.page.ownerPack.skipUpdatePromptTime > pauseTime) { 
                 SetPurchasePanelVisible(false);
                 SetUpdatePanelVisible(false);
             }
@@ -966,7 +966,7 @@ public class UIController : MonoBehaviour
     private void UpdateSceneUIOffset() {
         float offset = 0;
         if (currentScreen == UIScreenID.Play) {
-            if (buttonBar.currentOrientation == ButtonBar.BarOrientation.LANDSCAPE && !fixedUI && buttonBar.BarActive) {
+            if (buttonBar.currentOrientation == ButtonBar.ButtonBarOrientation.Horizontal && !fixedUI && buttonBar.BarActive) {
                 offset = 85f;
             }
 

@@ -197,7 +197,7 @@ public class UpdatePanel : MonoBehaviour
                     message = Localization.Get("Play.TapToUpdate", true);
                     // Skipping is offered only when the installed pack is still usable. Any other
                     // status forces the update.
-                    if (pack.status == PagePack.Status.Active ||
+                    if (pack.status == PagePack.Status.Complete ||
                         pack.status == PagePack.Status.MissingNonEssentials)
                     {
                         SetArrangement(ButtonArrangement.Both);

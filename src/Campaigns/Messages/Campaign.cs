@@ -178,7 +178,7 @@ public class Campaign : MonoBehaviour
     /// already running. A failed mirror step gets exactly one extra pass on the next mirror. A
     /// second RetrySubmission is passed to the callback as is.
     /// </summary>
-    public IEnumerator DoSubmissionCo(string endUserName, string endUserDescription, Texture2D tex, Action<SubmissionStep> callback)
+    public IEnumerator DoSubmissionCo(string endUserName, string endUserDescription, Texture2D tex, Action<SubmissionStep> callback = null)
     {
         //do sanity checks
         if (!IsCampaignActive())

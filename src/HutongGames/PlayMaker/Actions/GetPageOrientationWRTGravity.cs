@@ -57,7 +57,7 @@ namespace HutongGames.PlayMaker.Actions {
 				if (isLayingDown != null) {
 					// Only the two on-ground orientations count as laying down; every other
 					// orientation gives false.
-					isLayingDown.Value = orientation == CalculateMarkerOrientation.MarkerOrientation.OnGroundUpright || orientation == CalculateMarkerOrientation.MarkerOrientation.OnGroundUpsideDown;
+					isLayingDown.Value = orientation == CalculateMarkerOrientation.MarkerOrientation.OnGround || orientation == CalculateMarkerOrientation.MarkerOrientation.OnGroundUpsideDown;
 				}
 			}
 		}

@@ -1,6 +1,5 @@
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
-using MovementEffects;
 using UnityEngine;
 
 namespace HutongGames.PlayMaker.Actions

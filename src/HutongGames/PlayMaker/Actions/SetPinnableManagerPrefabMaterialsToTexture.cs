@@ -1,5 +1,4 @@
 using UnityEngine;
-using MovementEffects;
 using System.Collections.Generic;
 
 namespace HutongGames.PlayMaker.Actions

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MovementEffects;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -1,0 +1,25 @@
+// What `show` prints: the screen as a person sees it — visible labels, buttons and panels, and the app's screen.
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+	public static class ScreenReport
+	{
+		public static string Build()
+		{
+			StringBuilder sb = new StringBuilder();
+			sb.AppendLine("scene: " + Scenes.Current);
+			foreach (GameObject go in Engine.LiveObjects().Where(g => g.activeInHierarchy))
+			{
+				UIWidget w = go.GetComponent<UIWidget>();
+				if (w == null || !w.isVisible) continue;
+				if (w is UILabel label && label.text.Length > 0) sb.AppendLine("label " + go.name + ": " + label.text);
+				else if (go.GetComponent<Collider>() is Collider c && c.enabled) sb.AppendLine("button " + go.name);
+			}
+			return sb.ToString();
+		}
+	}
+}

@@ -1,0 +1,74 @@
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: lookup, messages, Invoke and coroutines.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+		internal bool awoken, started, enabledCalled;
+
+		public GameObject gameObject => go;
+		public Transform transform => go?.transform;
+		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
+		public string tag { get { return go.tag; } set { go.tag = value; } }
+		public bool CompareTag(string t) => go.CompareTag(t);
+
+		internal virtual void AfterClone(Component source) { }
+
+		public T GetComponent<T>() => go.GetComponent<T>();
+		public Component GetComponent(string type) => go.GetComponent(type);
+		public T[] GetComponents<T>() => go.GetComponents<T>();
+		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+
+		public void SendMessage(string methodName) { go.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
+		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
+		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool enabledFlag = true;
+		public bool enabled
+		{
+			get { return enabledFlag; }
+			set
+			{
+				if (enabledFlag == value) return;
+				enabledFlag = value;
+				Engine.EnabledChanged(this);
+			}
+		}
+		public bool isActiveAndEnabled => enabledFlag && go != null && go.activeInHierarchy;
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+
+		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
+		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			object r = Messages.Invoke(this, methodName, value, true);
+			return r is IEnumerator e ? Coroutines.Start(this, e, methodName) : null;
+		}
+		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
+		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
+		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
+		public void StopAllCoroutines() { Coroutines.StopAll(this); }
+
+		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time); }
+	}
+}
