@@ -30,9 +30,12 @@ namespace Host
 			ServerUrl = serverUrl.EndsWith("/") ? serverUrl : serverUrl + "/";
 			output.WriteLine("server: " + ServerUrl);
 			ContentServer.WriteAppFolder(Engine.AppFolder, savePackXml: CryptUtils.SaveEncryptedString);
+			PhoneStandIn.Phone.DenyCamera = options.DenyCamera;
+			if (options.VuforiaError) Vuforia.StandIn.CameraFeed.InitError = Vuforia.VuforiaUnity.InitError.INIT_DEVICE_NOT_SUPPORTED;
 			Engine.OnQuit = () => { quit = true; output.WriteLine("application quit"); };
 			Scenes.Register(this);
-			Scenes.BuildLoaderScene();
+			if (options.Studio) Scenes.BuildStudioScene();
+			else UnityEngine.SceneManagement.SceneManager.LoadScene(0);
 			Engine.Step();
 		}
 
@@ -89,6 +92,26 @@ namespace Host
 					UICamera.StandInDrag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), F(a[5]));
 					Settle();
 					break;
+				case "key":
+					KeyCode key = Enum.Parse<KeyCode>(a[1], true);
+					HostInput.Keys.Add(key);
+					Engine.Step();
+					HostInput.Keys.Remove(key);
+					Engine.Step();
+					break;
+				case "camera":
+					if (a[1] == "none") Vuforia.StandIn.CameraFeed.None();
+					else Vuforia.StandIn.CameraFeed.Show(Path.GetFullPath(a[1]), a[2], a.Length > 3 ? F(a[3]) : 0.8f);
+					Engine.Step();
+					break;
+				case "gyro":
+					HostInput.GyroAttitude = new Quaternion(F(a[1]), F(a[2]), F(a[3]), F(a[4]));
+					Engine.Step();
+					break;
+				case "orient":
+					HostInput.DeviceOrientation = a[1] == "landscape" ? DeviceOrientation.LandscapeLeft : Enum.Parse<DeviceOrientation>(a[1], true);
+					Engine.Step();
+					break;
 				default:
 					throw new ArgumentException("unknown command " + a[0]);
 			}
@@ -102,11 +125,19 @@ namespace Host
 
 		void Tap(string name, float seconds)
 		{
-			GameObject go = UICamera.StandInFind(name);
+			GameObject go = UICamera.StandInFind(name) ?? ByLabel(name);
 			if (go == null) throw new ArgumentException("nothing to tap named " + name);
 			if (seconds > 0) UICamera.StandInHold(go, seconds);
 			else UICamera.StandInTap(go);
 			Settle();
+		}
+
+		// A button that carries no name of its own, such as a list's copies of one item, is tapped by the text it shows.
+		static GameObject ByLabel(string text)
+		{
+			foreach (GameObject go in Engine.LiveObjects())
+				if (go.activeInHierarchy && UICamera.StandInCanTap(go) && Array.Exists(go.GetComponentsInChildren<UILabel>(), l => l.text == text)) return go;
+			return null;
 		}
 
 		// Runs frames until queued gestures have played out, then one more so their effects show.
@@ -118,7 +149,7 @@ namespace Host
 
 		public void Dispose()
 		{
-			PlayerPrefs.Save();
+			Engine.Shutdown();
 			server?.Stop();
 		}
 	}

@@ -1,9 +1,7 @@
 // Builds scene 1, the main scene, as the app's scene file holds it: the managers, the AR camera rig and the NGUI interface.
 // Every root is built inactive and switched on at the end, managers first, so Awake sees a complete scene as in Unity.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.StandIn;
 using Vuforia;
 using static Host.Build;

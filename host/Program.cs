@@ -12,6 +12,7 @@ namespace Host
 		public string ServerUrl;
 		public bool DenyCamera;
 		public bool VuforiaError;
+		public bool Studio;
 		public string ScriptFile;
 
 		public static HostOptions Parse(string[] args)
@@ -25,6 +26,7 @@ namespace Host
 					case "--server": o.ServerUrl = args[++i]; break;
 					case "--deny-camera": o.DenyCamera = true; break;
 					case "--vuforia-error": o.VuforiaError = true; break;
+					case "--studio": o.Studio = true; break;
 					default:
 						if (args[i].StartsWith("--")) throw new ArgumentException("Unknown option " + args[i]);
 						o.ScriptFile = args[i];

@@ -14,13 +14,18 @@ namespace Host
 		public static void Register(HostApp app)
 		{
 			host = app;
-			Engine.SceneNames[0] = "Loader";
+			AppSettings.LocalizationCSVURL = app.ServerUrl + "pub/localization_quiver.csv";
+			Engine.SceneNames[0] = "LoaderScene";
 			Engine.SceneNames[1] = "Main";
 			Engine.SceneBuilders[0] = BuildLoaderScene;
 			Engine.SceneBuilders[1] = BuildMainScene;
 			TextAsset csv = new TextAsset(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Localization.csv")));
 			csv.name = "Localization";
 			Engine.Resources["Localization"] = csv;
+			Pages.RegisterSamplePages();
+			Games1.Register();
+			Games2.Register();
+			Games3.Register();
 		}
 
 		// The NGUI root every scene's interface hangs from, with its camera.
@@ -34,7 +39,7 @@ namespace Host
 
 		public static void BuildLoaderScene()
 		{
-			Current = "Loader";
+			Current = "LoaderScene";
 			Transform ui = UIRootObject();
 
 			GameObject vuforia = Obj("VuforiaInitialization", null, typeof(VuforiaInitialization));

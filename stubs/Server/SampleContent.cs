@@ -92,7 +92,7 @@ sealed class SampleContent
 			{
 				("Top", w, d, 0, 0, h / 2, "1 0 0 0"), ("Bottom", w, d, 0, 0, -h / 2, "1 0 0 180"),
 				("Front", w, h, 0, -d / 2, 0, "1 0 0 90"), ("Back", w, h, 0, d / 2, 0, "1 0 0 -90"),
-				("Left", d, h, -w / 2, 0, 0, "0 1 0 -90"), ("Right", d, h, w / 2, 0, 0, "0 1 0 90"),
+				("Left", h, d, -w / 2, 0, 0, "0 1 0 -90"), ("Right", h, d, w / 2, 0, 0, "0 1 0 90"),
 			};
 			var multi = new XElement("MultiTarget", new XAttribute("name", g.code));
 			foreach (var s in sides)

@@ -3,7 +3,10 @@
 // Host-facing API (namespace Vuforia.StandIn, class CameraFeed):
 //   Show(imageFile, pageCode)  the camera now sees the image file (PNG/JPG) as its whole frame, with the target named
 //                              pageCode lying flat in the middle of the view, filling it but for a 10% margin on the
-//                              tighter side (less only if the camera would sit inside its near clip plane). While Vuforia
+//                              tighter side (less only if the camera would sit inside its near clip plane); fill, when
+//                              given, is the part of the view it fills instead (above 1 its edges lie outside). A pageCode
+//                              naming a part of a multi target ("box01.Left") tracks that target, seen square-on from that
+//                              part's side. While Vuforia
 //                              runs (initialized, VuforiaBehaviour enabled, camera started, object tracker started, data
 //                              set active) that target reports TRACKED and the AR camera is posed above it each frame
 //                              (world-centre mode FIRST_TARGET: the target stays put, the camera rig moves).
@@ -29,6 +32,7 @@ namespace Vuforia.StandIn
 		public static VuforiaUnity.InitError InitError = VuforiaUnity.InitError.INIT_SUCCESS;
 		public static bool TorchSupported = true;
 		public static string PageCode { get; private set; }
+		static float fill = 0.8f;
 		internal static Texture2D Frame;
 		static Color32[] framePixels;
 		static readonly Dictionary<Image.PIXEL_FORMAT, Image> images = new Dictionary<Image.PIXEL_FORMAT, Image>();
@@ -44,8 +48,9 @@ namespace Vuforia.StandIn
 			None();
 		}
 
-		public static void Show(string imageFile, string pageCode)
+		public static void Show(string imageFile, string pageCode, float fill = 0.8f)
 		{
+			CameraFeed.fill = fill;
 			var tex = new Texture2D(2, 2);
 			if (!tex.LoadImage(File.ReadAllBytes(imageFile)))
 				throw new InvalidDataException("Not an image: " + imageFile);
@@ -157,15 +162,16 @@ namespace Vuforia.StandIn
 			bool running = vb != null && vb.isActiveAndEnabled && CameraDevice.Instance.IsActive() && tracker != null && tracker.IsActive;
 			foreach (var tb in Behaviours())
 			{
-				bool seen = running && PageCode != null && tb.isActiveAndEnabled && tb.TrackableName == PageCode && tb.target.dataSet.active;
+				bool seen = running && PageCode != null && tb.isActiveAndEnabled && tb.target.dataSet.active
+					&& (tb.TrackableName == PageCode || tb.target is MultiTargetData m && m.parts.ContainsKey(PageCode));
 				if (seen)
 					Pose(tb, vb.transform);
 				tb.SetStatus(seen ? TrackableBehaviour.Status.TRACKED : TrackableBehaviour.Status.NOT_FOUND);
 			}
 		}
 
-		// Moves the camera rig so the AR camera looks straight down at the target's top face, the target's top edge up in
-		// the view and its extent filling 80% of the view on the tighter axis.
+		// Moves the camera rig so the AR camera looks straight down at the target's top face (or the part's face), its top
+		// edge up in the view and its extent filling 80% (or the fill asked for) of the view on the tighter axis.
 		static void Pose(TrackableBehaviour tb, Transform rig)
 		{
 			Camera cam = ARCamera();
@@ -173,14 +179,19 @@ namespace Vuforia.StandIn
 				return;
 			Transform t = tb.transform;
 			Vector3 min = tb.target.min, max = tb.target.max, s = t.lossyScale;
-			float halfX = (max.x - min.x) * 0.5f * Mathf.Abs(s.x), halfZ = (max.z - min.z) * 0.5f * Mathf.Abs(s.z);
+			Vector3 centre = new Vector3((min.x + max.x) * 0.5f, max.y, (min.z + max.z) * 0.5f);
+			Quaternion turn = Quaternion.identity;
+			Vector2 size = new Vector2(max.x - min.x, max.z - min.z);
+			if (tb.target is MultiTargetData multi && multi.parts.TryGetValue(PageCode, out var part))
+				(centre, turn, size) = part;
+			float halfX = size.x * 0.5f * Mathf.Abs(s.x), halfZ = size.y * 0.5f * Mathf.Abs(s.z);
 			Matrix4x4 p = cam.projectionMatrix;
 			float tanX = 1f / Mathf.Abs(p.m00), tanY = 1f / Mathf.Abs(p.m11);
 			// A page too small to fill the view from beyond the near clip plane is seen from just past it, smaller.
-			float distance = Mathf.Max(halfX / (0.8f * tanX), halfZ / (0.8f * tanY), cam.nearClipPlane * 1.01f);
-			Vector3 top = t.TransformPoint(new Vector3((min.x + max.x) * 0.5f, max.y, (min.z + max.z) * 0.5f));
-			Quaternion camRot = t.rotation * Quaternion.LookRotation(Vector3.down, Vector3.forward);
-			Vector3 camPos = top + t.up * distance;
+			float distance = Mathf.Max(halfX / (fill * tanX), halfZ / (fill * tanY), cam.nearClipPlane * 1.01f);
+			Vector3 top = t.TransformPoint(centre);
+			Quaternion camRot = t.rotation * turn * Quaternion.LookRotation(Vector3.down, Vector3.forward);
+			Vector3 camPos = top + t.rotation * turn * Vector3.up * distance;
 			Transform ct = cam.transform;
 			if (!ct.IsChildOf(rig))
 				rig = ct;

@@ -53,8 +53,10 @@ namespace Vuforia
 		internal ImageTargetData(DataSet dataSet, string name, Vector3 min, Vector3 max) : base(dataSet, name, min, max) { }
 	}
 
+	// Parts: each side's centre and turn in the target's space (its face along the turned +y) and its width and height.
 	internal class MultiTargetData : Target, MultiTarget
 	{
+		internal readonly Dictionary<string, (Vector3 centre, Quaternion turn, Vector2 size)> parts = new Dictionary<string, (Vector3, Quaternion, Vector2)>();
 		internal MultiTargetData(DataSet dataSet, string name, Vector3 min, Vector3 max) : base(dataSet, name, min, max) { }
 	}
 
@@ -95,6 +97,7 @@ namespace Vuforia
 				foreach (XElement multi in tracking.Elements("MultiTarget"))
 				{
 					var corners = new List<Vector3>();
+					var placed = new Dictionary<string, (Vector3, Quaternion, Vector2)>();
 					foreach (XElement part in multi.Elements("Part"))
 					{
 						if (!sizes.TryGetValue((string)part.Attribute("name"), out float[] size))
@@ -103,13 +106,17 @@ namespace Vuforia
 						float[] r = Numbers(((string)part.Attribute("rotation") ?? "AD: 1 0 0 0").Replace("AD:", ""));
 						// Vuforia's axes are right-handed with z out of the target; Unity's target space swaps y and z.
 						Quaternion q = Quaternion.AngleAxis(-r[3], new Vector3(r[0], r[2], r[1]));
+						placed[(string)part.Attribute("name")] = (new Vector3(t[0], t[2], t[1]), q, new Vector2(size[0], size[1]));
 						foreach (float sx in new[] { -0.5f, 0.5f })
 							foreach (float sz in new[] { -0.5f, 0.5f })
 								corners.Add(q * new Vector3(sx * size[0], 0, sz * size[1]) + new Vector3(t[0], t[2], t[1]));
 					}
 					Vector3 min = corners.Count > 0 ? corners.Aggregate(Vector3.Min) : Vector3.zero;
 					Vector3 max = corners.Count > 0 ? corners.Aggregate(Vector3.Max) : Vector3.zero;
-					targets.Add(new MultiTargetData(this, (string)multi.Attribute("name"), min, max));
+					var multiTarget = new MultiTargetData(this, (string)multi.Attribute("name"), min, max);
+					foreach (var pair in placed)
+						multiTarget.parts[pair.Key] = pair.Value;
+					targets.Add(multiTarget);
 				}
 			}
 			catch (Exception e) when (e is System.Xml.XmlException || e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's serialization of script fields: Instantiate's deep copy (references re-pointed) and the defaults a scene gives new components.
+// Stand-in for Unity's field serialization: Instantiate's deep copy (references re-pointed) and new components' defaults.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,38 +15,26 @@ namespace UnityEngine
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 		static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-		internal static Object Clone(Object original, Transform parent, bool stays, Vector3? pos, Quaternion? rot)
+		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null)
 			{
-				Object copy = (Object)memberwise.Invoke(original, null);
+				ConstructorInfo cc = original.GetType().GetConstructor(new[] { original.GetType() });
+				Object copy = (Object)(cc != null ? cc.Invoke(new object[] { original }) : memberwise.Invoke(original, null));
 				copy.id = Object.NewId();
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-			GameObject root;
-			root = CreateShell(srcGo, map);
+			GameObject root = CreateShell(srcGo, map);
 			foreach (var kv in map.ToList())
 				if (kv.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)kv.Value, map);
-			foreach (var kv in map.ToList())
-				if (kv.Key is Component sc2) ((Component)kv.Value).AfterClone(sc2);
 			root.name = srcGo.name + "(Clone)";
 			Transform t = root.transform, st = srcGo.transform;
-			if (pos.HasValue)
-			{
-				t.SetParent(parent, false);
-				t.position = pos.Value;
-				t.rotation = rot.Value;
-			}
-			else if (parent != null)
-			{
-				if (stays) { t.localPosition = st.position; t.localRotation = st.rotation; t.localScale = st.lossyScale; }
-				t.SetParent(parent, stays);
-			}
-			else { t.localPosition = st.position; t.localRotation = st.rotation; }
+			t.localPosition = pos ?? st.position;
+			t.localRotation = rot ?? st.rotation;
 			if (root.activeInHierarchy) Engine.ActivationChanged(root, true);
 			return map[original] as Object;
 		}
@@ -84,9 +72,9 @@ namespace UnityEngine
 			for (Type b = type; b != null && b != typeof(Component) && b != typeof(object); b = b.BaseType)
 				foreach (FieldInfo f in b.GetFields(Flags))
 				{
-					if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
+					if (f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (b == typeof(Behaviour) || b == typeof(MonoBehaviour)) { if (f.Name == "enabledFlag") list.Add(f); continue; }
-					if (b.Assembly.GetName().Name == "App" && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (b.Assembly.GetName().Name == "App" && (f.IsInitOnly || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
 					list.Add(f);
 				}
 			return fieldCache[type] = list.ToArray();
@@ -109,12 +97,20 @@ namespace UnityEngine
 				for (int i = 0; i < arr.Length; i++) na.SetValue(CopyValue(arr.GetValue(i), map, depth + 1), i);
 				return na;
 			}
-			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			if (t.IsGenericType && v is IList list)
 			{
 				IList nl = (IList)Activator.CreateInstance(t);
-				foreach (object e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
+				foreach (object e in list) nl.Add(CopyValue(e, map, depth + 1));
 				return nl;
 			}
+			if (t.IsGenericType && v is IDictionary dict)
+			{
+				IDictionary nd = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in dict) nd[CopyValue(e.Key, map, depth + 1)] = CopyValue(e.Value, map, depth + 1);
+				return nd;
+			}
+			if (t.IsGenericType && t.Namespace == "System.Collections.Generic" && t.GetConstructor(new[] { typeof(IEnumerable<>).MakeGenericType(t.GetGenericArguments()) }) != null)
+				return Activator.CreateInstance(t, v);
 			if (t.IsValueType)
 			{
 				if (t.Namespace == "UnityEngine" && t.Assembly == engine) return v;

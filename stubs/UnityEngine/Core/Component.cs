@@ -17,8 +17,6 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public bool CompareTag(string t) => go.CompareTag(t);
 
-		internal virtual void AfterClone(Component source) { }
-
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public Component GetComponent(string type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
@@ -56,16 +54,13 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-
 		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName)
 		{
-			object r = Messages.Invoke(this, methodName, value, true);
+			object r = Messages.Invoke(this, methodName, null, true);
 			return r is IEnumerator e ? Coroutines.Start(this, e, methodName) : null;
 		}
 		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
-		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
 

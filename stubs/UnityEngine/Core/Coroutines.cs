@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal string methodName;
-		internal IEnumerator root;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object waitOn;
 		internal double waitUntil;
@@ -63,7 +62,7 @@ namespace UnityEngine
 				Debug.LogError($"Coroutine couldn't be started because the game object '{owner?.name}' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, methodName = name, root = routine };
+			Coroutine c = new Coroutine { owner = owner, methodName = name };
 			c.stack.Push(routine);
 			all.Add(c);
 			Advance(c);
@@ -131,7 +130,6 @@ namespace UnityEngine
 		internal static void RunEndOfFrame() { Run(Phase.EndOfFrame); }
 
 		internal static void Stop(MonoBehaviour owner, string name) { foreach (Coroutine c in all.Where(c => c.owner == (object)owner && c.methodName == name).ToArray()) Finish(c); }
-		internal static void Stop(MonoBehaviour owner, IEnumerator e) { foreach (Coroutine c in all.Where(c => c.owner == (object)owner && c.root == e).ToArray()) Finish(c); }
 		internal static void Stop(MonoBehaviour owner, Coroutine co) { if (co != null && co.owner == (object)owner) Finish(co); }
 		internal static void StopAll(MonoBehaviour owner) { foreach (Coroutine c in all.Where(c => c.owner == (object)owner).ToArray()) Finish(c); }
 		internal static void StopAll(GameObject go) { foreach (Coroutine c in all.Where(c => c.owner.go == go).ToArray()) Finish(c); }

@@ -16,15 +16,12 @@ namespace UnityEngine
 		string tagValue = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
-		public GameObject(string name) : this(name, null) { }
-		public GameObject(string name, params Type[] components)
+		public GameObject(string name)
 		{
 			this.name = name;
 			isAsset = Engine.BuildingAsset;
-			Transform t = new Transform();
-			Attach(t);
+			Attach(new Transform());
 			Engine.Register(this);
-			if (components != null) foreach (Type c in components) AddComponent(c);
 		}
 
 		public Transform transform => (Transform)components[0];
@@ -39,7 +36,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public int layer { get { return layerValue; } set { layerValue = value; } }
 		public string tag { get { return tagValue; } set { tagValue = value ?? "Untagged"; } }
 		public bool CompareTag(string t) => tagValue == t;
@@ -136,24 +132,7 @@ namespace UnityEngine
 			Walk(this);
 			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
 		}
-		public static GameObject Find(string name)
-		{
-			if (string.IsNullOrEmpty(name)) return null;
-			if (name.Contains('/'))
-			{
-				bool rooted = name.StartsWith("/");
-				string[] parts = name.Trim('/').Split('/');
-				foreach (GameObject g in Engine.LiveObjects())
-				{
-					if (!g.activeInHierarchy || g.name != parts[0] || (rooted && g.transform.parent != null)) continue;
-					Transform t = g.transform.Find(string.Join("/", parts.Skip(1)));
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				return null;
-			}
-			return Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-		}
 
+		public static GameObject Find(string name) => Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 	}
-
 }

@@ -6,27 +6,21 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		None = 0, Escape = 27, Space = 32,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
-		RightCommand = 309, LeftCommand = 310, Menu = 319,
-		Mouse0 = 323, Mouse1, Mouse2
+		RightArrow = 275, LeftArrow = 276, LeftShift = 304, LeftCommand = 310
 	}
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -58,12 +52,11 @@ namespace UnityEngine
 			{
 				bool had = fingersPrev.TryGetValue(f.Key, out Vector2 prev);
 				Vector2 d = had ? f.Value - prev : Vector2.zero;
-				list.Add(new Touch { fingerId = f.Key, position = f.Value, deltaPosition = d, deltaTime = Time.unscaledDeltaTime,
-					phase = !had ? TouchPhase.Began : d.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary });
+				list.Add(new Touch { position = f.Value, deltaPosition = d, phase = !had ? TouchPhase.Began : d.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary });
 			}
 			foreach (var f in fingersPrev.OrderBy(p => p.Key))
 				if (!HostInput.Fingers.ContainsKey(f.Key))
-					list.Add(new Touch { fingerId = f.Key, position = f.Value, deltaTime = Time.unscaledDeltaTime, phase = TouchPhase.Ended });
+					list.Add(new Touch { position = f.Value, phase = TouchPhase.Ended });
 			fingersPrev.Clear();
 			foreach (var f in HostInput.Fingers) fingersPrev[f.Key] = f.Value;
 			touchList = list.ToArray();
@@ -73,14 +66,9 @@ namespace UnityEngine
 		public static bool GetMouseButton(int b) => b >= 0 && b < 3 && mouseNow[b];
 		public static bool GetMouseButtonDown(int b) => b >= 0 && b < 3 && mouseNow[b] && !mousePrev[b];
 		public static bool GetMouseButtonUp(int b) => b >= 0 && b < 3 && !mouseNow[b] && mousePrev[b];
-		static bool Held(HashSet<KeyCode> s, KeyCode k) => k >= KeyCode.Mouse0 && k <= KeyCode.Mouse2 ? (s == keysNow ? mouseNow : mousePrev)[k - KeyCode.Mouse0] : s.Contains(k);
-		public static bool GetKey(KeyCode k) => Held(keysNow, k);
-		public static bool GetKeyDown(KeyCode k) => Held(keysNow, k) && !Held(keysPrev, k);
-		public static bool GetKeyUp(KeyCode k) => !Held(keysNow, k) && Held(keysPrev, k);
-		public static bool GetKey(string name) => GetKey(ParseKey(name));
-		public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
-		public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
-		static KeyCode ParseKey(string name) => name == "escape" ? KeyCode.Escape : Enum.TryParse(name, true, out KeyCode k) ? k : KeyCode.None;
+		public static bool GetKey(KeyCode k) => keysNow.Contains(k);
+		public static bool GetKeyDown(KeyCode k) => keysNow.Contains(k) && !keysPrev.Contains(k);
+		public static bool GetKeyUp(KeyCode k) => !keysNow.Contains(k) && keysPrev.Contains(k);
 		public static float GetAxisRaw(string axis)
 		{
 			if (axis == "Mouse X") return (mousePos.x - mousePrevPos.x) * 0.1f;
@@ -107,7 +95,7 @@ namespace UnityEngine
 			get { return HostInput.Orientation; }
 			set
 			{
-				if (value == ScreenOrientation.AutoRotation || value == ScreenOrientation.Unknown) return;
+				if (value == ScreenOrientation.Unknown) return;
 				bool tall = HostInput.ScreenHeight > HostInput.ScreenWidth;
 				if (Portrait(value) != tall) { int w = HostInput.ScreenWidth; HostInput.ScreenWidth = HostInput.ScreenHeight; HostInput.ScreenHeight = w; }
 				HostInput.Orientation = value;

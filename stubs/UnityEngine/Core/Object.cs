@@ -38,7 +38,6 @@ namespace UnityEngine
 		}
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (Alive(obj)) Engine.DestroyNow(obj); }
-		internal virtual void OnDestroyed() { }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -50,8 +49,8 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type) => Engine.FindObjects(type).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T)).Cast<T>().ToArray();
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, position, rotation);
+		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, position, rotation);
 	}
 
 	public class ScriptableObject : Object

@@ -5,16 +5,9 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage
-	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-		French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
-	}
-	enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum SystemLanguage { Chinese = 6, Dutch = 9, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, Portuguese = 28, Spanish = 34, Turkish = 37, Unknown = 42 }
 
 	public static class Time
 	{
@@ -47,19 +40,15 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		static void Write(LogType type, object message)
-		{
-			string text = message?.ToString() ?? "Null";
-			Console.Error.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
-		}
-		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
-		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-		public static void LogError(object message) { Write(LogType.Error, message); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogException(Exception e) { Write(LogType.Exception, e); }
-		public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
+		static void Write(string prefix, object message) { Console.Error.WriteLine(prefix + (message?.ToString() ?? "Null")); }
+		public static void Log(object message) { Write("", message); }
+		public static void Log(object message, Object context) { Write("", message); }
+		public static void LogWarning(object message) { Write("Warning: ", message); }
+		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
+		public static void LogException(Exception e) { Write("Exception: ", e); }
+		public static void LogException(Exception e, Object context) { Write("Exception: ", e); }
 		public static void DrawLine(Vector3 a, Vector3 b) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void Break() { }

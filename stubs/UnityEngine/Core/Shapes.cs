@@ -1,4 +1,4 @@
-// Stand-in for Unity's value types: Color, Color32, Rect, Bounds, Ray, Plane, Random, LayerMask.
+// Stand-in for Unity's value types: Color, Color32, Rect, Bounds, Ray, Random, LayerMask (with the layer names src uses).
 using System;
 
 namespace UnityEngine

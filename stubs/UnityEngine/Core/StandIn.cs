@@ -1,14 +1,14 @@
 // Stand-in for Unity's player loop: the host-facing control surface (Engine, HostInput) and the object lifecycle.
-// Host API: set Engine.AppFolder/DataFolder, SceneNames and SceneBuilders[i] (builds scene i's objects; like
-// Engine.Build(action), Awake/OnEnable run only once the builder returns, so it can set fields first), then
-// SceneManager.LoadScene(0) and Engine.Step()/RunSeconds(s) (1/30 s frames). Build prefabs/bundle assets inside
-// Engine.BuildAsset(() => ...) so they stay out of the scene (no Awake/Update, not found by Find) until Instantiated.
-// Registries: Engine.Resources (Resources.Load path -> Object), Engine.BundleAssets (asset name -> factory; a bundle
-// file lists asset names one a line). Outputs: Engine.OpenedURLs, Engine.Vibrations, Engine.OnQuit (Application.Quit),
-// Engine.PlayerPrefsFile. Engine.Broadcast(msg, arg) sends a message to every active object; Engine.Shutdown() sends
-// OnApplicationQuit and saves PlayerPrefs; Engine.Reset() clears everything (raises Resetting). Hooks: FrameStarted, BeforeFixedUpdate,
-// AfterFixedUpdate, BeforeUpdate, AfterLateUpdate, EndOfFrame. HostInput holds what the phone reports: keys, mouse
-// buttons and position, Fingers (id -> position; phases are derived frame to frame), gyro, orientation, screen size.
+// Host API: set Engine.AppFolder/DataFolder, SceneNames and SceneBuilders[i], then SceneManager.LoadScene(0) and
+// Engine.Step()/RunSeconds(s) (1/30 s frames). A scene builder runs inside Engine.Build(action): Awake/OnEnable wait
+// until it returns, so it can set fields first. Prefabs and bundle assets are built inside Engine.BuildAsset(() => ...):
+// they stay out of the scene (no Awake/Update, not found by Find) until Instantiated. Registries: Engine.Resources
+// (Resources.Load path -> Object), Engine.BundleAssets (asset name -> factory; a bundle file lists asset names one a
+// line). Outputs: Engine.OpenedURLs, Vibrations, OnQuit (Application.Quit), PlayerPrefsFile. Engine.Broadcast(msg, arg)
+// messages every active object; Engine.Shutdown() sends OnApplicationQuit and saves PlayerPrefs; Engine.Reset() clears
+// all (raises Resetting). Frame hooks: FrameStarted, BeforeFixedUpdate, AfterFixedUpdate, BeforeUpdate, AfterLateUpdate,
+// EndOfFrame. HostInput is what the phone reports (keys and mouse buttons held, mouse position, Fingers id -> position,
+// gyro, orientations, screen size, reachability, language); Down/Up and touch phases come from frame-to-frame changes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +80,6 @@ namespace UnityEngine.StandIn
 			}
 		}
 
-		public static bool IsAsset(GameObject go) => go != null && go.transform.root.gameObject.isAsset;
 		public static IEnumerable<GameObject> Roots() => LiveObjects().Where(g => g.transform.parent == null && !g.isAsset).ToList();
 
 		public static void RunSeconds(double s)
@@ -272,7 +271,7 @@ namespace UnityEngine.StandIn
 					foreach (GameObject g in tree)
 					{
 						Coroutines.StopAll(g);
-						foreach (Component c in g.components) { c.destroyed = true; c.OnDestroyed(); }
+						foreach (Component c in g.components) c.destroyed = true;
 						g.destroyed = true;
 					}
 					break;
@@ -285,12 +284,10 @@ namespace UnityEngine.StandIn
 					if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
 					c.go.components.Remove(c);
 					c.destroyed = true;
-					c.OnDestroyed();
 					break;
 				default:
 					if (o is ScriptableObject) { Call(o, "OnDisable"); Call(o, "OnDestroy"); }
 					o.destroyed = true;
-					o.OnDestroyed();
 					break;
 			}
 		}

@@ -36,19 +36,10 @@ namespace UnityEngine
 		public string ToString(string f) => $"({x.ToString(f)}, {y.ToString(f)})";
 	}
 
-	public struct Vector2Int : IEquatable<Vector2Int>
+	public struct Vector2Int
 	{
 		public int x, y;
 		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-		public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-		public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-		public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-		public bool Equals(Vector2Int o) => this == o;
-		public override bool Equals(object o) => o is Vector2Int v && Equals(v);
-		public override int GetHashCode() => HashCode.Combine(x, y);
-		public override string ToString() => $"({x}, {y})";
 	}
 
 	public struct Vector3 : IEquatable<Vector3>

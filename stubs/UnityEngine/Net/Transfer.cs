@@ -31,6 +31,7 @@ namespace UnityEngine.Networking
 		// A streamed transfer hands its data over in Chunks; otherwise it is kept whole for Bytes().
 		public Transfer(string url, string method, byte[] body, IDictionary<string, string> headers, bool streamed)
 		{
+			Interlocked.Increment(ref inFlight);
 			Url = url;
 			this.streamed = streamed;
 			var hs = headers == null ? new Dictionary<string, string>() : new Dictionary<string, string>(headers);
@@ -51,8 +52,13 @@ namespace UnityEngine.Networking
 			}
 			catch (OperationCanceledException) { Fail("Request aborted", true); }
 			catch (Exception e) { Fail(e is HttpRequestException ? "Cannot connect to destination host" : e.Message, true); }
-			finally { done = true; }
+			finally { done = true; Interlocked.Decrement(ref inFlight); }
 		}
+
+		// Simulated time runs faster than the wall clock: each frame gives transfers in flight a bounded real time to
+		// move, as a phone's network would between two frames, so a busy machine does not make downloads look stalled.
+		static int inFlight;
+		static Transfer() { UnityEngine.StandIn.Engine.FrameStarted += () => SpinWait.SpinUntil(() => Volatile.Read(ref inFlight) == 0, 100); }
 
 		void Fail(string error, bool network) { Error = error; NetworkError = network; }
 
