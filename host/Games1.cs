@@ -17,6 +17,8 @@ namespace Host
 			Pages.Register("carnevale", () => Pages.PlainModel("carnevale"), CarnevaleVR, CarnevaleVRUI);
 			Pages.Register("rickyspace", () => Pages.PlainModel("rickyspace"), RickySpaceVR, RickySpaceVRUI);
 			Pages.Register("sysatro_murphyfence", () => Pages.PlainModel("sysatro_murphyfence"), FenceVR, FenceVRUI);
+			Pages.Register("bumblebeeroad", BumblebeeRoad);
+			Pages.Register("bumblebeebeach", BumblebeeBeach);
 		}
 
 		static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
@@ -114,7 +116,6 @@ namespace Host
 			ui.scoreLabel = Label("Score", t);
 			ui.distanceLabel = Label("Distance", t);
 			ui.retainGaugeTime = 2f;
-			ui.showDebug = true; // TUNING
 		}
 
 		// The mission objects of an OG game: each with its entity holder, its spawns and its run.

@@ -5,7 +5,6 @@
 // z up the page (-0.71..0.71), y off it. Some code measures in world units (the quiz and map rays reach 100 units, the
 // map drags only within 1 unit of the page centre and flies 0.2 units a second), so those parts sit near the page
 // centre and are played with the phone held close (`camera FILE CODE 4` or `20`).
-using System;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -19,13 +18,21 @@ namespace Host
 		{
 			Pages.Register("spacecomparison", SpaceComparison);
 			Pages.Register("zenvelor", ZenveLor);
+			Pages.Register("dotday", DotDay);
+			Pages.Register("pumpkincarving", Pumpkin);
+			Pages.Register("fireworks", Fireworks);
+		}
+
+		static Vector2 PageSize(string code)
+		{
+			Page page = PagePackManager.Instance?.GetPagePackForPage(code)?.GetPage(code);
+			return page != null && page.targetWidth > 1f ? new Vector2(page.targetWidth, page.targetHeight) : new Vector2(210f, 297f);
 		}
 
 		static Transform Content(GameObject root, string code)
 		{
-			Page page = PagePackManager.Instance?.GetPagePackForPage(code)?.GetPage(code);
 			GameObject content = Obj("Content", root.transform);
-			content.transform.localScale = Vector3.one * (page != null && page.targetWidth > 1f ? page.targetWidth : 210f);
+			content.transform.localScale = Vector3.one * PageSize(code).x;
 			return content.transform;
 		}
 
@@ -39,12 +46,11 @@ namespace Host
 			return go;
 		}
 
-		// A blank shape: a renderer with its own material, and a box collider of the given size where it can be touched.
-		static GameObject Shape(string name, Transform parent, float collider = 0f)
+		// A blank shape: a renderer with its own material.
+		static GameObject Shape(string name, Transform parent)
 		{
 			GameObject go = Obj(name, parent);
 			go.AddComponent<MeshRenderer>().sharedMaterial = Mat(name);
-			if (collider > 0f) go.AddComponent<BoxCollider>().size = Vector3.one * collider;
 			return go;
 		}
 
@@ -121,7 +127,9 @@ namespace Host
 			Go(anim, "to_comparison", "idle_comparison_mode");
 			Go(anim, "idle_comparison_mode", "touch_reaction", "Do Touch Reaction");
 			Go(anim, "touch_reaction", "idle_comparison_mode");
-			At(Shape("RocketBody", rocketGO.transform, 1f), 0f, 0.05f, 0f, 0.1f).AddComponent<RocketTouchHandler>();
+			GameObject body = At(Shape("RocketBody", rocketGO.transform), 0f, 0.05f, 0f, 0.1f);
+			body.AddComponent<BoxCollider>();
+			body.AddComponent<RocketTouchHandler>();
 			SpaceComparisonRocket rocket = rocketGO.AddComponent<SpaceComparisonRocket>();
 			rocket.scene = scene;
 			rocket.rocketLaunchSmokeParticles = Particles("LaunchSmoke", rocketGO.transform);

@@ -47,7 +47,12 @@ namespace Host
 			return go;
 		}
 
-		static Transform Stage(GameObject root) => At("Stage", root.transform, new Vector3(0f, 2f, 0f)).transform;
+		static Transform Stage(GameObject root)
+		{
+			Transform stage = At("Stage", root.transform, new Vector3(0f, 2f, 0f)).transform;
+			stage.localScale = Vector3.one * 100f;
+			return stage;
+		}
 
 		static ParticleSystem Particles(string name, Transform parent, bool playOnAwake = false)
 		{
@@ -100,7 +105,7 @@ namespace Host
 			return b;
 		}
 
-		static Texture2D Tex(string name) => new Texture2D(2, 2) { name = name };
+		static Texture2D Tex(string name, int size) => new Texture2D(size, size) { name = name };
 
 		// Job 49: Geoffrey walks to where the ground is touched and picks up the presents that appear near him.
 		static GameObject PresentChase()
@@ -167,6 +172,7 @@ namespace Host
 			GameObject fish = At("Fish", root.transform, new Vector3(40f, 10f, 40f));
 			si.fishAnim = Anim(fish, "swim", new[] { State("swim", 2f, true), State("escape", 2f, true) },
 				When("swim", "escape", "Blend", AnimatorController.Mode.Less, 0.5f), When("escape", "swim", "Blend", AnimatorController.Mode.Greater, 0.5f));
+			si.fishAnim.SetFloat("Blend", 1f);
 			si.sharkTouchPoint = At("SharkTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 60f));
 			si.touchIndicator = At("TouchIndicator", fish.transform, Vector3.zero);
 			si.touchIndicator.AddComponent<SharkTouchIndicator>().pointerCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
@@ -202,8 +208,8 @@ namespace Host
 			toggle.GetComponent<UITexture>().ResizeCollider();
 			toggle.AddComponent<UIButton>();
 			tui.toggleButtonGO = toggle;
-			tui.trainButtonTexture = Tex("TrainButton");
-			tui.trackButtonTexture = Tex("TrackButton");
+			tui.trainButtonTexture = Tex("TrainButton", 32);
+			tui.trackButtonTexture = Tex("TrackButton", 64);
 			toggle.GetComponent<UITexture>().mainTexture = tui.trackButtonTexture;
 			root.GetComponent<PageInfo>().uiPrefabGO = ui;
 			return root;

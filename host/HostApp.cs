@@ -29,7 +29,7 @@ namespace Host
 			}
 			ServerUrl = serverUrl.EndsWith("/") ? serverUrl : serverUrl + "/";
 			output.WriteLine("server: " + ServerUrl);
-			ContentServer.WriteAppFolder(Engine.AppFolder, savePackXml: CryptUtils.SaveEncryptedString);
+			ContentServer.WriteAppFolder(Engine.AppFolder, savePackXml: options.PlainCatalog ? null : CryptUtils.SaveEncryptedString);
 			PhoneStandIn.Phone.DenyCamera = options.DenyCamera;
 			if (options.VuforiaError) Vuforia.StandIn.CameraFeed.InitError = Vuforia.VuforiaUnity.InitError.INIT_DEVICE_NOT_SUPPORTED;
 			Engine.OnQuit = () => { quit = true; output.WriteLine("application quit"); };
@@ -55,7 +55,7 @@ namespace Host
 				}
 				catch (Exception e)
 				{
-					output.WriteLine("error: " + e.Message);
+					output.WriteLine("error: " + e);
 				}
 				output.Flush();
 			}
@@ -83,6 +83,10 @@ namespace Host
 					break;
 				case "hold":
 					Tap(string.Join(" ", a, 1, a.Length - 2), F(a[a.Length - 1]));
+					break;
+				case "type":
+					if (!UIInput.StandInType(UICamera.StandInFind(a[1]), Rest(line, 2))) throw new ArgumentException("nothing to type into named " + a[1]);
+					Engine.Step();
 					break;
 				case "touch":
 					UICamera.StandInTouch(new Vector2(F(a[1]), F(a[2])));
@@ -112,6 +116,15 @@ namespace Host
 					HostInput.DeviceOrientation = a[1] == "landscape" ? DeviceOrientation.LandscapeLeft : Enum.Parse<DeviceOrientation>(a[1], true);
 					Engine.Step();
 					break;
+				case "push":
+					Push(Rest(line, 1));
+					break;
+				case "gallery":
+					NativeGallery.StandInPickedFile = a[1] == "none" ? null : Path.GetFullPath(a[1]);
+					break;
+				case "analytics":
+					foreach (string hit in GoogleAnalyticsV4.Hits) output.WriteLine("analytics: " + hit);
+					break;
 				default:
 					throw new ArgumentException("unknown command " + a[0]);
 			}
@@ -138,6 +151,15 @@ namespace Host
 			foreach (GameObject go in Engine.LiveObjects())
 				if (go.activeInHierarchy && UICamera.StandInCanTap(go) && Array.Exists(go.GetComponentsInChildren<UILabel>(), l => l.text == text)) return go;
 			return null;
+		}
+
+		// A push message reaches the phone: its notification receiver queues it where the app's push plug-in reads it.
+		static void Push(string message)
+		{
+			int n = int.Parse(PlayerPrefs.GetString("Message_Queue", "0"));
+			PlayerPrefs.SetString("Message_Queue" + n, message);
+			PlayerPrefs.SetString("Message_Queue", (n + 1).ToString());
+			Engine.Step();
 		}
 
 		// Runs frames until queued gestures have played out, then one more so their effects show.

@@ -36,12 +36,21 @@ namespace Host
 			ui.gameObject.SetActive(true);
 		}
 
-		// The URLs the scene's AppSettings holds, pointed at the server stand-in.
+		// The URLs the scene's AppSettings holds, pointed at the server stand-in (after the mirror the host was given, if
+		// any); the host's switches for user accounts and a plain (unencrypted) catalog.
 		static void PointAtServer(AppSettings s)
 		{
 			string url = host.ServerUrl;
 			s.catalogURLs = new List<string> { url + "catalog.xml" };
 			s.blobURLs = new List<string> { url + "blobs/" };
+			if (host.Options.Mirror is string m)
+			{
+				m = m.TrimEnd('/') + "/";
+				s.catalogURLs.Insert(0, m + "catalog.xml");
+				s.blobURLs.Insert(0, m + "blobs/");
+			}
+			s.UserAccountsEnabled = host.Options.Accounts;
+			s.encryptCatalog = !host.Options.PlainCatalog;
 			s.campaignURLs = new List<string> { url + "api/" };
 			s.accountServerURL = url + "webserver/";
 			s.favoriteUploadURL = url + "quiverchars/uploadcapture.php";

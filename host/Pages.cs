@@ -40,6 +40,7 @@ namespace Host
 		static GameObject Fill(string code, GameObject root)
 		{
 			PageInfo info = root.GetComponent<PageInfo>();
+			if (info == null) return root;
 			if (string.IsNullOrEmpty(info.pageCode)) info.pageCode = code;
 			if (string.IsNullOrEmpty(info.pagePackCode)) info.pagePackCode = PagePackManager.Instance?.GetPagePackForPage(code)?.code ?? "";
 			return root;

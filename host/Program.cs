@@ -13,6 +13,9 @@ namespace Host
 		public bool DenyCamera;
 		public bool VuforiaError;
 		public bool Studio;
+		public bool Accounts;
+		public bool PlainCatalog;
+		public string Mirror;
 		public string ScriptFile;
 
 		public static HostOptions Parse(string[] args)
@@ -27,6 +30,9 @@ namespace Host
 					case "--deny-camera": o.DenyCamera = true; break;
 					case "--vuforia-error": o.VuforiaError = true; break;
 					case "--studio": o.Studio = true; break;
+					case "--accounts": o.Accounts = true; break;
+					case "--plain-catalog": o.PlainCatalog = true; break;
+					case "--mirror": o.Mirror = args[++i]; break;
 					default:
 						if (args[i].StartsWith("--")) throw new ArgumentException("Unknown option " + args[i]);
 						o.ScriptFile = args[i];

@@ -26,6 +26,7 @@ namespace Host
 			Games1.Register();
 			Games2.Register();
 			Games3.Register();
+			Share.Register();
 		}
 
 		// The NGUI root every scene's interface hangs from, with its camera.

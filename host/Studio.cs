@@ -22,7 +22,13 @@ namespace Host
 			new GameObject("PagePackManager").AddComponent<PagePackManager>();
 			foreach (string code in Engine.BundleAssets.Keys.Where(k => !k.EndsWith("_vr") && !k.EndsWith("_vrUI")).ToList())
 			{
-				GameObject page = Object.Instantiate((GameObject)Engine.BundleAssets[code]());
+				GameObject page;
+				try { page = Object.Instantiate((GameObject)Engine.BundleAssets[code]()); }
+				catch (System.Exception e)
+				{
+					Debug.LogError("Studio: page " + code + " left out, its prefab needs the app's scene: " + e.Message);
+					continue;
+				}
 				page.name = code;
 				if (page.GetComponent<PageInfo>().GetType() != typeof(ColARPageInfo)) continue;
 				ColARPageStudioManager psm = page.AddComponent<ColARPageStudioManager>();

@@ -212,9 +212,9 @@ public class AccountManager : MonoBehaviour
                 CurrentAccount.PacksBought = response.packsbought;
                 CurrentAccount.PasswordHash = passwordHash;
 
-                UpdatePurchasesFromServer(true);
-
                 LoggedIn = true;
+
+                UpdatePurchasesFromServer(true);
                 PlayerPrefs.SetString("AccountInfo", JsonUtility.ToJson(CurrentAccount));
                 callback.Invoke(true, "Login Successful!");
             }

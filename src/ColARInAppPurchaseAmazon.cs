@@ -92,6 +92,8 @@ public class ColARInAppPurchaseAmazon : ColARInAppPurchase
     // since Amazon API enumerates the purchases instead of sending a restore message.
     public override void RestorePurchases()
     {
+        this.RestorePurchasesSuccess = false;
+        this.RestoringPurchases = this.canMakePayments;
         this.RequeryInventory();
     }
 
@@ -209,6 +211,7 @@ public class ColARInAppPurchaseAmazon : ColARInAppPurchase
     void queryProductDataFailedEvent (string error)
     {
         Logger.Log(this, "queryProductDataFailedEvent: " + error);
+        this.RestoringPurchases = false;
     }
 
     void queryPurchaseUpdateSucceededEvent(List<PurchaseReceipt> purchases)
@@ -273,6 +276,8 @@ public class ColARInAppPurchaseAmazon : ColARInAppPurchase
             product.WritePurchasedFlag();
         }
         
+        this.RestorePurchasesSuccess = this.RestorePurchasesSuccess || this.RestoringPurchases;
+        this.RestoringPurchases = false;
         this.UnlockStatusChanged();
         this.ProductListUpdated();
     }

@@ -697,6 +697,7 @@ public class PagePack
         {
             if (updatedPackStatus == Status.Complete || updatedPackStatus == Status.MissingNonEssentials)
             {
+                installNewVersion = false;
                 PagePackManager.Instance.InstallPagePack(this);
             }
         }

@@ -18,12 +18,12 @@ namespace Tests
 		static readonly byte[][] Quarters = { new byte[] { 220, 30, 30 }, new byte[] { 30, 200, 30 }, new byte[] { 30, 30, 220 }, new byte[] { 240, 220, 20 } };
 
 		// A 360x640 picture (the 720x1280 screen's shape, which the camera frame is stretched over) with a page of that
-		// size in the middle filling `fill` of the view on its tighter side; quarters top-left, top-right, bottom-left,
+		// size in the middle filling 80% of the view on its tighter side; quarters top-left, top-right, bottom-left,
 		// bottom-right: red, green, blue, yellow.
-		static void PageImage(string folder, string file, float pageW, float pageH, float fill = 0.8f)
+		static void PageImage(string folder, string file, float pageW, float pageH)
 		{
 			const int W = 360, H = 640;
-			float d = Math.Max(pageW / (fill * W / H), pageH / fill);
+			float d = Math.Max(pageW / (0.8f * W / H), pageH / 0.8f);
 			float hx = pageW / d / (W / (float)H) * W / 2, hy = pageH / d * H / 2;
 			byte[] px = new byte[W * H * 3];
 			for (int y = 0; y < H; y++)
@@ -38,17 +38,15 @@ namespace Tests
 			new ImageWriter().WritePng(px, W, H, StbImageWriteSharp.ColorComponents.RedGreenBlue, f);
 		}
 
-		static HostRun Run(string commands, string prefs = null, params (string file, float w, float h, float fill)[] images)
+		static HostRun Run(string commands, string prefs, (string file, float w, float h) image)
 		{
 			string data = HostRun.NewDataFolder();
 			if (prefs != null) File.WriteAllText(Path.Combine(data, "playerprefs.txt"), prefs);
-			foreach (var i in images) PageImage(data, i.file, i.w, i.h, i.fill);
+			PageImage(data, image.file, image.w, image.h);
 			return HostRun.Start(commands, data);
 		}
 
-		static readonly (string, float, float, float) Portrait = ("page.png", 210, 297, 0.8f), Landscape = ("wide.png", 297, 210, 0.8f);
-
-		static string Last(HostRun run, string code) => Path.Combine(run.DataFolder, "pages", code, code + "_last.png");
+		static readonly (string, float, float) Portrait = ("page.png", 210, 297), Landscape = ("wide.png", 297, 210);
 
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
@@ -71,14 +69,14 @@ namespace Tests
 		public void CaptureSavesThePageAreaAndPopsTheSceneUp(int mode)
 		{
 			HostRun run = Run(ToPlay + "camera page.png farm01; wait 3; show", "ExtractionMode\ti\t" + mode + "\n", Portrait);
-			ImageResult png = ImageResult.FromMemory(File.ReadAllBytes(Last(run, "farm01")), StbImageSharp.ColorComponents.RedGreenBlue);
+			ImageResult png = ImageResult.FromMemory(File.ReadAllBytes(Path.Combine(run.DataFolder, "pages", "farm01", "farm01_last.png")), StbImageSharp.ColorComponents.RedGreenBlue);
 			for (int q = 0; q < 4; q++)
 			{
 				int x = png.Width * (q % 2 == 0 ? 1 : 3) / 4, y = png.Height * (q < 2 ? 1 : 3) / 4, o = (y * png.Width + x) * 3;
 				for (int c = 0; c < 3; c++) Assert.InRange(png.Data[o + c], Quarters[q][c] - 12, Quarters[q][c] + 12);
 			}
-			Assert.Contains("Setting texture on ModelMaterial on page farm01", run.Output);
-			Assert.True(run.Output.IndexOf("farm01: reset") < run.Output.IndexOf("farm01: begin"), run.Output);
+			Assert.Contains("Setting texture on ModelMaterial on page farm01", run.Log);
+			Assert.True(run.Log.IndexOf("farm01: reset") < run.Log.IndexOf("farm01: begin"), run.Log);
 			Assert.Contains("label PageTitle: Barn", run.Output);
 		}
 
@@ -86,10 +84,10 @@ namespace Tests
 		[Fact]
 		public void BoxSidesAreCapturedOneByOne()
 		{
-			HostRun run = Run(ToPlay + "camera side.png box01.Left; wait 3; camera side.png box01.Right; wait 3", null, ("side.png", 120, 60, 0.8f));
-			int left = run.Output.IndexOf("Setting texture on LeftMaterial"), right = run.Output.IndexOf("Setting texture on RightMaterial");
-			Assert.True(left > 0 && right > left, run.Output);
-			Assert.Equal(1, Count(run.Output, "Loaded scene content: box01"));
+			HostRun run = Run(ToPlay + "camera side.png box01.Left; wait 3; camera side.png box01.Right; wait 3", null, ("side.png", 120, 60));
+			int left = run.Log.IndexOf("Setting texture on LeftMaterial"), right = run.Log.IndexOf("Setting texture on RightMaterial");
+			Assert.True(left > 0 && right > left, run.Log);
+			Assert.Equal(1, Count(run.Log, "Loaded scene content: box01"));
 		}
 
 		// Job 22 and the forget timing: a scene out of view is kept for 5 s, then forgotten and counted; refresh forgets at
@@ -103,17 +101,19 @@ namespace Tests
 			Assert.DoesNotContain("PageTitle: Barn", shows[1]);
 			Assert.DoesNotContain("PageTitle: Barn", shows[2]);
 			Assert.Contains("PageViewed_farm01\ti\t2", run.PlayerPrefs);
-			Assert.Equal(3, Count(run.Output, "farm01: begin"));
+			Assert.Equal(3, Count(run.Log, "farm01: begin"));
 		}
 
-		// Job 23: the save button writes a new PNG of the colouring beside the last one; before a capture it saves nothing.
+		// Job 23: the save button writes a new PNG of the colouring beside the last one (before a capture it saves nothing);
+		// the home screen shows the last colouring of its page, read back.
 		[Fact]
-		public void SaveButtonWritesTheColouring()
+		public void SaveButtonWritesTheColouringAndHomeReadsTheLastOneBack()
 		{
-			HostRun run = Run(ToPlay + "tap SaveButton; camera page.png farm01; wait 3; tap SaveButton", null, Portrait);
-			string[] saved = Directory.GetFiles(Path.Combine(run.DataFolder, "pages", "farm01"), "farm01_*.png");
+			HostRun run = Run(ToPlay + "tap SaveButton; camera page.png pukeko; wait 3; tap SaveButton; tap PlayBackButton; wait 1; show", null, Portrait);
+			string[] saved = Directory.GetFiles(Path.Combine(run.DataFolder, "pages", "pukeko"), "pukeko_*.png");
 			Assert.Equal(2, saved.Length);
-			Assert.Contains(saved, f => Regex.IsMatch(Path.GetFileName(f), @"^farm01_\d+\.png$"));
+			Assert.Contains(saved, f => Regex.IsMatch(Path.GetFileName(f), @"^pukeko_\d+\.png$"));
+			Assert.Contains("image ExplanationPage: 256x256", run.Output);
 		}
 
 		// Job 24: the colour-analysis page counts red over its left and right halves, samples the top-left quarter's colour
@@ -122,10 +122,10 @@ namespace Tests
 		public void ColourAnalysisAndSamplingOfTheCapturedPage()
 		{
 			HostRun run = Run(ToPlay + "camera page.png colouranalysisbear; wait 3; tap CaptureTextureButton; show", null, Portrait);
-			float left = float.Parse(Regex.Match(run.Output, @"red share left ([\d.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+			float left = float.Parse(Regex.Match(run.Log, @"red share left ([\d.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 			Assert.InRange(left, 0.4f, 0.5f);
-			Assert.Contains("colouranalysisbear: red share right 0", run.Output);
-			Assert.Contains("colour at top left RGBA(0.8", run.Output);
+			Assert.Contains("colouranalysisbear: red share right 0", run.Log);
+			Assert.Contains("colour at top left RGBA(0.8", run.Log);
 			Assert.Contains("label ToastLabel: Texture Captured", run.Output);
 		}
 
@@ -135,13 +135,12 @@ namespace Tests
 		public void CameraFocusAndDirection()
 		{
 			HostRun run = Run(ToPlay + "touch 360 300; camera wide.png farm02; wait 3; tap SwitchCameraButton; wait 4", null, Landscape);
-			Assert.Contains("Doing camera focus", run.Output);
-			int forgot = run.Output.IndexOf("Forgetting page Tractor");
-			Assert.True(forgot > run.Output.IndexOf("farm02: front camera False") && run.Output.IndexOf("farm02: front camera True") > forgot, run.Output);
+			Assert.Contains("Doing camera focus", run.Log);
+			int back = run.Log.IndexOf("farm02: front camera False"), forgot = run.Log.IndexOf("Forgetting page Tractor", back);
+			Assert.True(back > 0 && forgot > back && run.Log.IndexOf("farm02: front camera True") > forgot, run.Log);
 		}
 
-		// Job 26: the lock button shows the page's VR scene and UI, and the locked page is not forgotten out of view; unlock
-		// returns to AR.
+		// Job 26: the lock button shows the page's VR scene and UI; unlock returns to AR.
 		[Fact]
 		public void LockButtonEntersVRAndUnlockReturns()
 		{
@@ -150,20 +149,20 @@ namespace Tests
 			Assert.Contains("label VRPageName: Barn", shows[0]);
 			Assert.Contains("label LockedPageLabel: farm01", shows[0]);
 			Assert.DoesNotContain("VRPageName", shows[1]);
-			Assert.Contains("Forgetting page Barn", shows[0] + shows[1]);
-			Assert.DoesNotContain("Forgetting page Barn", run.Output.Substring(0, run.Output.IndexOf("label VRPageName")));
+			// Unlocking forgets the page, once: out of view while locked, it was kept.
+			Assert.Equal(1, Count(run.Log.Substring(run.Log.IndexOf("Lock page button pressed")), "Forgetting page Barn"));
 		}
 
-		// Job 27: pinning keeps the scene out of view past the idle time; a drag turns it; unpin; pin a copy from a prefab.
+		// Job 27: pinning keeps the scene out of view past the idle time; unpin; pin a copy from a prefab and drop it.
 		[Fact]
-		public void PinDragUnpinAndPinFromPrefab()
+		public void PinUnpinAndPinFromPrefab()
 		{
-			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; camera none; gyro 0.2 0 0 0.98; drag 300 700 450 700 0.5; wait 7; show; tap PinButton; tap PinPrefabButton; wait 0.2; tap PinButton; tap CleanupPinButton", null, Landscape);
+			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; camera none; wait 7; show; tap PinButton; tap PinPrefabButton; wait 0.2; tap PinButton; tap CleanupPinButton", null, Landscape);
 			Assert.Contains("label PageTitle: Tractor", run.Output);
-			Assert.DoesNotContain("Forgetting page Tractor", run.Output.Substring(0, run.Output.IndexOf("scene: Main")));
-			int pinned = run.Output.IndexOf("farm02: pinned"), unpinned = run.Output.IndexOf("farm02: unpinned");
-			Assert.True(pinned > 0 && unpinned > pinned, run.Output);
-			Assert.True(run.Output.IndexOf("farm02 prefab: unpinned") > run.Output.IndexOf("farm02 prefab: pinned"), run.Output);
+			int pinned = run.Log.IndexOf("farm02: pinned"), unpinned = run.Log.IndexOf("farm02: unpinned");
+			Assert.True(pinned > 0 && unpinned > pinned, run.Log);
+			Assert.DoesNotContain("Forgetting page Tractor", run.Log.Substring(pinned, unpinned - pinned));
+			Assert.True(run.Log.IndexOf("farm02 prefab: unpinned") > run.Log.IndexOf("farm02 prefab: pinned"), run.Log);
 		}
 
 		// Job 28: pause and resume, scale, the help overlay, and turning the phone tells the page.
@@ -171,10 +170,10 @@ namespace Tests
 		public void ButtonBarPauseScaleHelpAndOrientation()
 		{
 			HostRun run = Run(ToPlay + "camera page.png farm01; wait 3; tap PauseButton; tap PauseButton; tap ScaleButton; tap HelpButton; show; orient landscape", null, Portrait);
-			Assert.True(run.Output.IndexOf("Paused: False") > run.Output.IndexOf("Paused: True"), run.Output);
-			Assert.Contains("SceneScaleChanged:Scale:2", run.Output);
+			Assert.True(run.Log.IndexOf("Paused: False") > run.Log.IndexOf("Paused: True"), run.Log);
+			Assert.Contains("SceneScaleChanged:Scale:2", run.Log);
 			Assert.Contains("button HelpCloseButton", run.Output);
-			Assert.Contains("farm01: orientation changed", run.Output.Substring(run.Output.IndexOf("scene: Main")));
+			Assert.Contains("farm01: orientation changed", run.Log.Substring(run.Log.IndexOf("Help button pressed")));
 		}
 
 		// The 1 s capture gate: a page with corners out of view never captures; a break in the view restarts the wait;
@@ -182,10 +181,11 @@ namespace Tests
 		[Fact]
 		public void CaptureWaitsForOneSecondOfAllCornersInView()
 		{
-			HostRun run = Run(ToPlay + "camera page.png farm01 1.3; wait 2; camera page.png farm01; wait 0.6; camera page.png farm01 1.3; wait 0.1; camera page.png farm01; wait 0.7; show; wait 0.5", null, Portrait);
-			int show = run.Output.IndexOf("scene: Main"), saved = run.Output.IndexOf("Time to save last farm01");
-			Assert.True(show > 0 && saved > show, run.Output);
-			Assert.Equal(1, Count(run.Output, "Time to save last farm01"));
+			HostRun run = Run(ToPlay + "camera page.png farm01 1.3; wait 2; show; camera page.png farm01; wait 0.6; camera page.png farm01 1.3; wait 0.1; camera page.png farm01; wait 0.7; show; wait 0.5; show", null, Portrait);
+			string[] shows = run.Output.Split("scene: Main").Skip(1).ToArray();
+			Assert.DoesNotContain("PageTitle", shows[0] + shows[1]);
+			Assert.Contains("label PageTitle: Barn", shows[2]);
+			Assert.Equal(1, Count(run.Log, "Time to save last farm01"));
 		}
 
 		// Camera direction: a pinned scene is not forgotten when the camera turns, it is pinned again; leaving the play
@@ -194,11 +194,11 @@ namespace Tests
 		public void CameraTurnKeepsAPinnedSceneAndLeavingPlayReturnsToTheBackCamera()
 		{
 			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; tap SwitchCameraButton; wait 3; tap PinButton; tap PlayBackButton; wait 3; tap PlayButton; wait 3", null, Landscape);
-			string turned = run.Output.Substring(run.Output.IndexOf("farm02: pinned"));
+			string turned = run.Log.Substring(run.Log.IndexOf("farm02: pinned"));
 			Assert.Equal(2, Count(turned, "farm02: pinned"));
 			Assert.Contains("farm02: front camera True", turned);
 			Assert.DoesNotContain("Forgetting page Tractor", turned.Substring(0, turned.IndexOf("front camera True")));
-			Assert.EndsWith("False", Regex.Matches(run.Output, @"farm02: front camera \w+").Last().Value);
+			Assert.EndsWith("False", Regex.Matches(run.Log, @"farm02: front camera \w+").Last().Value);
 		}
 	}
 
@@ -217,7 +217,7 @@ namespace Tests
 			Vector2[] square = { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
 			Vector2[] page = { new Vector2(100, 50), new Vector2(500, 80), new Vector2(420, 400), new Vector2(160, 380) };
 			float[] h = ViewportBasedHomographyBasedTextureExtraction.CalcHomography(square, page);
-			for (int i = 0; i < 4; i++) Assert.True(Vector2.Distance(Apply(h, square[i]), page[i]) < 0.01f);
+			for (int i = 0; i < 4; i++) Assert.True((Apply(h, square[i]) - page[i]).magnitude < 0.01f);
 			// The square's centre goes to where the page's diagonals cross, not to the corners' average.
 			Vector2 c = Apply(h, new Vector2(0.5f, 0.5f));
 			Assert.True(Math.Abs((c.x - 100) * (400 - 50) - (c.y - 50) * (420 - 100)) < 1f && Math.Abs((c.x - 500) * (380 - 80) - (c.y - 80) * (160 - 500)) < 1f);

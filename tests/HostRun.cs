@@ -2,12 +2,15 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Tests
 {
 	public sealed class HostRun
 	{
 		public string Output;
+		public string Log;
 		public string DataFolder;
 
 		public static string NewDataFolder()
@@ -35,14 +38,36 @@ namespace Tests
 			foreach (string o in options) psi.ArgumentList.Add(o);
 			using (Process p = Process.Start(psi))
 			{
-				p.ErrorDataReceived += (s, e) => { };
+				System.Text.StringBuilder log = new System.Text.StringBuilder();
+				p.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
 				p.BeginErrorReadLine();
-				p.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");
+				StringBuilder seen = new StringBuilder();
+				foreach (string line in (commands + "; quit").Split("; "))
+					p.StandardInput.WriteLine(line.Contains('{') ? GatePicture(p, line, seen) : line);
 				p.StandardInput.Close();
-				run.Output = p.StandardOutput.ReadToEnd();
+				run.Output = seen + p.StandardOutput.ReadToEnd();
 				if (!p.WaitForExit(180000)) p.Kill(true);
+				p.WaitForExit();
+				lock (log) run.Log = log.ToString();
 			}
 			return run;
+		}
+
+		static readonly string[] GatePictures = { "Apple", "Car", "Dog" };
+
+		// In a command "{gate}" stands for the picture the parental gate's challenge names and "{other}" for another: as the
+		// adult reads the challenge, the screen is shown first (a failing tap marks the end of what it printed).
+		static string GatePicture(Process p, string line, StringBuilder seen)
+		{
+			p.StandardInput.Write("show\ntap {end}\n");
+			p.StandardInput.Flush();
+			string s, named = null;
+			while ((s = p.StandardOutput.ReadLine()) != null && s != "error: nothing to tap named {end}")
+			{
+				seen.AppendLine(s);
+				if (s.StartsWith("label ParentalGateChallenge: ")) named = GatePictures.FirstOrDefault(n => s.Contains(n.ToLowerInvariant()));
+			}
+			return line.Replace("{gate}", named).Replace("{other}", GatePictures.First(n => n != named));
 		}
 
 		public string PlayerPrefs => File.ReadAllText(Path.Combine(DataFolder, "playerprefs.txt"));

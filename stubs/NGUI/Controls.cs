@@ -20,6 +20,8 @@ public class UIEventListener : MonoBehaviour
 	public static UIEventListener Get(GameObject go) => go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
 }
 
+// Serializable as in NGUI, so Instantiate re-points a copied delegate at the copy's own target.
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();

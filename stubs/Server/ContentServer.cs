@@ -8,7 +8,8 @@
 //   POST quiverchars/uploadcapture.php        capture upload, multipart field "file"                      -> upload URL
 //   GET  any other path                       a static file from content/www/<path>, e.g. pub/localization_quiver.csv (localization CSV URL)
 // The paths are those of AppSettings' default URLs: pointing the app here means replacing their scheme and host by BaseUrl.
-// What it receives is stored under StateDir: accounts.json, uploads/<file>, submissions/<campaign>/<displayCode>/{submission.xml,capture.jpg}.
+// What it receives is stored under StateDir: accounts.json (addiap's codes under each account's "posted"; login's packsbought lists
+// only what GivePacks gave), uploads/<file>, submissions/<campaign>/<displayCode>/{submission.xml,capture.jpg}.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +26,7 @@ using System.Xml.Linq;
 public sealed class ContentServer : IDisposable
 {
 	const int MaxDevices = 5;
-	sealed class Account { public string accountname, email, passwordhash; public List<string> packs = new(), devices = new(); }
+	sealed class Account { public string accountname, email, passwordhash; public List<string> posted = new(), devices = new(); }
 	sealed class Submission { public string Campaign, DisplayCode; public int DataSize; public XElement Info; public byte[] Image; }
 
 	static readonly JsonSerializerOptions Json = new() { IncludeFields = true };
@@ -37,7 +38,7 @@ public sealed class ContentServer : IDisposable
 	readonly Dictionary<string, HashSet<string>> given = new(StringComparer.OrdinalIgnoreCase);
 	readonly Dictionary<string, string> sharedKeys = new();
 	readonly Dictionary<string, Submission> pending = new();
-	readonly HashSet<string> corrupt = new();
+	readonly Dictionary<string, int> corrupt = new();
 
 	public string BaseUrl { get; }
 	public string ContentDir { get; }
@@ -94,10 +95,10 @@ public sealed class ContentServer : IDisposable
 		}
 	}
 
-	// Test hook: the file named "<pack>/<name>" (e.g. "farm/farm01_thumb.png") is served with one byte changed.
-	public void Corrupt(string fileName)
+	// Test hook: the file named "<pack>/<name>" (e.g. "farm/farm01_thumb.png") is served with one byte changed, the next `times` times.
+	public void Corrupt(string fileName, int times = int.MaxValue)
 	{
-		lock (gate) corrupt.Add(fileName);
+		lock (gate) corrupt[fileName] = times;
 	}
 
 	public void Stop()
@@ -167,8 +168,11 @@ public sealed class ContentServer : IDisposable
 		{
 			var data = f.Data;
 			lock (gate)
-				if (corrupt.Contains(f.Name))
+				if (corrupt.TryGetValue(f.Name, out int n) && n > 0)
+				{
+					corrupt[f.Name] = n - 1;
 					(data = (byte[])data.Clone())[0] ^= 0xFF;
+				}
 			return (200, "application/octet-stream", data);
 		}
 		if (seg[0] == "webserver" && seg.Length == 2 && post)
@@ -220,8 +224,8 @@ public sealed class ContentServer : IDisposable
 			else if (op == "addiap.php")
 			{
 				foreach (var c in S("iapcodes").Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-					if (!a.packs.Contains(c))
-						a.packs.Add(c);
+					if (!a.posted.Contains(c))
+						a.posted.Add(c);
 				r = new { result = true, info = "Purchases saved" };
 			}
 			else if (!a.devices.Contains(device) && a.devices.Count >= MaxDevices)
@@ -230,7 +234,7 @@ public sealed class ContentServer : IDisposable
 			{
 				if (!a.devices.Contains(device))
 					a.devices.Add(device);
-				var packs = a.packs.Concat(given.TryGetValue(email, out var set) ? set : Enumerable.Empty<string>()).Distinct();
+				var packs = given.TryGetValue(email, out var set) ? set : new HashSet<string>();
 				r = new { result = true, info = "Logged in", accountname = a.accountname, emailaddress = a.email, packsbought = string.Join("\n", packs), maxdevicecount = MaxDevices, currdevicecount = a.devices.Count };
 			}
 			File.WriteAllText(Path.Combine(StateDir, "accounts.json"), JsonSerializer.Serialize(accounts.Values.ToList(), Json));
