@@ -3,7 +3,6 @@
 // controllers, clips and field values the game's code reads; art is blank.
 // Carnevale and the rocket game play on a "Game Play" object at half scale: a touch across the screen steers the vehicle
 // over 3.3 local units each side of the centre, past the lane the entities spawn in (±1.75 and ±2.25).
-using System;
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;

@@ -127,6 +127,8 @@ namespace Host
 			GameObject tap = Obj("TapArea", play.transform, typeof(UIWidget), typeof(BoxCollider));
 			tap.GetComponent<UIWidget>().SetDimensions(2000, 2000);
 			tap.GetComponent<UIWidget>().ResizeCollider();
+			// Lifted off the interface's plane (taps go by screen position alone): the interface's colliders share the world
+			// with the minigame at the page's centre, and the bee must not run into them.
 			tap.transform.localPosition = new Vector3(0f, 0f, 1000f);
 			UILabel distance = Text("Distance", play.transform, "", 550f).GetComponent<UILabel>();
 			UILabel time = Text("Time", play.transform, "", 500f).GetComponent<UILabel>();

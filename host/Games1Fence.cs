@@ -36,7 +36,7 @@ namespace Host
 			return root;
 		}
 
-		static GameObject FencePrefab(string name, System.Action<GameObject> build = null) => Engine.BuildAsset(() =>
+		static GameObject Prefab(string name, System.Action<GameObject> build = null) => Engine.BuildAsset(() =>
 		{
 			GameObject go = new GameObject(name);
 			build?.Invoke(go);
@@ -56,18 +56,18 @@ namespace Host
 			GameObject fenceGO = Obj("Fence", root.transform);
 			MurphyFence fence = fenceGO.AddComponent<MurphyFence>();
 			fence.fencePartHolderGO = Obj("Fence Parts", fenceGO.transform);
-			fence.fencePartNormalPrefab = FencePrefab("Fence Part");
-			fence.fencePartTurnPrefab = FencePrefab("Fence Turn");
-			fence.fencePartGapPrefab = FencePrefab("Fence Gap");
-			fence.flowerPrefab = FencePrefab("Flower");
-			fence.tokenPrefab = FencePrefab("Chilli", go =>
+			fence.fencePartNormalPrefab = Prefab("Fence Part");
+			fence.fencePartTurnPrefab = Prefab("Fence Turn");
+			fence.fencePartGapPrefab = Prefab("Fence Gap");
+			fence.flowerPrefab = Prefab("Flower");
+			fence.tokenPrefab = Prefab("Chilli", go =>
 			{
 				MurphyFenceToken token = go.AddComponent<MurphyFenceToken>();
 				token.tokenModelGO = Obj("Chilli Model", go.transform);
 				token.collectionClip = Clip("ChilliCollected");
 				Box(go, Vector3.one * 0.5f);
 			});
-			fence.crowPrefab = FencePrefab("Crow", go =>
+			fence.crowPrefab = Prefab("Crow", go =>
 			{
 				MurphyFenceCrow crow = go.AddComponent<MurphyFenceCrow>();
 				crow.crow = Obj("Crow Model", go.transform);
@@ -77,7 +77,7 @@ namespace Host
 				crow.crowClip = Clip("Caw");
 				Box(go, Vector3.one * 0.5f);
 			});
-			fence.cupPrefab = FencePrefab("Cup", go =>
+			fence.cupPrefab = Prefab("Cup", go =>
 			{
 				go.AddComponent<MurphyFenceCup>().cupGO = Obj("Cup Model", go.transform);
 				Box(go, new Vector3(1f, 2f, 0.5f), true, new Vector3(0f, MurphyFence.FenceHeight + 0.5f, 0.5f));
@@ -91,8 +91,8 @@ namespace Host
 			Animated(murphy.murphyCharacter, RunnerController());
 			murphy.cupGO = Obj("Murphy Cup", murphyGO.transform);
 			murphy.effectSpawnPosition = Obj("Effects", murphyGO.transform).transform;
-			murphy.pickupTokenEffectPrefab = FencePrefab("Chilli Sparkle");
-			murphy.lifeLostEffectPrefab = FencePrefab("Life Lost Puff");
+			murphy.pickupTokenEffectPrefab = Prefab("Chilli Sparkle");
+			murphy.lifeLostEffectPrefab = Prefab("Life Lost Puff");
 			murphy.fallSound = Clip("Fall");
 			murphy.jumpSound = Clip("Jump");
 			murphy.turnSound = Clip("Turn");

@@ -3,7 +3,6 @@
 // Page space is the tracked page's: millimetres, x right, z up the page, y off it; the page's own model (Pages.PlainModel)
 // lies at y 1, so every touch point stands above it. Scenes whose code counts in page-sized units (present chase, bus,
 // dragonfly) hang from a "Stage" 100 times larger, where the page is 2.1 units wide.
-using System;
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -116,13 +115,11 @@ namespace Host
 			ground.layer = LayerMask.NameToLayer("Minigame");
 			GroundPlane plane = ground.AddComponent<GroundPlane>();
 			plane.layersToHit = 1 << ground.layer;
-			plane.uiLayers = 1 << LayerMask.NameToLayer("UI");
 
 			GameObject geoffreyGO = At("Geoffrey", stage, Vector3.zero, new Vector3(0.2f, 0.3f, 0.2f));
 			geoffreyGO.GetComponent<BoxCollider>().center = new Vector3(0f, 0.15f, 0f);
 			geoffreyGO.AddComponent<Rigidbody>().isKinematic = true;
 			Material skin = new Material(Shader.Find("Custom/GeoffreyOfficialBlend")) { name = "Geoffrey" };
-			geoffreyGO.AddComponent<MeshRenderer>().sharedMaterial = skin;
 			Anim(geoffreyGO, "idle", new[] { State("idle", 1f, true), State("walk", 1f, true), State("jump", 0.5f, false) },
 				When("idle", "walk", "speed", AnimatorController.Mode.Greater, 0.1f), When("walk", "idle", "speed", AnimatorController.Mode.Less, 0.1f),
 				When(null, "jump", "jump"), After("jump", "idle"));
@@ -156,7 +153,7 @@ namespace Host
 
 		static GameObject PresentPrefab(string name) => Engine.BuildAsset(() =>
 		{
-			GameObject p = Obj(name, null, typeof(Present), typeof(MeshFilter), typeof(MeshRenderer));
+			GameObject p = Obj(name, null, typeof(Present));
 			BoxCollider box = p.AddComponent<BoxCollider>();
 			box.size = new Vector3(0.15f, 0.15f, 0.15f);
 			box.center = new Vector3(0f, 0.075f, 0f);
@@ -223,7 +220,6 @@ namespace Host
 			bs.hornAudio = Sound(root, "Horn");
 			bs.headLightSwitchSound = Clip("Switch", 0.2f);
 			bs.roadMaterial = new Material(Shader.Find("Custom/ScrollingRoad")) { name = "Road" };
-			At("Road", root.transform, Vector3.zero).AddComponent<MeshRenderer>().sharedMaterial = bs.roadMaterial;
 			bs.dayLightsGO = At("DayLights", root.transform, Vector3.zero);
 			bs.nightLightsGO = At("NightLights", root.transform, Vector3.zero);
 			Transform stage = Stage(root);
@@ -245,7 +241,8 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, butterfly: touched, it flies five hops about its resting point above the page's centre and lands.
+		// Job 51, butterfly: touched, it flies five hops about its resting point above the page's centre and lands. It flies
+		// 0.4 world units a second, so it hangs in page units, its hops a millimetre or so.
 		static GameObject Butterfly()
 		{
 			GameObject root = Pages.PlainModel("butterfly");
@@ -355,6 +352,7 @@ namespace Host
 		}
 
 		// Job 51, sailboat: touching the water turns the boat about to one side and swings it round the page to the touch.
+		// Its touch ray reaches 100 units, so the phone must be brought close to the page (the camera command's fill, e.g. 4).
 		static GameObject Sailboat()
 		{
 			GameObject root = Pages.PlainModel("sailboat");
@@ -362,7 +360,6 @@ namespace Host
 			SailboatInteraction si = water.AddComponent<SailboatInteraction>();
 			si.sailboatRotation = At("SailboatRotation", root.transform, new Vector3(0f, 4f, 0f));
 			si.sailboat = At("Sailboat", si.sailboatRotation.transform, new Vector3(60f, 0f, 0f));
-			si.sailboat.AddComponent<MeshRenderer>();
 			return root;
 		}
 

@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using StbImageWriteSharp;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -88,36 +87,40 @@ namespace Tests
 			Assert.Contains("label PageTitle: Murphy's fence", run.Output.Substring(run.Output.LastIndexOf("scene: ")));
 		}
 
-		// Job 42: jumping the containers reaches the finish in 24 s, beating the kept 30 s record; without jumping the first
-		// container holds the bee until the 30 s run out, and the record stays.
-		[Fact]
-		public void BumblebeeRoadWonWithARecordThenTooSlow()
+		// The minigames on the page, beside the VR games (a class of their own, so they run alongside them).
+		public class Minigames
 		{
-			HostRun run = Play("bumblebeeroad", "show; tap StartButton; wait 4.6" + Repeat("tap TapArea; wait 0.4", 60) +
-				"; wait 3; show; tap ReplayButton; wait 1; tap StartButton; wait 36; show", "bumblebee_road_record\ti\t30\n");
-			Assert.Contains("label Instructions: Tap to jump over the containers", run.Output);
-			Assert.Contains("label Result: You made it in 24 seconds!", run.Output);
-			string lost = ScreenWith(run.Output, "label Result: You took too long!");
-			Assert.Contains("label Record: Record: 24 seconds", lost);
-			Assert.Contains("bumblebee_road_record\ti\t24", run.PlayerPrefs);
-		}
+			// Job 42: jumping the containers reaches the finish in 24 s, beating the kept 30 s record; without jumping the first
+			// container holds the bee until the 30 s run out, and the record stays.
+			[Fact]
+			public void BumblebeeRoadWonWithARecordThenTooSlow()
+			{
+				HostRun run = Play("bumblebeeroad", "show; tap StartButton; wait 4.6" + Repeat("tap TapArea; wait 0.4", 50) +
+					"; wait 3; show; tap ReplayButton; wait 1; tap StartButton; wait 36; show", "bumblebee_road_record\ti\t30\n");
+				Assert.Contains("label Instructions: Tap to jump over the containers", run.Output);
+				Assert.Contains("label Result: You made it in 24 seconds!", run.Output);
+				string lost = ScreenWith(run.Output, "label Result: You took too long!");
+				Assert.Contains("label Record: Record: 24 seconds", lost);
+				Assert.Contains("bumblebee_road_record\ti\t24", run.PlayerPrefs);
+			}
 
-		// Job 43: swerving out of the obstacles' lane and back finishes in 25 s, slower than the kept 22 s record, which
-		// stays; the record cleared, a run without swerving hits the obstacles and takes too long; the next win is the record.
-		[Fact]
-		public void BumblebeeBeachKeepsClearsAndSetsTheRecord()
-		{
-			const string win = "tap StartButton; wait 4.6; tap TapArea; wait 19.5; tap TapArea; wait 8; show; ";
-			HostRun run = Play("bumblebeebeach", win + "tap ClearRecordButton; show; tap ReplayButton; wait 1; tap StartButton; wait 36; show; " +
-				"tap ReplayButton; wait 1; " + win, "bumblebee_beach_record\ti\t22\n");
-			string[] results = run.Output.Split("scene: ").Where(s => s.Contains("label Result:")).ToArray();
-			Assert.Contains("label Result: You made it in 25 seconds!", results[0]);
-			Assert.Contains("label Record: Record: 22 seconds", results[0]);
-			Assert.DoesNotContain("Record:", results[1]);
-			Assert.Contains("label Result: You took too long!", results[2]);
-			Assert.DoesNotContain("Record:", results[2]);
-			Assert.Contains("label Record: Record: 25 seconds", results[3]);
-			Assert.Contains("bumblebee_beach_record\ti\t25", run.PlayerPrefs);
+			// Job 43: swerving out of the obstacles' lane and back finishes in 25 s, slower than the kept 22 s record, which
+			// stays; the record cleared, a run without swerving hits the obstacles and takes too long; the next win is the record.
+			[Fact]
+			public void BumblebeeBeachKeepsClearsAndSetsTheRecord()
+			{
+				const string win = "tap StartButton; wait 4.6; tap TapArea; wait 19.5; tap TapArea; wait 8; show; ";
+				HostRun run = Play("bumblebeebeach", win + "tap ClearRecordButton; show; tap ReplayButton; wait 1; tap StartButton; wait 36; show; " +
+					"tap ReplayButton; wait 1; " + win, "bumblebee_beach_record\ti\t22\n");
+				string[] results = run.Output.Split("scene: ").Where(s => s.Contains("label Result:")).ToArray();
+				Assert.Contains("label Result: You made it in 25 seconds!", results[0]);
+				Assert.Contains("label Record: Record: 22 seconds", results[0]);
+				Assert.DoesNotContain("Record:", results[1]);
+				Assert.Contains("label Result: You took too long!", results[2]);
+				Assert.DoesNotContain("Record:", results[2]);
+				Assert.Contains("label Record: Record: 25 seconds", results[3]);
+				Assert.Contains("bumblebee_beach_record\ti\t25", run.PlayerPrefs);
+			}
 		}
 
 		// The games' rules on the live games, in this process: one app booted to the play screen for them all.
