@@ -55,7 +55,7 @@ namespace Host
 				}
 				catch (Exception e)
 				{
-					output.WriteLine("error: " + e);
+					output.WriteLine("error: " + e.Message);
 				}
 				output.Flush();
 			}

@@ -1,11 +1,13 @@
-// Page prefabs of jobs 31-38 (the games pack's "sharing" and "actions" pages), whose FSMs run the app's PlayMaker actions.
+// Page prefabs of jobs 31-38 (the games pack's "sharing", "actions" and "actionsbox" pages), whose FSMs run the app's
+// PlayMaker actions (with the built-in ones of ShareActions.cs).
 // sharing: its buttons make the shareable 1024x1024 card of a screenshot and save it (ShareImageButton), write the Block
 //   model as ASCII and binary STL (STLButton), email the STL (EmailButton), submit the colouring to the "dotday" campaign
 //   from the button's own Campaign (CampaignButton), paint the colouring through the style-transfer plug-in (StyleButton)
 //   and load a picture from the gallery (GalleryButton); each reports its result as "sharing: ...".
 // actions: as its scene begins, FSMs run the texture, render-texture, raycast and drag, gravity, layer and material,
-//   pinning, multi-page, download and miscellaneous actions and report "actions: ..."; KeepButton keeps the scene on
-//   the page (remain, lock tracking, extended tracking), FrontCameraButton turns to the front camera.
+//   pinning, download and miscellaneous actions and report "actions: ..."; KeepButton keeps the scene on the page
+//   (remain, lock tracking, extended tracking), FrontCameraButton turns to the front camera.
+// actionsbox: a box whose scene, as it begins, reports which of its sides are generated (the multi-page actions).
 using System.IO;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
@@ -21,6 +23,7 @@ namespace Host
 		{
 			Pages.Register("sharing", Sharing);
 			Pages.Register("actions", Actions);
+			Pages.Register("actionsbox", ActionsBox);
 		}
 
 		static T Var<T>(PlayMakerFSM fsm, string name, System.Action<T> init = null) where T : NamedVariable, new()
@@ -140,6 +143,20 @@ namespace Host
 			return root;
 		}
 
+		// content.json's box [width, depth, height] as the trackable holds it: x width, y height, z depth.
+		static GameObject ActionsBox()
+		{
+			const string code = "actionsbox";
+			GameObject root = Pages.Box(code, new Vector3(80f, 120f, 60f));
+			PlayMakerFSM box = Pages.Fsm(root, code + " sides");
+			FsmBool left = Var<FsmBool>(box, "left"), top = Var<FsmBool>(box, "top");
+			Chain(box, "begin", S(new MultiPageGetGeneratedSides { pageCode = code, LeftGenerated = left, TopGenerated = top }, Say("actions: box left side generated {0}, top {1}", left, top),
+				new MultiPageIsSideGenerated { pageCode = code, Side = ColARMultiPage.enumSides.Left, trueEvent = new FsmEvent("leftDone") }));
+			box.Fsm.AddState("LeftDone", Pages.Log("actions: box left side is generated"));
+			box.Fsm.AddGlobalTransition("leftDone", "LeftDone");
+			return root;
+		}
+
 		static GameObject Actions()
 		{
 			const string code = "actions";
@@ -225,13 +242,6 @@ namespace Host
 				new SetPinnableManagerPrefabTextureFilename { texturefilename = Path.Combine(Engine.DataFolder, "pages", code, code + "_last.png") }, new PinFromPrefab(),
 				new GetProperty { target = pinnableMaterial, property = "mainTexture", store = new FsmVar(pinnedTexture) }, new CleanupPinFromPrefab(),
 				Say("actions: pinned {0}, then {1}; the prefab copy pinned with a colouring of {2}", pinned, unpinned, pinnedTexture)));
-
-			PlayMakerFSM box = Pages.Fsm(root, code + " multi-page");
-			FsmBool left = Var<FsmBool>(box, "left"), top = Var<FsmBool>(box, "top");
-			Chain(box, "begin", S(new MultiPageGetGeneratedSides { pageCode = "box01", LeftGenerated = left, TopGenerated = top }, Say("actions: box01 left side generated {0}, top {1}", left, top),
-				new MultiPageIsSideGenerated { pageCode = "box01", Side = ColARMultiPage.enumSides.Left, trueEvent = new FsmEvent("leftDone") }));
-			box.Fsm.AddState("LeftDone", Pages.Log("actions: box01 left side is generated"));
-			box.Fsm.AddGlobalTransition("leftDone", "LeftDone");
 
 			PlayMakerFSM download = Pages.Fsm(root, code + " download");
 			string file = Path.Combine(Engine.DataFolder, "Downloads", "catalog.xml");

@@ -100,7 +100,7 @@ namespace Host
 			Object o => o == null ? "none" : o.name,
 			null => "none",
 			float f => f.ToString("0.###", CultureInfo.InvariantCulture),
-			Vector3 p => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", p.x + 0f, p.y + 0f, p.z + 0f),
+			Vector3 p => "(" + string.Join(", ", new[] { p.x, p.y, p.z }.Select(c => (Math.Round(c, 2) + 0.0).ToString(CultureInfo.InvariantCulture))) + ")",
 			_ => v.ToString(),
 		};
 	}

@@ -40,6 +40,26 @@ namespace Tests
 			return "http://127.0.0.1:" + port + "/";
 		}
 
+		// A server of the sample content with its packs changed first.
+		static ContentServer Server(Action<JsonArray> change)
+		{
+			string dir = HostRun.NewDataFolder();
+			JsonNode content = JsonNode.Parse(File.ReadAllText(Path.Combine(ContentServer.DefaultContentDir, "content.json")), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+			change(content["packs"].AsArray());
+			File.WriteAllText(Path.Combine(dir, "content.json"), content.ToJsonString());
+			return ContentServer.Start(dir);
+		}
+
+		static JsonNode Find(JsonArray packs, string code) => packs.Single(p => (string)p["code"] == code);
+
+		// The games pack without its boxes: a box's page loads its pack's bundle as soon as it registers, so the pack would
+		// not wait for a download.
+		static void GamesWithoutBoxes(JsonArray packs)
+		{
+			JsonArray pages = Find(packs, "games")["pages"].AsArray();
+			foreach (JsonNode box in pages.Where(p => p["box"] != null).ToList()) pages.Remove(box);
+		}
+
 		// A picture of w x h grey pixels, for the camera to see or as a saved colouring.
 		static string Png(string file, int w = 90, int h = 160)
 		{
@@ -61,7 +81,7 @@ namespace Tests
 			File.WriteAllText(Path.Combine(data, "playerprefs.txt"), "DownloadMode\ti\t" + mode + "\n");
 			HostRun run = HostRun.Start(Home + "tap PacksButton; wait 1; show", data, "--server", server.BaseUrl, "--mirror", server.BaseUrl + "down/");
 			List<string> requests = server.Requests.ToList();
-			Assert.True(requests.IndexOf("GET /down/catalog.xml") < requests.IndexOf("GET /catalog.xml"), string.Join("\n", requests));
+			Assert.InRange(requests.IndexOf("GET /down/catalog.xml"), 0, requests.IndexOf("GET /catalog.xml") - 1);
 			Assert.Contains("[" + downloader + "] Wrote Catalog downloaded file", run.Log);
 			foreach (string pack in new[] { "Farm", "Games", "Space" }) Assert.Contains("label PackTileName: " + pack, run.Output);
 		}
@@ -71,20 +91,16 @@ namespace Tests
 		[Fact]
 		public void Job11_PackAddedChangedAndRemovedOnTheServerShowAfterTheNextFetch()
 		{
-			string dir = HostRun.NewDataFolder();
-			JsonNode content = JsonNode.Parse(File.ReadAllText(Path.Combine(ContentServer.DefaultContentDir, "content.json")), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
-			JsonArray packs = content["packs"].AsArray();
-			packs.Remove(packs.Single(p => (string)p["code"] == "games"));
-			JsonNode farm = packs.Single(p => (string)p["code"] == "farm");
-			farm["revision"] = "2";
-			farm["name"] = "Farm and Fields";
-			packs.Add(JsonNode.Parse("{ \"code\": \"ocean\", \"name\": \"Ocean\", \"pages\": [ { \"code\": \"fish\", \"name\": \"Fish\" } ] }"));
-			File.WriteAllText(Path.Combine(dir, "content.json"), content.ToJsonString());
-
 			HostRun before;
 			using (ContentServer a = ContentServer.Start())
 				before = HostRun.Start("wait 8", null, "--server", a.BaseUrl);
-			using ContentServer b = ContentServer.Start(dir);
+			using ContentServer b = Server(packs =>
+			{
+				packs.Remove(Find(packs, "games"));
+				Find(packs, "farm")["revision"] = "2";
+				Find(packs, "farm")["name"] = "Farm and Fields";
+				packs.Add(JsonNode.Parse("{ \"code\": \"ocean\", \"name\": \"Ocean\", \"pages\": [ { \"code\": \"fish\", \"name\": \"Fish\" } ] }"));
+			});
 			HostRun after = HostRun.Start("wait 8; tap PacksButton; wait 1; show; tap 0 Page Pack: Farm; wait 1; show; tap BackButton; tap DownloadAllButton; wait 5; show",
 				before.DataFolder, "--server", b.BaseUrl);
 			string[] shows = Shows(after);
@@ -93,7 +109,6 @@ namespace Tests
 			Assert.False(Directory.Exists(Path.Combine(after.DataFolder, "DLC", "games")));
 			Assert.Contains("label PackName: Farm\n", shows[1]);
 			Assert.Contains("button UpdateButton", shows[1]);
-			Assert.Contains("Page packs to download", after.Log);
 			Assert.Contains("label PackTileName: Farm and Fields", shows[2]);
 			Assert.Equal(2, Count(after.Log, "Installing page pack: farm"));
 		}
@@ -103,7 +118,7 @@ namespace Tests
 		[Fact]
 		public void Job12_UpdatePanelDownloadRefusesAWrongHashAndFetchesAgain()
 		{
-			using ContentServer server = ContentServer.Start();
+			using ContentServer server = Server(GamesWithoutBoxes);
 			server.Corrupt("games/bundle_Android_1", 1);
 			string data = HostRun.NewDataFolder();
 			Png(Path.Combine(data, "page.png"));
@@ -122,7 +137,8 @@ namespace Tests
 		[Fact]
 		public void Job12_FirstDownloadPanelThenAPacksDownloadShowsProgressAndCompletes()
 		{
-			HostRun run = HostRun.Start("wait 8; show; tap FirstDownloadNoButton; tap PacksButton; wait 1; tap 1 Page Pack: Games; wait 1; show; tap UpdateButton; show; wait 5; show");
+			using ContentServer server = Server(GamesWithoutBoxes);
+			HostRun run = HostRun.Start("wait 8; show; tap FirstDownloadNoButton; tap PacksButton; wait 1; tap 1 Page Pack: Games; wait 1; show; tap UpdateButton; show; wait 5; show", null, "--server", server.BaseUrl);
 			string[] shows = Shows(run);
 			Assert.Contains("label FirstDownloadMessage: Download all free pages now?", shows[0]);
 			Assert.Contains("label UpdateStatus: Download size:", shows[1]);

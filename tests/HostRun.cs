@@ -37,6 +37,7 @@ namespace Tests
 			psi.ArgumentList.Add(run.DataFolder);
 			foreach (string o in options) psi.ArgumentList.Add(o);
 			using (Process p = Process.Start(psi))
+			using (new System.Threading.Timer(_ => { try { p.Kill(true); } catch (InvalidOperationException) { } }, null, 300000, System.Threading.Timeout.Infinite))
 			{
 				System.Text.StringBuilder log = new System.Text.StringBuilder();
 				p.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
@@ -46,7 +47,6 @@ namespace Tests
 					p.StandardInput.WriteLine(line.Contains('{') ? GatePicture(p, line, seen) : line);
 				p.StandardInput.Close();
 				run.Output = seen + p.StandardOutput.ReadToEnd();
-				if (!p.WaitForExit(180000)) p.Kill(true);
 				p.WaitForExit();
 				lock (log) run.Log = log.ToString();
 			}

@@ -44,7 +44,7 @@ namespace Tests
 		public void Job29_ScreenshotIsPreviewedThenSavedUnderDCIM()
 		{
 			HostRun run = HostRun.Start(ToPlay + "tap ScreenshotButton; wait 1; show; tap SaveScreenshotButton; wait 1; show");
-			Assert.Contains("image ScreenshotTexture: 720x1280", run.Output);
+			Assert.Contains("image ScreenshotPreview: 720x1280", run.Output);
 			Assert.Contains("label ToastLabel: Photo saved", run.Output.Split("scene: ")[2]);
 			ImageResult png = Image(Assert.Single(Files(run, "DCIM", "*.png")));
 			Assert.Equal((720, 1280), (png.Width, png.Height));
@@ -138,25 +138,26 @@ namespace Tests
 			Assert.Contains("sharing: no picture picked", run.Log);
 		}
 
-		// Job 38: the actions page's FSMs run every PlayMaker action of the app as its scene begins (the box's left side
-		// captured before), then keep the scene on the page out of view and turn to the front camera.
+		// Job 38: the actions box's scene reports its captured side; the actions page's FSMs run the app's other PlayMaker
+		// actions as its scene begins, then keep the scene on the page out of view and turn to the front camera.
 		[Fact]
 		public void Job38_ActionsPageRunsThePlayMakerActions()
 		{
-			HostRun run = HostRun.Start(ToPage + "box01.Left; wait 3; camera page.png actions; wait 3; tap KeepButton; camera none; wait 7; show; camera page.png actions; tap FrontCameraButton; wait 3", Data());
+			HostRun run = HostRun.Start(ToPage + "actionsbox.Left; wait 3; camera page.png actions; wait 3; tap KeepButton; camera none; wait 7; show; camera page.png actions; tap FrontCameraButton; wait 3", Data());
 			string[] expected =
 			{
 				"colouring 256x256 passed on as 256x256, cloned 256x256", "last colouring 256x256 exists True, page data in " + Path.Combine(run.DataFolder, "DLC", "games"),
 				"after destroying, clone none, last colouring none", "render texture 64x32 made, 64x32 found", "render texture released",
-				"ray from the centre hit True Model", "from the corner hit False", "gravity on the page (0, -9.8, 0), page OnGround, lying down True, gyro True",
+				"ray from the centre hit True Model at (0, 0.5, 0), from the corner hit False", "gravity on the page (0, -9.8, 0), page OnGround, lying down True, gyro True",
 				"star layer 9, page materials _Blend 0.5, model's own material _Mode 3", "pinned True, then False; the prefab copy pinned with a colouring of 256x256",
-				"box01 left side generated True, top False", "box01 left side is generated", "downloaded, file exists True, missing file exists False",
+				"box left side generated True, top False", "box left side is generated", "downloaded, file exists True, missing file exists False",
 				"17 mod 5 is 2, hash of Jump " + Animator.StringToHash("Jump") + ", nearest mark 2, sparkles emitting False, manager ColARManager, canvas camera ARCamera",
 				"music played for 1.5", "kept on the page", "front camera False", "front camera True",
 			};
 			Assert.All(expected, e => Assert.Contains("actions: " + e, run.Log));
 			float[] drag = Regex.Match(run.Log, @"drag 100 px right ([\d.]+), 50 px down ([\d.]+)").Groups.Values.Skip(1).Select(g => float.Parse(g.Value)).ToArray();
 			Assert.True(drag[0] > 0 && Math.Abs(drag[1] * 2 - drag[0]) < 1, run.Log);
+			Assert.Contains("Extended Tracking Enabled by Playmaker for page: actions", run.Log);
 			Assert.Contains("label PageTitle: Actions", run.Output);
 			Assert.Contains("<ColARMix", File.ReadAllText(Path.Combine(run.DataFolder, "Downloads", "catalog.xml")));
 		}
