@@ -44,7 +44,7 @@ namespace Tests
 				p.BeginErrorReadLine();
 				StringBuilder seen = new StringBuilder();
 				foreach (string line in (commands + "; quit").Split("; "))
-					p.StandardInput.WriteLine(line.Contains('{') ? GatePicture(p, line, seen) : line);
+					p.StandardInput.WriteLine(line.Contains("{gate}") || line.Contains("{other}") ? GatePicture(p, line, seen) : line);
 				p.StandardInput.Close();
 				run.Output = seen + p.StandardOutput.ReadToEnd();
 				p.WaitForExit();

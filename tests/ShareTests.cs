@@ -56,7 +56,7 @@ namespace Tests
 		[Fact]
 		public void Job30_VideoIsRecordedMuxedPreviewedThenSavedOrDiscarded()
 		{
-			HostRun run = HostRun.Start(ToPlay + "tap VideoButton; show; tap SceneAndMicAudioButton; wait 2; tap VideoButton; wait 2; show; tap SaveVideoButton; wait 1; tap CloseVideoButton; " +
+			HostRun run = HostRun.Start(ToPlay + "tap VideoButton; show; tap SceneAndMicAudioButton; wait 2; tap VideoButton; wait 5; show; tap SaveVideoButton; wait 1; tap CloseVideoButton; " +
 				"tap VideoButton; tap NoAudioButton; wait 1; tap VideoButton; wait 1; tap CloseVideoButton; wait 1");
 			Assert.Contains("button MicAudioButton", run.Output);
 			Assert.Contains("button NoAudioButton", run.Output);

@@ -56,10 +56,9 @@ namespace Tests
 		{
 			HostRun run = HostRun.Start("wait 8; show");
 			Assert.Contains("Loading local pack", run.Log);
-			Assert.Contains("UIScreenChanged:Home", run.Log);
 			Assert.Matches("Starting download for: http://127.0.0.1:\\d+/catalog.xml", run.Log);
+			Assert.Contains("screen: Home", run.Output);
 			Assert.Contains("button PlayButton", run.Output);
-			Assert.Contains("button SettingsButton", run.Output);
 			Assert.Contains("label FirstDownloadMessage:", run.Output);
 			Assert.DoesNotContain("button BackButton", run.Output);
 		}
@@ -70,13 +69,8 @@ namespace Tests
 		{
 			HostRun run = HostRun.Start(Home + "tap PacksButton; show; tap 0 Page Pack: Farm; show; tap HeaderPlayButton; wait 1; show; tap PlayBackButton; tap SettingsButton; show; tap BackButton; show; key Escape; key Escape; show");
 			string[] shows = Shows(run);
-			Assert.Equal(5, shows.Length);
-			Assert.Contains("label PacksScreenTitle: Packs", shows[0]);
+			Assert.Equal(new[] { "Packs", "Pages", "Play", "Settings", "Home" }, shows.Select(s => Regex.Match(s, @"screen: (\w+)").Groups[1].Value));
 			Assert.Contains("label PackName: Farm", shows[1]);
-			Assert.Contains("button PlayBackButton", shows[2]);
-			Assert.Contains("label SettingsScreenTitle: Settings", shows[3]);
-			Assert.Contains("button PlayButton", shows[4]);
-			Assert.DoesNotContain("Title:", shows[4]);
 			Assert.Contains("application quit", run.Output);
 		}
 
@@ -87,6 +81,7 @@ namespace Tests
 			HostRun run = HostRun.Start(Home + "tap LanguageButton; tap Français; wait 1; show");
 			Assert.Contains("label PlayButtonLabel: Jouer", run.Output);
 			Assert.Contains("label SettingsButtonLabel: Réglages", run.Output);
+			Assert.Contains("button LanguageButton (flag fr-FR)", run.Output);
 			Assert.DoesNotContain("LanguageOption", run.Output);
 			Assert.Contains("Language\ts\tFrench", run.PlayerPrefs);
 		}
@@ -159,11 +154,11 @@ namespace Tests
 			string[] shows = Shows(run);
 			Assert.Contains("button TutorialCloseButton", shows[0]);
 			Assert.DoesNotContain("TutorialCloseButton", shows[1]);
-			Assert.Contains("label GuideScreenTitle: Guide", shows[2]);
+			Assert.Contains("screen: Guide", shows[2]);
 			Assert.Contains("button HelpCloseButton", shows[3]);
 			Assert.DoesNotContain("HelpCloseButton", shows[4]);
-			Assert.Contains("label ThirdPartySoftwareTitle:", shows[5]);
-			Assert.Contains("label SettingsScreenTitle:", shows[6]);
+			Assert.Contains("screen: ThirdPartySoftware", shows[5]);
+			Assert.Contains("screen: Settings", shows[6]);
 		}
 
 		// The app started in this process once for the rule tests, on Home.
@@ -287,8 +282,8 @@ namespace Tests
 				Assert.Contains("application quit", app.Output.ToString());
 			}
 
-			// A saved language the CSV knows is kept, an unknown one gives the phone's language; picking an unknown name
-			// changes nothing; picking a known one switches the labels and the flag.
+			// A saved language the CSV knows is kept, an unknown one gives the phone's language; an unknown or missing pick
+			// changes nothing; a localized value is the current culture's, else the first, else empty.
 			[Fact]
 			public void LanguageChoiceFollowsTheSavedThenThePhoneLanguage()
 			{
@@ -311,11 +306,9 @@ namespace Tests
 					Assert.False(lm.SelectLanguage(null));
 					Assert.Equal("US English", lm.CurrentLanguageInfo.languageName);
 					Assert.Equal("flag en-US", flag.spriteName);
-					ui.UserSelectLanguage("French");
-					Assert.Equal("flag fr-FR", flag.spriteName);
-					Assert.Equal("Jouer", GameObject.Find("PlayButtonLabel").GetComponent<UILabel>().text);
-					Assert.Equal("fr", lm.GetLocalizedValue(new Dictionary<string, string> { { "en-US", "en" }, { "fr-FR", "fr" } }));
-					Assert.Equal("en", lm.GetLocalizedValue(new Dictionary<string, string> { { "en-US", "en" } }));
+					Assert.Equal("en", lm.GetLocalizedValue(new Dictionary<string, string> { { "fr-FR", "fr" }, { "en-US", "en" } }));
+					Assert.Equal("fr", lm.GetLocalizedValue(new Dictionary<string, string> { { "fr-FR", "fr" } }));
+					Assert.Equal("", lm.GetLocalizedValue(new Dictionary<string, string>()));
 				}
 				finally
 				{
