@@ -158,6 +158,7 @@ namespace Tests
 			Do("wait 1");
 			Vector3 corner = Camera.main.WorldToScreenPoint(geoffrey.parent.TransformPoint(new Vector3(1f, 0f, 1.4f)));
 			Do(FormattableString.Invariant($"touch {corner.x:F0} {corner.y:F0}; wait 3.5"));
+			for (int f = 0; f < 200 && presents.childCount == 0; f++) Do("wait 0.03");
 			Assert.Equal(Vector3.zero, presents.GetChild(0).localPosition);
 		}
 
