@@ -219,37 +219,13 @@ namespace Tests
 
 		// The host's own session in this process, for what only this process sees or does: the phone's records and the
 		// store's test switch. The gate's picture is read off the screen as the adult reads it.
-		sealed class Session : IDisposable
+		sealed class Session : InProcessApp
 		{
-			readonly StringWriter output = new StringWriter();
-			readonly HostApp app;
-			public readonly string Data = HostRun.NewDataFolder();
-
-			public Session()
-			{
-				Engine.Reset();
-				Phone.Reset();
-				Vuforia.StandIn.CameraFeed.Reset();
-				app = new HostApp(new HostOptions { DataFolder = Data }, output);
-			}
-
-			public string Do(string commands)
-			{
-				int start = output.GetStringBuilder().Length;
-				foreach (string c in commands.Split("; ", StringSplitOptions.RemoveEmptyEntries)) app.Execute(c);
-				return output.ToString().Substring(start);
-			}
 
 			public void PassGate()
 			{
 				string named = Regex.Match(Do("show"), "ParentalGateChallenge: Hold the (\\w+)").Groups[1].Value;
 				Do("hold " + CultureInfo.InvariantCulture.TextInfo.ToTitleCase(named) + " 2.5; wait 1");
-			}
-
-			public void Dispose()
-			{
-				app.Dispose();
-				Engine.Reset();
 			}
 		}
 

@@ -124,43 +124,18 @@ namespace Tests
 		}
 
 		// The games' rules on the live games, in this process: one app booted to the play screen for them all.
-		public sealed class App : IDisposable
+		public sealed class App : InProcessApp
 		{
-			public readonly StringWriter Output = new StringWriter();
-			readonly Host.HostApp app;
-			readonly string data = WithPage();
-
-			public App()
-			{
-				Engine.Reset();
-				app = new Host.HostApp(new Host.HostOptions { DataFolder = data }, Output);
-				Do(ToPlay.TrimEnd(' ', ';'));
-			}
-
-			public void Do(string commands)
-			{
-				foreach (string c in commands.Split("; ")) app.Execute(c);
-			}
+			public App() : base(WithPage(), ToPlay.TrimEnd(' ', ';')) { }
 
 			// The page captured and locked: its VR game loaded (a page locked before is unlocked first).
 			public void Lock(string code)
 			{
 				if (ColARManager.Instance.LockedPage != null) Do("tap LockPageButton; wait 2");
-				Do($"camera {Path.Combine(data, "page.png")} {code}; wait 5; tap LockPageButton; wait 3");
+				Do($"camera {Path.Combine(Data, "page.png")} {code}; wait 5; tap LockPageButton; wait 3");
 			}
 
-			public string Screen()
-			{
-				int start = Output.GetStringBuilder().Length;
-				Do("show");
-				return Output.ToString().Substring(start);
-			}
-
-			public void Dispose()
-			{
-				app.Dispose();
-				Engine.Reset();
-			}
+			public string Screen() => Do("show");
 		}
 
 		[CollectionDefinition("Games1 in process", DisableParallelization = true)]

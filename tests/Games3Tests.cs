@@ -12,35 +12,20 @@ using Xunit;
 namespace Tests
 {
 	// One booted app for the class, alone in the test process while it runs: free packs downloaded, play screen.
-	public sealed class Games3App : IDisposable
+	public sealed class Games3App : InProcessApp
 	{
-		public readonly Host.HostApp App;
-		public readonly StringWriter Out = new StringWriter();
-		public readonly string Picture;
+		public Games3App() : base(PageFolder(), "wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2") { }
 
-		public Games3App()
+		public string Picture => Path.Combine(Data, "page.png");
+
+		// A data folder holding the page picture the camera is shown.
+		static string PageFolder()
 		{
 			string data = HostRun.NewDataFolder();
-			Picture = Path.Combine(data, "page.png");
 			byte[] px = new byte[360 * 640 * 3];
 			for (int i = 0; i < px.Length; i += 3) { px[i] = (byte)(i % 1080 < 540 ? 220 : 40); px[i + 1] = 90; px[i + 2] = (byte)(i < px.Length / 2 ? 200 : 30); }
-			using (FileStream f = File.Create(Picture)) new ImageWriter().WritePng(px, 360, 640, ColorComponents.RedGreenBlue, f);
-			Engine.Reset();
-			PhoneStandIn.Phone.Reset();
-			Vuforia.StandIn.CameraFeed.Reset();
-			App = new Host.HostApp(new Host.HostOptions { DataFolder = data }, Out);
-			Do("wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2");
-		}
-
-		public void Do(string commands)
-		{
-			foreach (string c in commands.Split("; ")) App.Execute(c);
-		}
-
-		public void Dispose()
-		{
-			App.Dispose();
-			Engine.Reset();
+			using (FileStream f = File.Create(Path.Combine(data, "page.png"))) new ImageWriter().WritePng(px, 360, 640, ColorComponents.RedGreenBlue, f);
+			return data;
 		}
 	}
 
@@ -54,7 +39,7 @@ namespace Tests
 
 		public Games3Tests(Games3App host) { this.host = host; }
 
-		void Do(string commands) => host.Do(commands);
+		string Do(string commands) => host.Do(commands);
 
 		// The page's scene, freshly popped up: whatever scene was up is refreshed away first.
 		GameObject Capture(string code, string fill = "")
@@ -77,12 +62,7 @@ namespace Tests
 			Do(FormattableString.Invariant($"touch {p.x:F0} {p.y:F0}"));
 		}
 
-		string Show()
-		{
-			int start = host.Out.ToString().Length;
-			Do("show");
-			return host.Out.ToString().Substring(start);
-		}
+		string Show() => host.Do("show");
 
 		// Job 49: touching the opening present sends Geoffrey to it and starts the 20 s round; presents he reaches count;
 		// at the end the score shows with a replay button, and replay clears it and sets out a new opening present.

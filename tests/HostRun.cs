@@ -73,3 +73,39 @@ namespace Tests
 		public string PlayerPrefs => File.ReadAllText(Path.Combine(DataFolder, "playerprefs.txt"));
 	}
 }
+
+namespace Tests
+{
+	// The host's own session in this process, for what only this process sees or sets: the scene's objects, the phone's
+	// records, the store's test switch. Its collection must not run beside another, as the engine's state is shared.
+	public class InProcessApp : IDisposable
+	{
+		public readonly StringWriter Output = new StringWriter();
+		public readonly string Data;
+		readonly Host.HostApp app;
+
+		public InProcessApp(string data = null, string boot = null)
+		{
+			Data = data ?? HostRun.NewDataFolder();
+			UnityEngine.StandIn.Engine.Reset();
+			PhoneStandIn.Phone.Reset();
+			Vuforia.StandIn.CameraFeed.Reset();
+			app = new Host.HostApp(new Host.HostOptions { DataFolder = Data }, Output);
+			if (boot != null) Do(boot);
+		}
+
+		// Types the commands; returns what they printed.
+		public string Do(string commands)
+		{
+			int start = Output.GetStringBuilder().Length;
+			foreach (string c in commands.Split("; ", StringSplitOptions.RemoveEmptyEntries)) app.Execute(c);
+			return Output.ToString().Substring(start);
+		}
+
+		public void Dispose()
+		{
+			app.Dispose();
+			UnityEngine.StandIn.Engine.Reset();
+		}
+	}
+}

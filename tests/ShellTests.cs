@@ -162,28 +162,9 @@ namespace Tests
 		}
 
 		// The app started in this process once for the rule tests, on Home.
-		public sealed class App : IDisposable
+		public sealed class App : InProcessApp
 		{
-			public readonly StringWriter Output = new StringWriter();
-			readonly HostApp app;
-
-			public App()
-			{
-				Engine.Reset();
-				app = new HostApp(new HostOptions { DataFolder = HostRun.NewDataFolder() }, Output);
-				Do(Home);
-			}
-
-			public void Do(string commands)
-			{
-				foreach (string c in commands.Split("; ", StringSplitOptions.RemoveEmptyEntries)) app.Execute(c);
-			}
-
-			public void Dispose()
-			{
-				app.Dispose();
-				Engine.Reset();
-			}
+			public App() : base(boot: Home) { }
 		}
 
 		[CollectionDefinition("App in process", DisableParallelization = true)]
