@@ -96,6 +96,10 @@ namespace Host
 					UICamera.StandInDrag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), F(a[5]));
 					Settle();
 					break;
+				case "pinch":
+					UICamera.StandInPinch(new Vector2(F(a[1]), F(a[2])), F(a[3]), F(a[4]), F(a[5]));
+					Settle();
+					break;
 				case "key":
 					KeyCode key = Enum.Parse<KeyCode>(a[1], true);
 					HostInput.Keys.Add(key);

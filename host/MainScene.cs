@@ -99,7 +99,7 @@ namespace Host
 
 			GameObject pinning = Root("PinningManager");
 			PinningManager pm = pinning.AddComponent<PinningManager>();
-			pinning.AddComponent<PinningDragManager>();
+			pinning.AddComponent<PinningDragManager>().scaleSpeed = 0.005f;
 			pm.PinObjectTransform = Obj("PinObject", pinning.transform).transform;
 			pm.UnpinnedContentTransform = Obj("UnpinnedContent", pinning.transform).transform;
 			pm.PinnedSceneLightingTransform = Obj("PinnedSceneLighting", pinning.transform).transform;

@@ -1,6 +1,6 @@
 // The sample pages' prefabs (stubs/Server/content/content.json): the farm pack (farm01 a plain page; farm02 a page whose
-// scene can be pinned off the page and switches the camera; box01 a box), the space pack's pages, and from the games
-// pack the colour-analysis bear (job 24) and pukeko (the home screen shows its last colouring).
+// scene can be pinned off the page, switches the camera and carries a gyro camera; box01 a box), the space pack's pages,
+// and from the games pack the colour-analysis bear (job 24) and pukeko (the home screen shows its last colouring).
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;
@@ -24,8 +24,10 @@ namespace Host
 		}
 
 		// Its UI: PinButton pins or unpins the scene, PinPrefabButton readies a stand-alone copy of the model to pin instead,
-		// CleanupPinButton drops it, SwitchCameraButton turns to the other camera. It logs "farm02: pinned"/"unpinned" and
-		// "farm02: front camera True/False" as the scene begins and when the camera direction changes.
+		// CleanupPinButton drops it, SwitchCameraButton turns to the other camera, GyroButton hands the page's GyroCamera to its
+		// GyroCameraController, WhereButton logs "farm02: model at P turned A scale S; viewing camera NAME turned A". It logs
+		// "farm02: pinned"/"unpinned", "farm02: gyro camera off" (DeactivateGyroCamera) and "farm02: front camera True/False"
+		// as the scene begins and when the camera direction changes.
 		static GameObject Farm02()
 		{
 			const string code = "farm02";
@@ -52,6 +54,20 @@ namespace Host
 				PinEvents(content, code + " prefab");
 				return p;
 			});
+			// The page's own camera above the tractor, looking down at it, which its GyroCameraController takes over from the AR camera.
+			Camera gyroCamera = Obj("GyroCamera", root.transform, typeof(Camera)).GetComponent<Camera>();
+			gyroCamera.enabled = false;
+			gyroCamera.transform.localPosition = new Vector3(0f, 300f, -300f);
+			gyroCamera.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
+			GyroCameraController gyro = root.AddComponent<GyroCameraController>();
+			gyro.FadeTextureShader = Shader.Find("Unlit/Transparent");
+			PlayMakerFSM gyroEvents = Fsm(root, code + " gyro camera");
+			gyroEvents.Fsm.AddState("Idle");
+			gyroEvents.Fsm.AddState("On", new CallMethod { behaviour = new FsmObject { Value = gyro }, methodName = "ActivateGyroCamera", parameters = new NamedVariable[] { new FsmObject { Value = gyroCamera } } });
+			gyroEvents.Fsm.AddState("Off", Log(code + ": gyro camera off"));
+			gyroEvents.Fsm.AddState("Where", Where(model, code));
+			gyroEvents.Fsm.AddGlobalTransition("ActivateGyroCamera", "On").AddGlobalTransition("DeactivateGyroCamera", "Off").AddGlobalTransition("WhereIsModel", "Where");
+
 			Transform ui = root.GetComponent<ColARPageInfo>().uiPrefabGO.transform;
 			GameObject[] buttons =
 			{
@@ -59,9 +75,28 @@ namespace Host
 				FsmButton("PinPrefabButton", ui, new SetPinnableManagerPrefab { gamePrefab = new FsmGameObject { Value = prefab } }, new PinFromPrefab()),
 				FsmButton("CleanupPinButton", ui, new CleanupPinFromPrefab()),
 				FsmButton("SwitchCameraButton", ui, new ToggleCameraDirection()),
+				FsmButton("GyroButton", ui, new Broadcast { eventName = "ActivateGyroCamera" }),
+				FsmButton("WhereButton", ui, new Broadcast { eventName = "WhereIsModel" }),
 			};
-			for (int i = 0; i < buttons.Length; i++) buttons[i].transform.localPosition = new Vector3(-240f + 160f * i, -500f, 0f);
+			for (int i = 0; i < buttons.Length; i++) buttons[i].transform.localPosition = new Vector3(-240f + 160f * (i % 4), -500f + 120f * (i / 4), 0f);
 			return root;
+		}
+
+		// Logs where the model is (position, angles, scale in the world) and which camera views it, turned how.
+		static FsmStateAction[] Where(GameObject model, string code)
+		{
+			FsmObject manager = new FsmObject(), camera = new FsmObject(), cameraTransform = new FsmObject();
+			FsmVector3 at = new FsmVector3(), turned = new FsmVector3(), scale = new FsmVector3(), view = new FsmVector3();
+			FsmObject t = new FsmObject { Value = model.transform };
+			return new FsmStateAction[]
+			{
+				new GetProperty { target = t, property = "position", store = new FsmVar(at) }, new GetProperty { target = t, property = "eulerAngles", store = new FsmVar(turned) },
+				new GetProperty { target = t, property = "lossyScale", store = new FsmVar(scale) }, new GetQuiverManager { objQuiverManager = manager },
+				new GetProperty { target = manager, property = "CurrentViewingCamera", store = new FsmVar(camera) },
+				new GetProperty { target = camera, property = "transform", store = new FsmVar(cameraTransform) },
+				new GetProperty { target = cameraTransform, property = "eulerAngles", store = new FsmVar(view) },
+				new Report { text = code + ": model at {0} turned {1} scale {2}; viewing camera {3} turned {4}", values = new NamedVariable[] { at, turned, scale, camera, view } },
+			};
 		}
 
 		static void PinEvents(GameObject content, string name)

@@ -177,8 +177,9 @@ public class GyroCameraController : MonoBehaviour {
         }
 
         // Auto is set only after the move, so the LookAt in Update does not fight the
-        // interpolation.
-        trackingMode = TrackingMode.Auto;
+        // interpolation. Without a TrackedObject the gyro turns the camera from this attitude.
+        initialGyroRotation = Input.gyro.attitude;
+        trackingMode = TrackedObject != null ? TrackingMode.Auto : TrackingMode.Gyro;
     }
 
     public void DisableGyroCamera()

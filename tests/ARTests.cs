@@ -165,6 +165,24 @@ namespace Tests
 			Assert.True(run.Log.IndexOf("farm02 prefab: unpinned") > run.Log.IndexOf("farm02 prefab: pinned"), run.Log);
 		}
 
+		// Job 27: a drag turns the pinned scene, a pinch grows it, the gyro turns the AR camera; the page's gyro camera
+		// turns with the gyro, a double tap resets it, Back returns to the AR camera (WhereButton reports the transforms).
+		[Fact]
+		public void DragPinchAndGyroMoveThePinnedSceneAndTheGyroCamera()
+		{
+			const string Turn = "gyro 0 0.3826834 0 0.9238795; wait 0.5; tap WhereButton; ";
+			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; drag 300 600 400 600 1; pinch 360 640 200 300 1; " + Turn +
+				"tap PinButton; gyro 0 0 0 1; tap GyroButton; wait 2; " + Turn + "touch 360 900; touch 360 900; tap WhereButton; tap PlayBackButton; wait 1; tap WhereButton; show", null, Landscape);
+			string[] at = Regex.Matches(run.Log, @"farm02: model at .*").Select(m => m.Value).ToArray();
+			Assert.Equal(4, at.Length);
+			Assert.EndsWith("turned (0, 260, 0) scale (1.64, 1.64, 1.64); viewing camera ARCamera turned (45, 270, 270)", at[0]);
+			Assert.EndsWith("viewing camera GyroCamera turned (45, 315, 0)", at[1]);
+			Assert.EndsWith("viewing camera GyroCamera turned (45, 0, 0)", at[2]);
+			Assert.Contains("viewing camera ARCamera", at[3]);
+			Assert.Contains("farm02: gyro camera off", run.Log);
+			Assert.Contains("screen: Play", run.Output);
+		}
+
 		// Job 28: pause and resume, scale, the help overlay, and turning the phone tells the page.
 		[Fact]
 		public void ButtonBarPauseScaleHelpAndOrientation()

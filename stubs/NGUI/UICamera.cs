@@ -8,12 +8,14 @@
 //                                  time (so the app sees the whole hold), releasing it in the next frame
 //   StandInTouch(screenPos)        tap at a screen position (pixels, origin bottom-left)
 //   StandInDrag(from, to, seconds) press at from, move to to over seconds (OnDrag(delta) each frame once past 40 px), release
+//   StandInPinch(centre, d1, d2, seconds) two fingers level about centre, d1 px apart, moving to d2 apart over seconds: a drag
+//                                  of finger 0 (the left one) as above, with finger 1 mirrored about centre
 //   StandInObjectAt(screenPos)     the object a touch there would reach: the topmost visible widget with an enabled collider, else fallThrough
 //   StandInScreenPosition(go)      go's centre on the screen, as taps on it report in lastEventPosition
 //   StandInBusy                    true while gestures are queued or playing
 // StandInTap/Hold reach NGUI objects only. A gesture refused at its start (object gone, hidden or without an enabled collider,
 // or every UICamera's useTouch and useMouse off) is dropped; a touch that reaches nothing still touches the screen.
-// Touch and drag gestures also hold finger 0 and mouse button 0 in HostInput at their position, so Unity's Input sees the same finger.
+// Touch, drag and pinch gestures also hold finger 0 and mouse button 0 in HostInput at their position, so Unity's Input sees the same finger.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -43,6 +45,7 @@ public class UICamera : MonoBehaviour
 	{
 		public GameObject target, pressed;
 		public Vector2 from, to, last;
+		public Vector2? pinchCentre;
 		public float seconds, elapsed;
 		public bool atPosition, began, dragging;
 	}
@@ -67,6 +70,8 @@ public class UICamera : MonoBehaviour
 	public static void StandInHold(GameObject go, float seconds) { queue.Enqueue(new Gesture { target = go, seconds = seconds }); }
 	public static void StandInTouch(Vector2 screenPos) { StandInDrag(screenPos, screenPos, 0f); }
 	public static void StandInDrag(Vector2 from, Vector2 to, float seconds) { queue.Enqueue(new Gesture { atPosition = true, from = from, to = to, seconds = seconds }); }
+	public static void StandInPinch(Vector2 centre, float d1, float d2, float seconds) =>
+		queue.Enqueue(new Gesture { atPosition = true, from = centre - new Vector2(d1 / 2f, 0f), to = centre - new Vector2(d2 / 2f, 0f), seconds = seconds, pinchCentre = centre });
 
 	public static GameObject StandInObjectAt(Vector2 screenPos)
 	{
@@ -136,6 +141,8 @@ public class UICamera : MonoBehaviour
 		if (!g.atPosition) return;
 		if (down) HostInput.Fingers[0] = pos;
 		else HostInput.Fingers.Remove(0);
+		if (g.pinchCentre is Vector2 c && down) HostInput.Fingers[1] = 2f * c - pos;
+		else HostInput.Fingers.Remove(1);
 		HostInput.MouseButtons[0] = down;
 		HostInput.MousePosition = pos;
 	}
