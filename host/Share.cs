@@ -76,6 +76,22 @@ namespace Host
 			return block;
 		}
 
+		// The card's frame: a white border and caption box (ShareableImageCreator's text box) round a clear middle.
+		static Texture2D CardFrame()
+		{
+			Texture2D frame = new Texture2D(1024, 1024, TextureFormat.RGBA32, false) { name = "CardFrame" };
+			Color32[] px = new Color32[1024 * 1024];
+			for (int i = 0; i < px.Length; i++)
+			{
+				int x = i % 1024, y = i / 1024;
+				bool box = x >= 318 && x < 702 && y >= 1024 - 939 - 62 && y < 1024 - 939;
+				px[i] = box || Mathf.Min(Mathf.Min(x, y), Mathf.Min(1023 - x, 1023 - y)) < 24 ? new Color32(255, 255, 255, 255) : new Color32(0, 0, 0, 0);
+			}
+			frame.SetPixels32(px);
+			frame.Apply();
+			return frame;
+		}
+
 		static GameObject Sharing()
 		{
 			const string code = "sharing";
@@ -85,7 +101,7 @@ namespace Host
 
 			PlayMakerFSM card = ButtonFsm("ShareImageButton", ui, -240f, -420f);
 			FsmTexture shot = Var<FsmTexture>(card, "shot"), image = Var<FsmTexture>(card, "card");
-			Texture2D font = new Texture2D(100, 100) { name = "CardFont" }, frame = new Texture2D(1024, 1024) { name = "CardFrame" };
+			Texture2D font = new Texture2D(100, 100) { name = "CardFont" }, frame = CardFrame();
 			TextAsset map = new TextAsset("B\t22\ra\t16\rr\t10\rn\t16\r \t8\r");
 			Chain(card, "OnPress",
 				S(new GrabScreenshot { ScreenshotTexture = shot }),

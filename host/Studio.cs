@@ -3,7 +3,8 @@
 // colourings; a camera looks down on them as the AR camera would on a page; the StudioManager shows one page at a time
 // and its interface steps through them (NextPageButton, PrevPageButton), starts and resets the page (ActivateButton,
 // ResetButton), pauses time (PauseButton) and changes the colouring (NextTextureButton, PrevTextureButton,
-// CorrectTextureButton). The page prefabs read their pack from a PagePackManager, which finds none installed here.
+// CorrectTextureButton). The page prefabs read their pack from a PagePackManager, which finds none installed here, and the
+// settings from an AppSettings pointed at the server stand-in as the main scene's is.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -19,23 +20,7 @@ namespace Host
 		{
 			Current = "Studio";
 			Engine.SceneNames[0] = "Studio";
-			new GameObject("PagePackManager").AddComponent<PagePackManager>();
-			foreach (string code in Engine.BundleAssets.Keys.Where(k => !k.EndsWith("_vr") && !k.EndsWith("_vrUI")).ToList())
-			{
-				GameObject page;
-				try { page = Object.Instantiate((GameObject)Engine.BundleAssets[code]()); }
-				catch (System.Exception e)
-				{
-					Debug.LogError("Studio: page " + code + " left out, its prefab needs the app's scene: " + e.Message);
-					continue;
-				}
-				page.name = code;
-				if (page.GetComponent<PageInfo>().GetType() != typeof(ColARPageInfo)) continue;
-				ColARPageStudioManager psm = page.AddComponent<ColARPageStudioManager>();
-				psm.ColouringTextures = new[] { Colouring(code + "Colouring1", new Color32(230, 60, 60, 255)), Colouring(code + "Colouring2", new Color32(60, 90, 230, 255)) };
-				page.GetComponent<ColARPageInfo>().correctTexture = Colouring(code + "Correct", new Color32(250, 250, 250, 255));
-			}
-
+			PointAtServer(new GameObject("AppSettings").AddComponent<AppSettings>());
 			Transform ui = UIRootObject();
 			GameObject managerGO = new GameObject("StudioManager");
 			managerGO.AddComponent<AudioSource>();
@@ -61,6 +46,24 @@ namespace Host
 			scm.prevTextureButtonGO = StudioButton("PrevTextureButton", ui, -300f, -480f, "Previous colouring");
 			scm.nextTextureButtonGO = StudioButton("NextTextureButton", ui, 300f, -480f, "Next colouring");
 			sm.sceneUIHolderGO = Add<UIPanel>("SceneUIHolder", ui).gameObject;
+			// Built after the StudioManager, which starts first and hides all but the shown page: a page's scripts start when it
+			// is first shown.
+			new GameObject("PagePackManager").AddComponent<PagePackManager>();
+			foreach (string code in Engine.BundleAssets.Keys.Where(k => !k.EndsWith("_vr") && !k.EndsWith("_vrUI")).ToList())
+			{
+				GameObject page;
+				try { page = Object.Instantiate((GameObject)Engine.BundleAssets[code]()); }
+				catch (System.Exception e)
+				{
+					Debug.LogError("Studio: page " + code + " left out, its prefab needs the app's scene: " + e.Message);
+					continue;
+				}
+				page.name = code;
+				if (page.GetComponent<PageInfo>().GetType() != typeof(ColARPageInfo)) continue;
+				ColARPageStudioManager psm = page.AddComponent<ColARPageStudioManager>();
+				psm.ColouringTextures = new[] { Colouring(code + "Colouring1", new Color32(230, 60, 60, 255)), Colouring(code + "Colouring2", new Color32(60, 90, 230, 255)) };
+				page.GetComponent<ColARPageInfo>().correctTexture = Colouring(code + "Correct", new Color32(250, 250, 250, 255));
+			}
 		}
 
 		static GameObject StudioButton(string name, Transform parent, float x, float y, string text)

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The studio scene's stand-in for a tracked page: empty Start and Update replace the base loop, so
 /// the page is only registered (ColARPage.Register), and its materials show one of the sample
-/// ColouringTextures or the page's correct texture.
+/// ColouringTextures or the page's correct texture. The shown colouring is also the page's
+/// extracted texture, as a capture leaves it.
 /// </summary>
 public class ColARPageStudioManager : ColARPage
 {
@@ -16,6 +17,12 @@ public class ColARPageStudioManager : ColARPage
 	void Start(){}
 
 	void Update(){}
+
+	// Each time the studio shows the page it holds a colouring, as a capture leaves one before the page's scene starts.
+	void OnEnable()
+	{
+		ShowTexture(Mathf.Max(currentTexture, 0));
+	}
 	#endregion
 
 
@@ -46,6 +53,10 @@ public class ColARPageStudioManager : ColARPage
 		{
 			GetPageInfo().useCorrectTexture = false;
 		}
+		// The page holds the shown colouring as a capture leaves it, for the page scripts that read it.
+		ExtractedTexture = ColouringTextures[currentTexture];
+		extractedTextureSize = ExtractedTexture.width;
+		extractedPixels = ExtractedTexture.GetPixels32();
 		SetMaterialTexture(ColouringTextures[currentTexture]);
 		PostProcessTexture(ColouringTextures[currentTexture]);
 	}

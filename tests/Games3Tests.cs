@@ -227,22 +227,48 @@ namespace Tests
 			Do("touch 360 1000; wait 5");
 			Assert.InRange(Find("SailboatRotation").transform.eulerAngles.y, 265f, 285f);
 		}
+	}
 
-		// Job 52: the studio steps through the pages (wrapping round), activates, pauses and resets the page and changes its
-		// colouring.
+	[CollectionDefinition("Studio in process", DisableParallelization = true)]
+	public class StudioCollection { }
+
+	// Job 52: the studio, started in this process with its log read.
+	[Collection("Studio in process")]
+	public class StudioTests
+	{
+		// The studio steps through the pages (wrapping round), activates, pauses and resets the page; every page shows
+		// without an error, the Dot Day dot pops up in the colouring shown, and the pumpkin is carved from it, anew from the
+		// next colouring.
 		[Fact]
 		public void StudioStepsPagesActivatesPausesResetsAndChangesColouring()
 		{
-			HostRun run = HostRun.Start("wait 1; show; tap ActivateButton; tap PauseButton; show; tap PauseButton; tap ResetButton; "
-				+ "tap NextTextureButton; tap PrevTextureButton; tap NextPageButton; show; tap PrevPageButton; tap PrevPageButton; show", null, "--studio");
-			string[] shows = run.Output.Split("scene: Studio").Skip(1).ToArray();
-			Assert.Contains("label PageName: farm01", shows[0]);
-			int pages = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[0], @"Page 0 \((\d+) total\)").Groups[1].Value);
-			Assert.Contains("label PauseButtonLabel: Play", shows[1]);
-			Assert.Contains("label PageName: farm02", shows[2]);
-			Assert.Contains($"label PageCounts: Page {pages - 1} ({pages} total)", shows[3]);
-			Assert.True(run.Log.IndexOf("farm01: begin") < run.Log.IndexOf("farm01: reset"), run.Log);
-			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(run.Log, "Setting texture on ModelMaterial on page farm01").Count);
+			TextWriter stderr = Console.Error;
+			StringWriter log = new StringWriter();
+			Console.SetError(log);
+			try
+			{
+				using InProcessApp studio = new InProcessApp(null, "wait 1", true);
+				string[] shows = studio.Do("show; tap ActivateButton; tap PauseButton; show; tap PauseButton; tap ResetButton; tap NextPageButton; show; tap PrevPageButton; tap PrevPageButton; show").Split("scene: Studio").Skip(1).ToArray();
+				var pages = StudioManager.Instance.pageInfos.Select(p => p.pageCode).ToList();
+				Assert.Contains("label PageName: farm01", shows[0]);
+				Assert.Contains("label PauseButtonLabel: Play", shows[1]);
+				Assert.Contains("label PageName: farm02", shows[2]);
+				Assert.Contains($"label PageCounts: Page {pages.Count - 1} ({pages.Count} total)", shows[3]);
+				Assert.True(log.ToString().IndexOf("farm01: begin") < log.ToString().IndexOf("farm01: reset"));
+				studio.Do(string.Concat(Enumerable.Repeat("tap NextPageButton; wait 2; ", pages.Count)));
+				Assert.DoesNotContain("Exception", log.ToString());
+				Assert.Contains("dotday: dot popped up", log.ToString());
+				Vector3[] Carve()
+				{
+					studio.Do("tap ActivateButton; wait 1");
+					return GameObject.Find("Pumpkin").GetComponent<MeshFilter>().sharedMesh.vertices;
+				}
+				studio.Do(string.Concat(Enumerable.Repeat("tap NextPageButton; ", pages.IndexOf("pumpkincarving") + 1)));
+				Vector3[] first = Carve();
+				studio.Do("tap NextTextureButton");
+				Assert.False(first.SequenceEqual(Carve()));
+			}
+			finally { Console.SetError(stderr); }
 		}
 	}
 }

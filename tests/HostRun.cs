@@ -84,13 +84,13 @@ namespace Tests
 		public readonly string Data;
 		readonly Host.HostApp app;
 
-		public InProcessApp(string data = null, string boot = null)
+		public InProcessApp(string data = null, string boot = null, bool studio = false)
 		{
 			Data = data ?? HostRun.NewDataFolder();
 			UnityEngine.StandIn.Engine.Reset();
 			PhoneStandIn.Phone.Reset();
 			Vuforia.StandIn.CameraFeed.Reset();
-			app = new Host.HostApp(new Host.HostOptions { DataFolder = Data }, Output);
+			app = new Host.HostApp(new Host.HostOptions { DataFolder = Data, Studio = studio }, Output);
 			if (boot != null) Do(boot);
 		}
 

@@ -25,12 +25,13 @@ namespace Tests
 		const string ToPlay = "wait 8; tap PlayButton; wait 2; ";
 		const string ToPage = "wait 8; tap FirstDownloadYesButton; wait 12; tap PlayButton; wait 2; camera page.png ";
 
-		// A data folder holding page.png, a picture of w x h pixels for the camera to see or the gallery to hold.
-		static string Data(int w = 90, int h = 160)
+		// A data folder holding page.png, a picture of w x h pixels for the camera to see or the gallery to hold: one colour
+		// (tone, tone + 90, tone + 180) between white bands along its top and bottom fifths.
+		static string Data(int w = 90, int h = 160, int tone = 40)
 		{
 			string data = HostRun.NewDataFolder();
 			using FileStream f = File.Create(Path.Combine(data, "page.png"));
-			new ImageWriter().WritePng(Enumerable.Range(0, w * h * 3).Select(i => (byte)(i % 3 * 90 + 40)).ToArray(), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlue, f);
+			new ImageWriter().WritePng(Enumerable.Range(0, w * h * 3).Select(i => (byte)(Math.Abs(i / 3 / w * 5 / h - 2) == 2 ? 255 : i % 3 * 90 + tone)).ToArray(), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlue, f);
 			return data;
 		}
 
@@ -69,14 +70,18 @@ namespace Tests
 			Assert.Empty(Files(run, "RecordedVideos", "*"));
 		}
 
-		// Jobs 31-33: the sharing page's buttons save the 1024x1024 card of a screenshot to the pictures, write its block
-		// as ASCII and binary STL with the mesh's 12 triangles, and hand an email with the STL to the phone.
+		// Jobs 31-33: the sharing page's buttons save the 1024x1024 card of a screenshot to the pictures (the screen's middle
+		// square, without the picture's bands, inside the frame's white border; another picture, another card), write its
+		// block as ASCII and binary STL with the mesh's 12 triangles, and hand an email with the STL to the phone.
 		[Fact]
 		public void Job31to33_ShareableCardStlAndEmailFromTheSharingPage()
 		{
+			Task<HostRun> other = Task.Run(() => HostRun.Start(ToPage + "sharing; wait 3; tap ShareImageButton; wait 1", Data(tone: 10)));
 			HostRun run = HostRun.Start(ToPage + "sharing; wait 3; tap ShareImageButton; wait 1; tap STLButton; tap EmailButton; wait 1; show", Data());
-			ImageResult card = Image(Assert.Single(Files(run, "Pictures", "sharing_card.png")));
+			ImageResult card = Image(Assert.Single(Files(run, "Pictures", "sharing_card.png"))), card2 = Image(Assert.Single(Files(other.Result, "Pictures", "sharing_card.png")));
 			Assert.Equal((1024, 1024), (card.Width, card.Height));
+			byte[] Pixel(ImageResult i, int x, int y) => i.Data.Skip((y * i.Width + x) * 3).Take(3).ToArray();
+			Assert.Equal(new byte[] { 40, 130, 220, 40, 130, 220, 255, 255, 255, 10, 100, 190 }, Pixel(card, 512, 512).Concat(Pixel(card, 512, 30)).Concat(Pixel(card, 512, 10)).Concat(Pixel(card2, 512, 512)));
 			Assert.Contains("label ToastLabel: Photo saved", run.Output);
 			string stl = Path.Combine(run.DataFolder, "STL", "sharing.stl");
 			Assert.Equal(12, Regex.Matches(File.ReadAllText(stl), "facet normal").Count);

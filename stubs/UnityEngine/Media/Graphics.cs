@@ -1,6 +1,7 @@
 // Stand-in for Unity's Graphics, GL, GUILayout, Gizmos, Material and Shader: pixel copies only, shaders are names, material properties are stored.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -28,12 +29,18 @@ namespace UnityEngine
 		}
 	}
 
-	// Immediate-mode drawing: the calls are accepted and nothing is drawn, except Clear which fills the active target.
+	// Immediate-mode drawing, 2D only: each quad, an upright rectangle in GL's current pixel matrix as its callers draw it,
+	// copies the texture of the material last passed to SetPass, at the texture coordinates interpolated across the quad and
+	// tinted by GL.Color, into RenderTexture.active, blended by alpha (source over destination). Clear fills the target.
 	public static class GL
 	{
 		public const int QUADS = 7;
 		internal static Rect? pixels;
+		internal static Texture bound;
 		static readonly Stack<Rect?> saved = new Stack<Rect?>();
+		static readonly List<(Vector2 uv, Vector2 at)> corners = new List<(Vector2, Vector2)>();
+		static Vector2 uv;
+		static Color tint = UnityEngine.Color.white;
 		public static void PushMatrix() { saved.Push(pixels); }
 		public static void PopMatrix() { pixels = saved.Count > 0 ? saved.Pop() : null; }
 		public static void LoadPixelMatrix() { pixels = null; }
@@ -43,11 +50,37 @@ namespace UnityEngine
 		{
 			if (clearColor && !(RenderTexture.active is null)) RenderTexture.active.Fill(backgroundColor);
 		}
-		public static void Begin(int mode) { }
-		public static void End() { }
-		public static void Color(Color c) { }
-		public static void TexCoord2(float x, float y) { }
-		public static void Vertex3(float x, float y, float z) { }
+		public static void Begin(int mode) { corners.Clear(); }
+		public static void End() { corners.Clear(); }
+		public static void Color(Color c) { tint = c; }
+		public static void TexCoord2(float x, float y) { uv = new Vector2(x, y); }
+		public static void Vertex3(float x, float y, float z)
+		{
+			var t = RenderTexture.active;
+			if (t is null) return;
+			Rect m = pixels ?? new Rect(0, 0, t.w, t.h);
+			corners.Add((uv, new Vector2((x - m.x) / m.width * t.w, (y - m.y) / m.height * t.h)));
+			if (corners.Count == 4) { DrawQuad(t); corners.Clear(); }
+		}
+
+		// Pixels whose centres lie in the quad take the texel at their texture coordinates, bilinear across the corners.
+		static void DrawQuad(Texture t)
+		{
+			if (bound is null) return;
+			float x0 = corners.Min(c => c.at.x), x1 = corners.Max(c => c.at.x), y0 = corners.Min(c => c.at.y), y1 = corners.Max(c => c.at.y);
+			if (x1 <= x0 || y1 <= y0) return;
+			Vector2 At(float cx, float cy) => corners.OrderBy(c => (c.at - new Vector2(cx, cy)).sqrMagnitude).First().uv;
+			Vector2 a = At(x0, y0), b = At(x1, y0), c = At(x0, y1), d = At(x1, y1);
+			for (int y = Math.Max(0, (int)Math.Ceiling(y0 - 0.5f)); y < Math.Min(t.h, (int)Math.Ceiling(y1 - 0.5f)); y++)
+				for (int x = Math.Max(0, (int)Math.Ceiling(x0 - 0.5f)); x < Math.Min(t.w, (int)Math.Ceiling(x1 - 0.5f)); x++)
+				{
+					float s = (x + 0.5f - x0) / (x1 - x0), r = (y + 0.5f - y0) / (y1 - y0);
+					Vector2 p = (a * (1 - s) + b * s) * (1 - r) + (c * (1 - s) + d * s) * r;
+					Color src = (Color)bound.Sample(p.x, p.y) * tint, dst = t.px[y * t.w + x];
+					float k = src.a;
+					t.px[y * t.w + x] = new Color(src.r * k + dst.r * (1 - k), src.g * k + dst.g * (1 - k), src.b * k + dst.b * (1 - k), k + dst.a * (1 - k));
+				}
+		}
 	}
 
 	// Immediate-mode GUI and editor gizmos: nothing is shown, so no button is ever pressed.
@@ -97,6 +130,7 @@ namespace UnityEngine
 		public Matrix4x4 GetMatrix(string n) { return props.TryGetValue(n, out var m) ? (Matrix4x4)m : Matrix4x4.identity; }
 		public void SetTexture(string n, Texture v) { props[n] = v; }
 		public void SetTextureOffset(string n, Vector2 o) { props[n + "_Offset"] = o; }
-		public bool SetPass(int pass) { return true; }
+		// Binds the material for GL's drawing: its main texture as it is now.
+		public bool SetPass(int pass) { GL.bound = mainTexture; return true; }
 	}
 }
