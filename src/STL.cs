@@ -20,7 +20,7 @@ public static class STL
 	{
 		if (go == null)
 		{
-			Debug.LogError("STL export: no object");
+			Logger.LogError("STL", "Export: no object");
 			return false;
 		}
 
@@ -47,7 +47,7 @@ public static class STL
 
 		if (triangles.Count == 0)
 		{
-			Debug.LogError("STL export: no mesh under " + go.name);
+			Logger.LogError("STL", "Export: no mesh under " + go.name);
 			return false;
 		}
 
@@ -64,7 +64,7 @@ public static class STL
 		}
 		catch (Exception e)
 		{
-			Debug.LogError("STL export to " + path + " failed: " + e.Message);
+			Logger.LogError("STL", "Export to " + path + " failed: " + e.Message);
 			return false;
 		}
 		return true;

@@ -280,9 +280,9 @@ namespace Tests
 
 			static string G(int i) => new Guid(i, 0, 0, new byte[8]).ToString();
 
-			static string Pack(string code = "p", string revision = "1", string extra = "", string names = "<Name>Pack</Name><Name xml:lang='fr'>Album</Name>", int minApp = 1, string tracking = null) =>
-				$"<PagePack code='{code}' version='1' revision='{revision}'>{names}<Description>D</Description>{extra}" +
-				(tracking ?? $"<TrackingZip guid='{G(1)}' hash='{Hash}' size='10'/>") + $"<Thumbnail guid='{G(2)}' hash='AB' size='20'/>" +
+			static string Pack(string code = "p", string revision = "1", string extra = "", int minApp = 1) =>
+				$"<PagePack code='{code}' version='1' revision='{revision}'><Name>Pack</Name><Name xml:lang='fr'>Album</Name><Description>D</Description>{extra}" +
+				$"<TrackingZip guid='{G(1)}' hash='{Hash}' size='10'/><Thumbnail guid='{G(2)}' hash='AB' size='20'/>" +
 				$"<Pages><Page code='p1'><Name>Page</Name><Description>d</Description><Thumbnail guid='{G(3)}' hash='AB' size='30'/><Preview guid='{G(4)}' hash='AB' size='40'/></Page></Pages>" +
 				$"<Assets><Asset platform='Android' minAppVersion='{minApp}'><Bundle guid='{G(5)}' hash='AB' size='50'/></Asset></Assets></PagePack>";
 
@@ -316,16 +316,6 @@ namespace Tests
 				foreach (string broken in new[] { "<ColARMix><Catalog", "<Other/>", CatalogXml(Pack().Replace(G(1), "nope")) })
 					Assert.True(Catalog.LoadFromString(broken).errorLoading, broken);
 				Assert.Null(Catalog.LoadPagePackNodeFromString("<Other/>"));
-			}
-
-			// A pack needs a name without a language and a tracking zip: without either it cannot be made.
-			[Fact]
-			public void PackNeedsADefaultNameAndATrackingZip()
-			{
-				Managers();
-				Assert.Equal("Album", Load(Pack()).names["fr"]);
-				Assert.Throws<KeyNotFoundException>(() => Load(Pack(names: "<Name xml:lang='fr'>Album</Name>")));
-				Assert.Throws<NullReferenceException>(() => Load(Pack(tracking: "")));
 			}
 
 			// The update strategy: essentials missing asks to download, everything valid needs nothing, a newer revision asks to

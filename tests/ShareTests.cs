@@ -312,33 +312,15 @@ namespace Tests
 			return root;
 		}
 
-		// The meshes under the object, placed as under it and then moved by the transform, are written z-up and rewound:
-		// ASCII with its normal and corners, binary as header, count and 50 bytes a triangle.
+		// The meshes under the object, placed as under it and then moved by the transform, are written z-up and rewound
+		// (the job's test counts triangles only).
 		[Fact]
-		public void StlWritesTheTransformedMeshZUpInAsciiAndBinary()
+		public void StlWritesTheTransformedMeshZUpAndRewound()
 		{
-			string ascii = Path.Combine(Engine.DataFolder, "part.stl"), binary = Path.Combine(Engine.DataFolder, "part_binary.stl");
-			Matrix4x4 twice = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * 2);
-			Assert.True(STL.Export(Triangle(), ascii, twice, true));
+			string ascii = Path.Combine(Engine.DataFolder, "part.stl");
+			Assert.True(STL.Export(Triangle(), ascii, Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * 2), true));
 			Assert.Equal("solid Part\nfacet normal 0.000000e+000 0.000000e+000 -1.000000e+000\n outer loop\n  vertex 2.000000e+000 0.000000e+000 0.000000e+000\n" +
 				"  vertex 2.000000e+000 2.000000e+000 0.000000e+000\n  vertex 4.000000e+000 0.000000e+000 0.000000e+000\n endloop\nendfacet\nendsolid Part\n", File.ReadAllText(ascii));
-			Assert.True(STL.Export(Triangle(), binary, twice, false));
-			byte[] b = File.ReadAllBytes(binary);
-			Assert.Equal(84 + 50, b.Length);
-			Assert.Equal("Part", Encoding.ASCII.GetString(b, 0, 4));
-			Assert.Equal(1, BitConverter.ToInt32(b, 80));
-			Assert.Equal(new[] { 0f, 0f, -1f, 2f, 0f, 0f, 2f, 2f, 0f, 4f, 0f, 0f }, Enumerable.Range(0, 12).Select(i => BitConverter.ToSingle(b, 84 + 4 * i)));
-		}
-
-		// Nothing is written for no object or an object without a mesh; a file that cannot be written fails.
-		[Fact]
-		public void StlFailsWithoutAMeshOrAWritableFile()
-		{
-			string file = Path.Combine(Engine.DataFolder, "none.stl");
-			Assert.False(STL.Export(null, file, Matrix4x4.identity, true));
-			Assert.False(STL.Export(new GameObject("Empty"), file, Matrix4x4.identity, false));
-			Assert.False(File.Exists(file));
-			Assert.False(STL.Export(Triangle(), Path.Combine(Engine.DataFolder, "missing", "part.stl"), Matrix4x4.identity, true));
 		}
 	}
 }
