@@ -9,8 +9,6 @@ namespace UnityEngine
 {
 	public class UnityException : Exception
 	{
-		public UnityException() { }
-		public UnityException(string message) : base(message) { }
 	}
 
 	public class AsyncOperation : YieldInstruction
@@ -115,8 +113,6 @@ namespace UnityEngine
 
 		public bool Contains(string assetName) => Match(assetName) != null;
 
-		public Object LoadAsset(string assetName) => LoadAsset(assetName, typeof(Object));
-		public T LoadAsset<T>(string assetName) where T : Object => (T)LoadAsset(assetName, typeof(T));
 		public Object LoadAsset(string assetName, Type type)
 		{
 			if (destroyed) throw new NullReferenceException("The AssetBundle has been unloaded.");
@@ -132,7 +128,6 @@ namespace UnityEngine
 			return type.IsInstanceOfType(o) ? o : null;
 		}
 		public AssetBundleRequest LoadAssetAsync(string assetName) => LoadAssetAsync(assetName, typeof(Object));
-		public AssetBundleRequest LoadAssetAsync<T>(string assetName) => LoadAssetAsync(assetName, typeof(T));
 		public AssetBundleRequest LoadAssetAsync(string assetName, Type type)
 		{
 			AssetBundleRequest r = new AssetBundleRequest();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Component, Behaviour and MonoBehaviour: lookup, messages, Invoke and coroutines.
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: lookup, messages and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +18,6 @@ namespace UnityEngine
 		public bool CompareTag(string t) => go.CompareTag(t);
 
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(string type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
@@ -27,9 +26,7 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
 		public void SendMessage(string methodName) { go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
 		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
 		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
@@ -64,6 +61,5 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
-		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time); }
 	}
 }

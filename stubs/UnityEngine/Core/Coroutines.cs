@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions, Invoke timers and message dispatch.
+// Stand-in for Unity's coroutine scheduler and yield instructions and message dispatch.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -133,26 +133,6 @@ namespace UnityEngine
 		internal static void Stop(MonoBehaviour owner, Coroutine co) { if (co != null && co.owner == (object)owner) Finish(co); }
 		internal static void StopAll(MonoBehaviour owner) { foreach (Coroutine c in all.Where(c => c.owner == (object)owner).ToArray()) Finish(c); }
 		internal static void StopAll(GameObject go) { foreach (Coroutine c in all.Where(c => c.owner.go == go).ToArray()) Finish(c); }
-		internal static void Clear() { all.Clear(); }
-	}
-
-	static class Invokes
-	{
-		class Entry { public MonoBehaviour owner; public string method; public double at; }
-		static readonly List<Entry> all = new List<Entry>();
-
-		internal static void Add(MonoBehaviour owner, string method, float time) { all.Add(new Entry { owner = owner, method = method, at = Time.timeAsDouble + Math.Max(0, time) }); }
-		internal static void Cancel(MonoBehaviour owner, string method) { all.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method)); }
-		internal static void Run()
-		{
-			foreach (Entry e in all.ToArray())
-			{
-				if (e.owner == null) { all.Remove(e); continue; }
-				if (Time.timeAsDouble + 1e-6 < e.at || !all.Contains(e)) continue;
-				all.Remove(e);
-				if (e.owner.gameObject.activeInHierarchy) Messages.Invoke(e.owner, e.method, null, false);
-			}
-		}
 		internal static void Clear() { all.Clear(); }
 	}
 

@@ -53,26 +53,12 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, position, rotation);
 	}
 
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-		public static ScriptableObject CreateInstance(Type t)
-		{
-			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(t, true);
-			so.name = "";
-			Cloner.InitDefaults(so);
-			Engine.Call(so, "Awake");
-			Engine.Call(so, "OnEnable");
-			return so;
-		}
-	}
+	public class ScriptableObject : Object { }
 
 	public class TextAsset : Object
 	{
 		readonly byte[] data;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
-		public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
 		public string text => System.Text.Encoding.UTF8.GetString(data);
 		public byte[] bytes => (byte[])data.Clone();
 		public override string ToString() => text;

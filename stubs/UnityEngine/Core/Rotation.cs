@@ -8,14 +8,7 @@ namespace UnityEngine
 		public float x, y, z, w;
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 		public static Quaternion identity => new Quaternion(0, 0, 0, 1);
-		public float this[int i]
-		{
-			get { return i == 0 ? x : i == 1 ? y : i == 2 ? z : w; }
-			set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else w = value; }
-		}
 		public Vector3 eulerAngles { get { return ToEuler(this); } set { this = Euler(value); } }
-		public Quaternion normalized => Normalize(this);
-		public void Set(float nx, float ny, float nz, float nw) { x = nx; y = ny; z = nz; w = nw; }
 		public static Quaternion Normalize(Quaternion q)
 		{
 			float m = (float)Math.Sqrt(Dot(q, q));
@@ -132,11 +125,6 @@ namespace UnityEngine
 	public struct Matrix4x4 : IEquatable<Matrix4x4>
 	{
 		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
-		public Matrix4x4(Vector4 c0, Vector4 c1, Vector4 c2, Vector4 c3)
-		{
-			m00 = c0.x; m10 = c0.y; m20 = c0.z; m30 = c0.w; m01 = c1.x; m11 = c1.y; m21 = c1.z; m31 = c1.w;
-			m02 = c2.x; m12 = c2.y; m22 = c2.z; m32 = c2.w; m03 = c3.x; m13 = c3.y; m23 = c3.z; m33 = c3.w;
-		}
 		public float this[int row, int col] { get { return this[row + col * 4]; } set { this[row + col * 4] = value; } }
 		public float this[int i]
 		{
@@ -235,8 +223,6 @@ namespace UnityEngine
 		public bool Equals(Matrix4x4 o) { for (int i = 0; i < 16; i++) if (this[i] != o[i]) return false; return true; }
 		public override bool Equals(object o) => o is Matrix4x4 m && Equals(m);
 		public override int GetHashCode() => HashCode.Combine(m00, m11, m22, m33, m03, m13, m23);
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 	}
 
 	public static class Mathf
@@ -250,16 +236,13 @@ namespace UnityEngine
 		public static float Tan(float f) => (float)Math.Tan(f);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int f) => Math.Abs(f);
 		public static float Min(float a, float b) => a < b ? a : b;
-		public static float Min(params float[] v) { float m = v[0]; foreach (float f in v) if (f < m) m = f; return m; }
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static float Max(params float[] v) { float m = v[0]; foreach (float f in v) if (f > m) m = f; return m; }
 		public static int Max(int a, int b) => a > b ? a : b;
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Log(float f) => (float)Math.Log(f);
-		public static float Log(float f, float b) => (float)Math.Log(f, b);
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
 		public static int CeilToInt(float f) => (int)Math.Ceiling(f);

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { Chinese = 6, Dutch = 9, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, Portuguese = 28, Spanish = 34, Turkish = 37, Unknown = 42 }
+	public enum SystemLanguage { Chinese = 6, Dutch = 9, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, Portuguese = 28, Spanish = 34, Turkish = 37 }
 
 	public static class Time
 	{
@@ -42,13 +42,9 @@ namespace UnityEngine
 	{
 		static void Write(string prefix, object message) { Console.Error.WriteLine(prefix + (message?.ToString() ?? "Null")); }
 		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogError(object message, Object context) { Write("Error: ", message); }
 		public static void LogException(Exception e) { Write("Exception: ", e); }
-		public static void LogException(Exception e, Object context) { Write("Exception: ", e); }
 		public static void DrawLine(Vector3 a, Vector3 b) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void Break() { }

@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
+	public enum LoadSceneMode { Single = 0 }
 
 	public struct Scene
 	{

@@ -8,11 +8,6 @@ namespace UnityEngine
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
-		public float this[int i]
-		{
-			get { return i == 0 ? r : i == 1 ? g : i == 2 ? b : a; }
-			set { if (i == 0) r = value; else if (i == 1) g = value; else if (i == 2) b = value; else a = value; }
-		}
 		public static Color white => new Color(1, 1, 1, 1);
 		public static Color black => new Color(0, 0, 0, 1);
 		public static Color red => new Color(1, 0, 0, 1);
@@ -23,16 +18,10 @@ namespace UnityEngine
 		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
 		public static Color grey => gray;
 		public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
-		public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-		public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
 		public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-		public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-		public static Color operator *(float d, Color x) => x * d;
-		public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
 		public static bool operator ==(Color x, Color y) => (Vector4)x == (Vector4)y;
 		public static bool operator !=(Color x, Color y) => !(x == y);
 		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 		public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
 		public override bool Equals(object o) => o is Color c && Equals(c);
 		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -56,20 +45,10 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public Rect(Vector2 pos, Vector2 size) : this(pos.x, pos.y, size.x, size.y) { }
 		public float xMin { get { return x; } set { float xm = xMax; x = value; width = xm - x; } }
 		public float yMin { get { return y; } set { float ym = yMax; y = value; height = ym - y; } }
 		public float xMax { get { return x + width; } set { width = value - x; } }
 		public float yMax { get { return y + height; } set { height = value - y; } }
-		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-		public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } set { x = value.x - width / 2; y = value.y - height / 2; } }
-		public Vector2 min => new Vector2(xMin, yMin);
-		public Vector2 max => new Vector2(xMax, yMax);
-		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-		public bool Contains(Vector3 p) => Contains((Vector2)p);
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 		public bool Equals(Rect o) => x == o.x && y == o.y && width == o.width && height == o.height;
 		public override bool Equals(object o) => o is Rect r && Equals(r);
 		public override int GetHashCode() => HashCode.Combine(x, y, width, height);
@@ -89,7 +68,6 @@ namespace UnityEngine
 		public bool Contains(Vector3 p) { Vector3 a = min, b = max; return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z; }
 		public bool Intersects(Bounds o) { Vector3 a = min, b = max, c = o.min, d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
 		public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
-		public bool IntersectRay(Ray ray) => IntersectRay(ray, out float d);
 		public bool IntersectRay(Ray ray, out float distance)
 		{
 			double tmin = double.NegativeInfinity, tmax = double.PositiveInfinity;

@@ -109,7 +109,6 @@ namespace UnityEngine.StandIn
 			Raise(BeforeUpdate);
 			FlushStarts();
 			CallAll("Update");
-			Invokes.Run();
 			Coroutines.RunUpdate();
 			FlushStarts();
 			CallAll("LateUpdate");
@@ -281,7 +280,7 @@ namespace UnityEngine.StandIn
 				case Component c:
 					Disable(c);
 					if (c.awoken) Call(c, "OnDestroy");
-					if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
+					if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
 					c.go.components.Remove(c);
 					c.destroyed = true;
 					break;
@@ -308,7 +307,7 @@ namespace UnityEngine.StandIn
 		{
 			foreach (GameObject g in LiveObjects()) if (g.transform.parent == null) DestroyNow(g);
 			objects.Clear(); pendingStart.Clear(); pendingDestroy.Clear();
-			Coroutines.Clear(); Invokes.Clear(); AsyncOperation.Clear(); AssetBundle.Reset();
+			Coroutines.Clear(); AsyncOperation.Clear(); AssetBundle.Reset();
 			Time.Reset();
 			SceneManager.Reset();
 			PlayerPrefs.Reset();

@@ -53,18 +53,13 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
 		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 		public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
 
 		public void Translate(Vector3 t) { Translate(t, Space.Self); }
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(float x, float y, float z, Space space) { Translate(new Vector3(x, y, z), space); }
 		public void Translate(Vector3 t, Space space) { position += space == Space.World ? t : TransformDirection(t); }
-		public void Translate(Vector3 t, Transform relativeTo) { position += relativeTo != null ? relativeTo.TransformDirection(t) : t; }
 
 		public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }

@@ -7,24 +7,17 @@ namespace UnityEngine
 	{
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-		public float this[int i] { get { return i == 0 ? x : y; } set { if (i == 0) x = value; else y = value; } }
 		public static Vector2 zero => new Vector2(0, 0);
 		public static Vector2 one => new Vector2(1, 1);
 		public float magnitude => (float)Math.Sqrt(x * x + y * y);
 		public float sqrMagnitude => x * x + y * y;
-		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-		public void Normalize() { this = normalized; }
-		public void Set(float nx, float ny) { x = nx; y = ny; }
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
 		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
 		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -33,7 +26,6 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Vector2 v && Equals(v);
 		public override int GetHashCode() => HashCode.Combine(x, y);
 		public override string ToString() => $"({x:F1}, {y:F1})";
-		public string ToString(string f) => $"({x.ToString(f)}, {y.ToString(f)})";
 	}
 
 	public struct Vector2Int
@@ -63,7 +55,6 @@ namespace UnityEngine
 		public Vector3 normalized => Normalize(this);
 		public void Normalize() { this = Normalize(this); }
 		public void Set(float nx, float ny, float nz) { x = nx; y = ny; z = nz; }
-		public void Scale(Vector3 s) { x *= s.x; y *= s.y; z *= s.z; }
 		public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
 		public static float Magnitude(Vector3 v) => v.magnitude;
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
@@ -122,24 +113,12 @@ namespace UnityEngine
 	{
 		public float x, y, z, w;
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public Vector4(float x, float y, float z) : this(x, y, z, 0) { }
-		public float this[int i]
-		{
-			get { return i == 0 ? x : i == 1 ? y : i == 2 ? z : w; }
-			set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else w = value; }
-		}
-		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z + w * w);
 		public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
 		public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-		public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
 		public static bool operator ==(Vector4 a, Vector4 b) => Dot(a - b, a - b) < 1e-10f;
 		public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 		public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
 		public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-		public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0, 0);
-		public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
 		public bool Equals(Vector4 o) => x == o.x && y == o.y && z == o.z && w == o.w;
 		public override bool Equals(object o) => o is Vector4 v && Equals(v);
 		public override int GetHashCode() => HashCode.Combine(x, y, z, w);

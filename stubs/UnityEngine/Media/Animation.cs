@@ -5,7 +5,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+	public enum WrapMode { Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
 
 	public class AnimationEvent
 	{
@@ -38,8 +38,6 @@ namespace UnityEngine
 	{
 		public float length = 1;
 		public WrapMode wrapMode;
-		internal readonly List<AnimationEvent> ev = new List<AnimationEvent>();
-		public void AddEvent(AnimationEvent e) { ev.Add(e); }
 	}
 
 	public class RuntimeAnimatorController : Object { }
@@ -119,8 +117,7 @@ namespace UnityEngine
 				case AnimatorController.Mode.IfNot: return v == 0 && !triggers.Contains(c.parameter);
 				case AnimatorController.Mode.Greater: return v > c.threshold;
 				case AnimatorController.Mode.Less: return v < c.threshold;
-				case AnimatorController.Mode.Equals: return v == c.threshold;
-				default: return v != c.threshold;
+				default: return v == c.threshold;
 			}
 		}
 
@@ -190,11 +187,9 @@ namespace UnityEngine
 			foreach (var s in states.ToArray())
 			{
 				if (!s.playing) continue;
-				float t0 = s.time;
 				s.time += dt;
 				var w = s.c.wrapMode != WrapMode.Default ? s.c.wrapMode : wrapMode;
 				bool loops = w == WrapMode.Loop || w == WrapMode.PingPong;
-				AnimationEvent.Fire(s.c.ev, gameObject, t0, s.time, s.c.length, loops);
 				if (!loops && s.time >= s.c.length) { if (w != WrapMode.ClampForever) { s.playing = false; s.time = 0; } }
 			}
 		}
@@ -206,7 +201,7 @@ namespace UnityEngine.StandIn
 	// The placeholder animator controller the host builds as data: states with a clip length, transitions on parameters, events.
 	public class AnimatorController : RuntimeAnimatorController
 	{
-		public enum Mode { If, IfNot, Greater, Less, Equals, NotEqual }
+		public enum Mode { If, IfNot, Greater, Less, Equals }
 		public class Condition { public string parameter; public Mode mode; public float threshold; }
 		public class State
 		{

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
 	public class Camera : Behaviour
 	{

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		Vector3[] verts = new Vector3[0];
 		readonly List<Vector2>[] uvs = { new List<Vector2>(), new List<Vector2>(), new List<Vector2>(), new List<Vector2>() };
-		readonly List<string> shapes = new List<string>();
 		public int[] triangles = new int[0];
 		public Vector3[] normals = new Vector3[0];
 		public Bounds bounds { get; private set; }
@@ -36,16 +35,11 @@ namespace UnityEngine
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			normals = n;
 		}
-		public int blendShapeCount => shapes.Count;
-		public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-		{
-			shapes.Add(shapeName);
-		}
+		public int blendShapeCount => 0; // the stand-in's meshes carry no blend shapes
 		internal Mesh Copy()
 		{
 			var m = new Mesh { name = name + " Instance", verts = verts, triangles = (int[])triangles.Clone(), normals = (Vector3[])normals.Clone(), bounds = bounds };
 			for (int i = 0; i < uvs.Length; i++) m.uvs[i] = new List<Vector2>(uvs[i]);
-			m.shapes.AddRange(shapes);
 			return m;
 		}
 	}
@@ -120,7 +114,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	// The app imports the namespace and uses none of its types.
+	public enum ShadowCastingMode { }
 }
 
 namespace UnityEngine.UI

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Bilinear = 1, Trilinear = 2 }
 	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Texture : Object

@@ -145,5 +145,5 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum ThreadPriority { High = 4 }
 }
