@@ -30,7 +30,6 @@ public class EventDelegate
 	readonly MonoBehaviour mTarget;
 	readonly string mMethodName;
 
-	public EventDelegate(Callback call) { mCall = call; }
 	// As a scene would wire it: a public parameterless method of the target, by name.
 	public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
@@ -45,20 +44,6 @@ public class EventDelegate
 	public static void Execute(List<EventDelegate> list)
 	{
 		if (list != null) foreach (EventDelegate d in list.ToArray()) d.Execute();
-	}
-
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		foreach (EventDelegate d in list) if (d.mCall == callback) return d;
-		EventDelegate ed = new EventDelegate(callback);
-		list.Add(ed);
-		return ed;
-	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		list.Clear();
-		return Add(list, callback);
 	}
 }
 

@@ -4,7 +4,8 @@ using UnityEngine;
 
 namespace AnimationOrTween
 {
-	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+	// The app imports the namespace and uses none of its types.
+	public enum Direction { }
 }
 
 public abstract class UITweener : MonoBehaviour
@@ -37,8 +38,6 @@ public abstract class UITweener : MonoBehaviour
 		}
 	}
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-	public AnimationOrTween.Direction direction => amountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward;
 
 	void Start() { DoUpdate(); }
 	void Update() { DoUpdate(); }
@@ -98,8 +97,6 @@ public abstract class UITweener : MonoBehaviour
 		OnUpdate(val, isFinished);
 	}
 
-	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 
 	public void Play(bool forward)
 	{

@@ -43,7 +43,8 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	// The values are NGUI's: NGUIMath.GetPivotOffset reads the column and row from them.
+	public enum Pivot { TopLeft = 0, Top = 1, Center = 4 }
 
 	public Color color = Color.white;
 	public Pivot pivot = Pivot.Center;
@@ -79,7 +80,6 @@ public class UIWidget : UIRect
 		box.size = new Vector3(v.z - v.x, v.w - v.y, box.size.z);
 	}
 
-	public virtual void OnFill(List<Vector3> verts, List<Vector2> uvs, List<Color> cols) { }
 
 	protected override void OnAnchor()
 	{
@@ -112,7 +112,7 @@ public class UIWidget : UIRect
 
 public class UIBasicSprite : UIWidget
 {
-	public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
+	public enum Type { Simple = 0, Sliced = 1, Filled = 3 }
 
 	[SerializeField] protected Type mType = Type.Simple;
 	[SerializeField] protected float mFillAmount = 1f;
@@ -120,30 +120,8 @@ public class UIBasicSprite : UIWidget
 	public Type type { get { return mType; } set { mType = value; } }
 	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 
-	// The vertex-colour hook: x and y index the vertex column and row of the quad being filled.
+	// The vertex-colour hook NGUI's geometry fill calls; the stand-in draws no geometry, so only the app's overrides remain.
 	protected virtual void AddVertexColours(List<Color> cols, ref Color color, int x, int y) { cols.Add(color); }
-
-	// Fills the widget's quads: one for Simple and the other types (corners 1 and 2), a 3x3 grid for Sliced (corners 0 to 3).
-	public override void OnFill(List<Vector3> verts, List<Vector2> uvs, List<Color> cols)
-	{
-		Vector4 v = drawingDimensions;
-		Color c = color;
-		c.a = finalAlpha;
-		bool sliced = mType == Type.Sliced;
-		int n = sliced ? 3 : 1;
-		for (int i = 0; i < n; ++i)
-			for (int j = 0; j < n; ++j)
-			{
-				int x0 = sliced ? i : 1, y0 = sliced ? j : 1;
-				int[] qx = { x0, x0, x0 + 1, x0 + 1 }, qy = { y0, y0 + 1, y0 + 1, y0 };
-				for (int k = 0; k < 4; ++k)
-				{
-					verts.Add(new Vector3(qx[k] < 2 ? v.x : v.z, qy[k] < 2 ? v.y : v.w));
-					uvs.Add(new Vector2(qx[k] < 2 ? 0f : 1f, qy[k] < 2 ? 0f : 1f));
-					AddVertexColours(cols, ref c, qx[k], qy[k]);
-				}
-			}
-	}
 }
 
 public class UISprite : UIBasicSprite
@@ -187,7 +165,7 @@ public class UIPanel : UIRect
 
 public class UIDrawCall : MonoBehaviour
 {
-	public enum Clipping { None, TextureMask, SoftClip, ConstrainButDontClip }
+	public enum Clipping { None = 0, SoftClip = 2 }
 	public Material dynamicMaterial;
 }
 
@@ -210,33 +188,18 @@ public class UIAtlas : MonoBehaviour
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
-
 	public static List<UIRoot> list = new List<UIRoot>();
 
-	public Scaling scalingStyle = Scaling.Flexible;
-	public int manualWidth = 1280, manualHeight = 720, minimumHeight = 320, maximumHeight = 1536;
-	public bool fitWidth, fitHeight = true;
+	// Flexible scaling, the only style the app's roots use: the screen's height kept between the minimum and maximum.
+	public int minimumHeight = 320, maximumHeight = 1536;
 
-	public int activeHeight
-	{
-		get
-		{
-			float sw = Screen.width, sh = Mathf.Max(2, Screen.height), aspect = sw / sh;
-			if (scalingStyle == Scaling.Flexible) return Mathf.RoundToInt(Mathf.Clamp(sh, minimumHeight, maximumHeight));
-			if (fitHeight && !fitWidth) return manualHeight;
-			float initial = (float)manualWidth / manualHeight;
-			bool byWidth = fitWidth && fitHeight ? initial > aspect : fitWidth || initial < aspect;
-			return byWidth ? Mathf.RoundToInt(manualWidth / aspect) : manualHeight;
-		}
-	}
+	public int activeHeight => Mathf.RoundToInt(Mathf.Clamp(Mathf.Max(2, Screen.height), minimumHeight, maximumHeight));
 
 	public float pixelSizeAdjustment => GetPixelSizeAdjustment(Screen.height);
 
 	public float GetPixelSizeAdjustment(int height)
 	{
 		height = Mathf.Max(2, height);
-		if (scalingStyle != Scaling.Flexible) return (float)activeHeight / height;
 		if (height < minimumHeight) return (float)minimumHeight / height;
 		if (height > maximumHeight) return (float)maximumHeight / height;
 		return 1f;
