@@ -7,7 +7,7 @@ namespace HutongGames.PlayMaker
 	public enum UIHint { Variable, Layer }
 	public enum VariableType { GameObject, Material }
 	public enum OwnerDefaultOption { UseOwner, SpecifyGameObject }
-	public enum LogLevel { Info, Warning, Error }
+	public enum LogLevel { Info }
 
 	public sealed class ActionCategoryAttribute : Attribute
 	{

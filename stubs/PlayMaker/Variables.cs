@@ -12,13 +12,6 @@ namespace HutongGames.PlayMaker
 		public bool IsNone => UseVariable && string.IsNullOrEmpty(Name);
 		public abstract object RawValue { get; }
 
-		protected NamedVariable() { }
-		protected NamedVariable(string name)
-		{
-			Name = name;
-			UseVariable = !string.IsNullOrEmpty(name);
-		}
-
 		public override string ToString() => RawValue?.ToString() ?? "";
 	}
 
@@ -27,112 +20,74 @@ namespace HutongGames.PlayMaker
 	{
 		public T Value { get; set; }
 		public override object RawValue => Value;
-
-		protected NamedVariable() { }
-		protected NamedVariable(string name) : base(name) { }
 	}
 
 	[Serializable]
 	public class FsmFloat : NamedVariable<float>
 	{
-		public FsmFloat() { }
-		public FsmFloat(string name) : base(name) { }
 		public static implicit operator FsmFloat(float value) => new FsmFloat { Value = value };
 	}
 
 	[Serializable]
 	public class FsmInt : NamedVariable<int>
 	{
-		public FsmInt() { }
-		public FsmInt(string name) : base(name) { }
 		public static implicit operator FsmInt(int value) => new FsmInt { Value = value };
 	}
 
 	[Serializable]
 	public class FsmBool : NamedVariable<bool>
 	{
-		public FsmBool() { }
-		public FsmBool(string name) : base(name) { }
 		public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
 	}
 
 	[Serializable]
 	public class FsmString : NamedVariable<string>
 	{
-		public FsmString() { }
-		public FsmString(string name) : base(name) { }
 		public static implicit operator FsmString(string value) => new FsmString { Value = value };
 	}
 
 	[Serializable]
 	public class FsmVector2 : NamedVariable<Vector2>
 	{
-		public FsmVector2() { }
-		public FsmVector2(string name) : base(name) { }
 		public static implicit operator FsmVector2(Vector2 value) => new FsmVector2 { Value = value };
 	}
 
 	[Serializable]
-	public class FsmVector3 : NamedVariable<Vector3>
-	{
-		public FsmVector3() { }
-		public FsmVector3(string name) : base(name) { }
-		public static implicit operator FsmVector3(Vector3 value) => new FsmVector3 { Value = value };
-	}
+	public class FsmVector3 : NamedVariable<Vector3> { }
 
 	[Serializable]
-	public class FsmQuaternion : NamedVariable<Quaternion>
-	{
-		public FsmQuaternion() { }
-		public FsmQuaternion(string name) : base(name) { }
-		public static implicit operator FsmQuaternion(Quaternion value) => new FsmQuaternion { Value = value };
-	}
+	public class FsmQuaternion : NamedVariable<Quaternion> { }
 
 	[Serializable]
-	public class FsmColor : NamedVariable<Color>
-	{
-		public FsmColor() { }
-		public FsmColor(string name) : base(name) { }
-		public static implicit operator FsmColor(Color value) => new FsmColor { Value = value };
-	}
+	public class FsmColor : NamedVariable<Color> { }
 
 	[Serializable]
 	public class FsmGameObject : NamedVariable<GameObject>
 	{
-		public FsmGameObject() { }
-		public FsmGameObject(string name) : base(name) { }
 		public static implicit operator FsmGameObject(GameObject value) => new FsmGameObject { Value = value };
 	}
 
 	[Serializable]
 	public class FsmObject : NamedVariable<UnityEngine.Object>
 	{
-		public FsmObject() { }
-		public FsmObject(string name) : base(name) { }
 		public static implicit operator FsmObject(UnityEngine.Object value) => new FsmObject { Value = value };
 	}
 
 	[Serializable]
 	public class FsmMaterial : NamedVariable<Material>
 	{
-		public FsmMaterial() { }
-		public FsmMaterial(string name) : base(name) { }
 		public static implicit operator FsmMaterial(Material value) => new FsmMaterial { Value = value };
 	}
 
 	[Serializable]
 	public class FsmTexture : NamedVariable<Texture>
 	{
-		public FsmTexture() { }
-		public FsmTexture(string name) : base(name) { }
 		public static implicit operator FsmTexture(Texture value) => new FsmTexture { Value = value };
 	}
 
 	[Serializable]
 	public class FsmEnum : NamedVariable<Enum>
 	{
-		public FsmEnum() { }
-		public FsmEnum(string name) : base(name) { }
 		public static implicit operator FsmEnum(Enum value) => new FsmEnum { Value = value };
 	}
 
@@ -142,9 +97,6 @@ namespace HutongGames.PlayMaker
 		public object[] Values { get; set; } = new object[0];
 		public int Length => Values.Length;
 		public override object RawValue => Values;
-
-		public FsmArray() { }
-		public FsmArray(string name) : base(name) { }
 
 		public object Get(int index) => Values[index];
 	}
