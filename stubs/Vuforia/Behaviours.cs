@@ -28,7 +28,6 @@ namespace Vuforia
 			CameraFeed.Safely(() => handler.OnTrackableStateChanged(CurrentStatus, CurrentStatus));
 		}
 
-		public bool UnregisterTrackableEventHandler(ITrackableEventHandler handler) => handlers.Remove(handler);
 
 		internal void SetStatus(Status status)
 		{

@@ -27,12 +27,10 @@ namespace Vuforia
 	public class CameraDevice
 	{
 		public enum CameraDirection { CAMERA_DEFAULT, CAMERA_BACK, CAMERA_FRONT }
-		public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
+		public enum FocusMode { FOCUS_MODE_TRIGGERAUTO = 1, FOCUS_MODE_CONTINUOUSAUTO = 2 }
 
 		public static CameraDevice Instance { get; internal set; } = new CameraDevice();
 		internal readonly HashSet<Image.PIXEL_FORMAT> formats = new HashSet<Image.PIXEL_FORMAT>();
-		internal bool torch;
-		internal FocusMode focus = FocusMode.FOCUS_MODE_NORMAL;
 		bool initialized, active;
 		CameraDirection direction = CameraDirection.CAMERA_DEFAULT;
 
@@ -71,7 +69,6 @@ namespace Vuforia
 			if (!initialized)
 				return false;
 			active = false;
-			torch = false;
 			return true;
 		}
 
@@ -81,18 +78,12 @@ namespace Vuforia
 		// Only a started back camera on a phone with a torch can light it.
 		public bool SetFlashTorchMode(bool on)
 		{
-			if (!active || direction != CameraDirection.CAMERA_BACK || !CameraFeed.TorchSupported)
-				return false;
-			torch = on;
-			return true;
+			return active && direction == CameraDirection.CAMERA_BACK && CameraFeed.TorchSupported;
 		}
 
 		public bool SetFocusMode(FocusMode mode)
 		{
-			if (!initialized)
-				return false;
-			focus = mode;
-			return true;
+			return initialized;
 		}
 
 		public bool SetFrameFormat(Image.PIXEL_FORMAT format, bool enabled)

@@ -14,7 +14,7 @@
 //   InitError                  set before boot: InitVuforia fails with that code (INIT_SUCCESS, the default, succeeds).
 //   TorchSupported             whether the back camera has a torch (default true; the front camera never has one).
 //   Reset()                    forget all Vuforia state (call with Engine.Reset between runs in one process).
-//   Read back: Running, Direction, TorchOn, Focus, FrameFormats, IsTracked(name), ExtendedTracking(name), PageCode.
+//   Read back: PageCode.
 // GetCameraImage returns the frame's pixels, top row first, in a format registered with SetFrameFormat; the AR camera's
 // Render shows the frame through Camera.StandInBackground, and BackgroundPlaneBehaviour's material gets it as mainTexture.
 using System;
@@ -80,13 +80,6 @@ namespace Vuforia.StandIn
 			None();
 		}
 
-		public static bool Running => CameraDevice.Instance.IsActive();
-		public static CameraDevice.CameraDirection Direction => CameraDevice.Instance.GetCameraDirection();
-		public static bool TorchOn => CameraDevice.Instance.torch;
-		public static CameraDevice.FocusMode Focus => CameraDevice.Instance.focus;
-		public static IEnumerable<Image.PIXEL_FORMAT> FrameFormats => CameraDevice.Instance.formats.ToArray();
-		public static bool IsTracked(string name) => Behaviours().Any(b => b.TrackableName == name && b.CurrentStatus == TrackableBehaviour.Status.TRACKED);
-		public static bool ExtendedTracking(string name) => Behaviours().Any(b => b.TrackableName == name && b.target.extendedTracking);
 
 		static void SetFrame(Texture2D tex)
 		{

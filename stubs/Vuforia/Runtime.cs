@@ -15,7 +15,7 @@ namespace Vuforia
 			INIT_LICENSE_ERROR_NO_NETWORK_TRANSIENT = -7, INIT_LICENSE_ERROR_NO_NETWORK_PERMANENT = -6, INIT_LICENSE_ERROR_INVALID_KEY = -5,
 			INIT_LICENSE_ERROR_MISSING_KEY = -4, INIT_NO_CAMERA_ACCESS = -3, INIT_DEVICE_NOT_SUPPORTED = -2, INIT_ERROR = -1, INIT_SUCCESS = 100
 		}
-		public enum StorageType { STORAGE_APP, STORAGE_APPRESOURCE, STORAGE_ABSOLUTE }
+		public enum StorageType { STORAGE_ABSOLUTE = 2 }
 	}
 
 	public class VuforiaRuntime
@@ -96,7 +96,7 @@ namespace Vuforia
 
 	public class VuforiaARController
 	{
-		public enum WorldCenterMode { SPECIFIC_TARGET, FIRST_TARGET, CAMERA, DEVICE_TRACKING }
+		public enum WorldCenterMode { FIRST_TARGET = 1, CAMERA = 2 }
 		public static VuforiaARController Instance { get; internal set; } = new VuforiaARController();
 		internal readonly List<IVideoBackgroundEventHandler> videoBgHandlers = new List<IVideoBackgroundEventHandler>();
 

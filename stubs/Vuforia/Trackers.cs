@@ -11,7 +11,6 @@ namespace Vuforia
 {
 	public interface Trackable
 	{
-		string Name { get; }
 		int ID { get; }
 	}
 
@@ -31,7 +30,6 @@ namespace Vuforia
 		static int nextId;
 		internal readonly DataSet dataSet;
 		internal readonly Vector3 min, max;
-		internal bool extendedTracking;
 
 		internal Target(DataSet dataSet, string name, Vector3 min, Vector3 max)
 		{
@@ -44,8 +42,8 @@ namespace Vuforia
 
 		public string Name { get; }
 		public int ID { get; }
-		public bool StartExtendedTracking() { extendedTracking = true; return true; }
-		public bool StopExtendedTracking() { extendedTracking = false; return true; }
+		public bool StartExtendedTracking() => true;
+		public bool StopExtendedTracking() => true;
 	}
 
 	internal class ImageTargetData : Target, ImageTarget
