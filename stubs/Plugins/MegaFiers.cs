@@ -1,7 +1,7 @@
 // Stand-in for MegaFiers' modifier stack and squeeze modifier: they hold their mesh and settings; the mesh is not deformed.
 using UnityEngine;
 
-public enum MegaAxis { X, Y, Z }
+public enum MegaAxis { Y = 1 }
 
 public class MegaModifyObject : MonoBehaviour
 {

@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 
 public static class NativeGallery
 {
-	public enum Permission { Denied = 0, Granted = 1, ShouldAsk = 2 }
+	public enum Permission { Denied = 0, Granted = 1 }
 	public delegate void MediaPickCallback(string path);
 
 	// Host options: the file the user picks in the gallery (null: the user backs out) and the permission answer.
