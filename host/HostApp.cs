@@ -145,11 +145,14 @@ namespace Host
 			Settle();
 		}
 
-		// A button that carries no name of its own, such as a list's copies of one item, is tapped by the text it shows.
+		// A button that carries no name of its own, such as a list's copies of one item, is tapped by the text it shows:
+		// the innermost tappable object holding a label with that text.
 		static GameObject ByLabel(string text)
 		{
 			foreach (GameObject go in Engine.LiveObjects())
-				if (go.activeInHierarchy && UICamera.StandInCanTap(go) && Array.Exists(go.GetComponentsInChildren<UILabel>(), l => l.text == text)) return go;
+				if (go.activeInHierarchy && go.GetComponent<UILabel>() is UILabel l && l.text == text)
+					for (Transform t = go.transform; t != null; t = t.parent)
+						if (UICamera.StandInCanTap(t.gameObject)) return t.gameObject;
 			return null;
 		}
 

@@ -193,7 +193,7 @@ namespace Host
 			UIToggle t = box.gameObject.AddComponent<UIToggle>();
 			t.group = group;
 			t.activeSprite = Sprite(name + "Check", box.transform, "Checkmark");
-			Label(name + "Label", box.transform, null, label);
+			Label(name + "Label", box.transform, label);
 			return t;
 		}
 

@@ -146,7 +146,7 @@ namespace Host
 			p.downloadButtonGO = Btn("DownloadButton", t, 0, -200, null, 200, 80);
 			p.updateLabel = Label("DownloadButtonLabel", p.downloadButtonGO.transform, "PagePacks.Download");
 			p.skipButtonGO = Btn("SkipButton", t, 150, -200, null, 200, 80);
-			Label("SkipButtonLabel", p.skipButtonGO.transform, null, "Later");
+			Label("SkipButtonLabel", p.skipButtonGO.transform, "General.Later");
 			p.progressBarGroup = Group("UpdateProgressGroup", t, 0, -100);
 			p.downloadProgress = Add<UIProgressBar>("UpdateProgress", p.progressBarGroup.transform);
 			Sprite("UpdateProgressBar", p.downloadProgress.transform);
@@ -196,9 +196,9 @@ namespace Host
 			FirstDownloadPanel first = Add<FirstDownloadPanel>("FirstDownloadPanel", Panel("FirstDownloadPanelHolder", ui, 7).transform);
 			Sprite("FirstDownloadBackground", first.transform).SetDimensions(600, 400);
 			first.yesButtonGO = Btn("FirstDownloadYesButton", first.transform, -120, -120, "PagePacks.Download", 200, 80);
-			At(Label("FirstDownloadMessage", first.transform, null, "Download all free pages now?"), 0, 80);
+			At(Label("FirstDownloadMessage", first.transform, "FirstDownload.Message"), 0, 80);
 			first.noButtonGO = Btn("FirstDownloadNoButton", first.transform, 120, -120, null, 200, 80);
-			Label("FirstDownloadNoButtonLabel", first.noButtonGO.transform, null, "Not now");
+			Label("FirstDownloadNoButtonLabel", first.noButtonGO.transform, "General.NotNow");
 			c.firstDownloadPanel = first;
 
 			c.parentalGatePanel = BuildParentalGate(Panel("ParentalGatePanelHolder", ui, 10).transform);

@@ -253,19 +253,19 @@ namespace Host
 			Transform table = At(Add<UITable>("SettingsTable", s.scrollViewPanel.transform), -300, 450).transform;
 
 			Transform download = Obj("DownloadSettings", table).transform;
-			s.CheckBoxWWW = Toggle("WWWToggle", download, 1, 0, "WWW");
-			s.CheckBoxUnityWebRequest = Toggle("UnityWebRequestToggle", download, 1, -70, "UnityWebRequest");
-			s.CheckBoxWebClient = Toggle("WebClientToggle", download, 1, -140, "WebClient");
+			s.CheckBoxWWW = Toggle("WWWToggle", download, 1, 0, "Settings.DownloadWWW");
+			s.CheckBoxUnityWebRequest = Toggle("UnityWebRequestToggle", download, 1, -70, "Settings.DownloadUnityWebRequest");
+			s.CheckBoxWebClient = Toggle("WebClientToggle", download, 1, -140, "Settings.DownloadWebClient");
 
 			s.PageCaptureSettingsGO = Obj("PageCaptureSettings", table);
 			Transform capture = s.PageCaptureSettingsGO.transform;
-			s.CheckBoxNormal = Toggle("NormalCaptureToggle", capture, 2, 0, "Normal");
-			s.CheckBoxShader = Toggle("ShaderCaptureToggle", capture, 2, -70, "Fast");
-			s.CheckBoxShaderRT = Toggle("RealtimeCaptureToggle", capture, 2, -140, "Real time");
+			s.CheckBoxNormal = Toggle("NormalCaptureToggle", capture, 2, 0, "Settings.CaptureNormal");
+			s.CheckBoxShader = Toggle("ShaderCaptureToggle", capture, 2, -70, "Settings.CaptureFast");
+			s.CheckBoxShaderRT = Toggle("RealtimeCaptureToggle", capture, 2, -140, "Settings.CaptureRealTime");
 
 			s.ViewerSettingsGO = Obj("ViewerSettings", table);
-			s.CheckBoxHandheld = Toggle("HandheldToggle", s.ViewerSettingsGO.transform, 3, 0, "Handheld");
-			s.CheckBoxCardboard = Toggle("CardboardToggle", s.ViewerSettingsGO.transform, 3, -70, "Cardboard");
+			s.CheckBoxHandheld = Toggle("HandheldToggle", s.ViewerSettingsGO.transform, 3, 0, "Settings.ViewerHandheld");
+			s.CheckBoxCardboard = Toggle("CardboardToggle", s.ViewerSettingsGO.transform, 3, -70, "Settings.ViewerCardboard");
 			s.CheckBoxHandheld.onChange.Add(new EventDelegate(s, "HandheldClicked"));
 			s.CheckBoxCardboard.onChange.Add(new EventDelegate(s, "CardboardClicked"));
 
@@ -276,7 +276,7 @@ namespace Host
 			s.ApplicationInfoGO = Obj("ApplicationInfo", table);
 			s.appVersionLabel = Label("AppVersionLabel", s.ApplicationInfoGO.transform);
 			s.showThirdPartySoftwareButtonGO = Btn("ThirdPartySoftwareButton", s.ApplicationInfoGO.transform, 0, -70, null, 300, 80);
-			Label("ThirdPartySoftwareButtonLabel", s.showThirdPartySoftwareButtonGO.transform, null, "Third-party software");
+			Label("ThirdPartySoftwareButtonLabel", s.showThirdPartySoftwareButtonGO.transform, "Settings.ThirdPartySoftware");
 
 			s.SupportGO = Obj("Support", table);
 			s.contactSupportButtonGO = Btn("ContactSupportButton", s.SupportGO.transform, 0, 0, "Settings.ContactSupport", 300, 80);
@@ -293,11 +293,11 @@ namespace Host
 			s.emailInput = Input("EmailInput", t, 200);
 			s.passwordInput = Input("PasswordInput", t, 100);
 			s.loginButtonGO = Btn("LoginButton", t, -150, -20, null, 250, 80);
-			Label("LoginButtonLabel", s.loginButtonGO.transform, null, "Log in");
+			Label("LoginButtonLabel", s.loginButtonGO.transform, "Account.Login");
 			s.createAccountButtonGO = Btn("CreateAccountButton", t, 150, -20, null, 250, 80);
-			Label("CreateAccountButtonLabel", s.createAccountButtonGO.transform, null, "Create account");
+			Label("CreateAccountButtonLabel", s.createAccountButtonGO.transform, "Account.CreateAccount");
 			s.logoutButtonGO = Btn("LogoutButton", t, 0, -20, null, 250, 80);
-			Label("LogoutButtonLabel", s.logoutButtonGO.transform, null, "Log out");
+			Label("LogoutButtonLabel", s.logoutButtonGO.transform, "Account.Logout");
 			s.statusLabel = At(Label("AccountStatusLabel", t), 0, -150);
 			return account;
 		}
@@ -314,7 +314,7 @@ namespace Host
 		static GameObject ThirdPartySoftwareScreen(Transform ui)
 		{
 			GameObject third = Screen("ThirdPartySoftwareScreen", ui, null);
-			At(Label("ThirdPartySoftwareTitle", third.transform, null, "Third-party software"), 0, 500);
+			At(Label("ThirdPartySoftwareTitle", third.transform, "Settings.ThirdPartySoftware"), 0, 500);
 			ThirdPartySoftwareScreen s = third.AddComponent<ThirdPartySoftwareScreen>();
 			s.scrollViewPanel = Panel("ThirdPartySoftwareList", third.transform, 2);
 			return third;

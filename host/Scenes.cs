@@ -46,8 +46,8 @@ namespace Host
 			GameObject vuforia = Obj("VuforiaInitialization", null, typeof(VuforiaInitialization));
 
 			UISlider progressBar = Add<UISlider>("ProgressBar", ui);
-			UILabel labelLoading = Label("LabelLoading", ui, "Loading");
-			UILabel labelUnpacking = Label("LabelUnpacking", ui, "Unpacking");
+			UILabel labelLoading = Label("LabelLoading", ui, "Loader.Loading");
+			UILabel labelUnpacking = Label("LabelUnpacking", ui, "Loader.Unpacking");
 			GameObject languageButton = Button("LanguageButton", ui);
 
 			GameObject cameraRequired = Obj("CameraAccessRequired", ui);
@@ -56,7 +56,7 @@ namespace Host
 
 			LanguageSelectionPanel languagePanel = LanguagePanel(ui);
 
-			GameObject loaderGO = new GameObject("Loader");
+			GameObject loaderGO = Obj("Loader", ui);
 			loaderGO.SetActive(false);
 			CameraAccessChecker checker = loaderGO.AddComponent<CameraAccessChecker>();
 			checker.cameraAccessRequiredGO = cameraRequired;

@@ -76,7 +76,8 @@ public class Loader : MonoBehaviour
 
 	void OnLocalize()
 	{
-		RefreshLocalizationUI();
+		// Awake's localization setup already broadcasts this, before Start has found the language sprite.
+		if (languageSprite != null) RefreshLocalizationUI();
 	}
 
 	IEnumerator DoAppChecks()

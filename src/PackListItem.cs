@@ -15,6 +15,7 @@ public class PackListItem : MonoBehaviour
 		pagePack = pp;
 		name = PagePackManager.Instance.GetPagePackOrder(pagePack.code) + " Page Pack: " + pagePack.name;
 		OnLocalize();
+		LoadThumbnail();
 
 		UIEventListener.Get(gameObject).onClick += delegate(GameObject sender) {
 			Logger.Log(this, "Pack tapped: " + pagePack.code);

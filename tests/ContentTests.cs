@@ -176,14 +176,14 @@ namespace Tests
 			foreach (string page in new[] { "farm01", "farm02", "box01", "space01", "train" }) Assert.Contains("Registered page: " + page + ".", run.Log);
 		}
 
-		// Job 15: the pack grid shows names and thumbnails, the pack's page list its thumbnails, a page's preview its picture,
-		// name and description with the page's last colouring beside it.
+		// Job 15: the pack grid shows names and thumbnails; a tile tapped by its name opens the pack's page list with its
+		// thumbnails; a page's preview shows its picture, name and description with the page's last colouring beside it.
 		[Fact]
 		public void Job15_PackGridAndPageListShowNamesThumbnailsPreviewAndLastColouring()
 		{
 			string data = HostRun.NewDataFolder();
 			Png(Path.Combine(data, "pages", "farm01", "farm01_last.png"), 37, 53);
-			HostRun run = HostRun.Start(Home + "tap PacksButton; wait 1; show; tap 0 Page Pack: Farm; wait 1; show; tap 0 Button for farm01; wait 2; show", data);
+			HostRun run = HostRun.Start(Home + "tap PacksButton; wait 1; show; tap Farm; wait 1; show; tap 0 Button for farm01; wait 2; show", data);
 			string[] shows = Shows(run);
 			Assert.Equal(3, Count(shows[0], "image PackTileThumbnail: 64x64"));
 			Assert.Contains("label PackTileName: Farm", shows[0]);

@@ -51,16 +51,19 @@ namespace Tests
 		}
 
 		// Job 30: the video button offers the four audio sources; a recording with scene and microphone sound is muxed with
-		// its audio, previewed and saved at the screen's size (the Amazon build keeps it); a second one, without sound, is
-		// discarded from the preview and deleted.
+		// its audio, previewed for the 2 s recorded and saved at the screen's size (the Amazon build keeps it); a second one,
+		// without sound, is discarded from the preview and deleted.
 		[Fact]
 		public void Job30_VideoIsRecordedMuxedPreviewedThenSavedOrDiscarded()
 		{
-			HostRun run = HostRun.Start(ToPlay + "tap VideoButton; show; tap SceneAndMicAudioButton; wait 2; tap VideoButton; wait 5; show; tap SaveVideoButton; wait 1; tap CloseVideoButton; " +
-				"tap VideoButton; tap NoAudioButton; wait 1; tap VideoButton; wait 1; tap CloseVideoButton; wait 1");
+			HostRun run = HostRun.Start(ToPlay + "tap VideoButton; show; tap SceneAndMicAudioButton; wait 2; tap VideoButton; wait 5; show; tap PlayVideoButton; wait 1; show; " +
+				"wait 2; show; tap SaveVideoButton; wait 1; tap CloseVideoButton; tap VideoButton; tap NoAudioButton; wait 1; tap VideoButton; wait 1; tap CloseVideoButton; wait 1");
 			Assert.Contains("button MicAudioButton", run.Output);
 			Assert.Contains("button NoAudioButton", run.Output);
-			Assert.Contains("button PlayVideoButton", run.Output.Split("scene: ")[2]);
+			string[] shows = run.Output.Split("scene: ");
+			Assert.Contains("button PlayVideoButton", shows[2]);
+			Assert.DoesNotContain("button PlayVideoButton", shows[3]);
+			Assert.Contains("button PlayVideoButton", shows[4]);
 			byte[] video = File.ReadAllBytes(Assert.Single(Files(run, "DCIM", "*.mp4")));
 			Assert.Equal("RIFF", Encoding.ASCII.GetString(video, 0, 4));
 			Assert.Equal((720, 1280), (BitConverter.ToInt32(video, 64), BitConverter.ToInt32(video, 68)));

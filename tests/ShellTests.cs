@@ -74,16 +74,27 @@ namespace Tests
 			Assert.Contains("application quit", run.Output);
 		}
 
-		// Job 4: picking French in the language panel re-localizes the labels and saves the choice.
+		// Job 4: picking French in the language panel re-localizes the labels, the host-built panels' too, and saves the choice.
 		[Fact]
 		public void Job4_LanguagePanelSwitchesToFrench()
 		{
-			HostRun run = HostRun.Start(Home + "tap LanguageButton; tap Français; wait 1; show");
+			HostRun run = HostRun.Start("wait 8; tap LanguageButton; tap Français; wait 1; show");
 			Assert.Contains("label PlayButtonLabel: Jouer", run.Output);
+			Assert.Contains("label FirstDownloadNoButtonLabel: Pas maintenant", run.Output);
 			Assert.Contains("label SettingsButtonLabel: Réglages", run.Output);
 			Assert.Contains("button LanguageButton (flag fr-FR)", run.Output);
 			Assert.DoesNotContain("LanguageOption", run.Output);
 			Assert.Contains("Language\ts\tFrench", run.PlayerPrefs);
+		}
+
+		// Job 4 in the loader (camera denied, so it stays): the pick reaches the loader, whose flag changes; its labels' keys
+		// are all in the CSV.
+		[Fact]
+		public void Job4_LanguagePickedInTheLoaderChangesItsFlag()
+		{
+			HostRun run = HostRun.Start("tap LanguageButton; tap Français; wait 1; show", null, "--deny-camera");
+			Assert.Contains("button LanguageButton (flag fr-FR)", run.Output);
+			Assert.DoesNotContain("key not found", run.Log);
 		}
 
 		// Job 5: the toggles save their modes; clearing the cache behind the gate empties DLC and fetches the catalog again.

@@ -18,6 +18,7 @@ namespace PhoneStandIn
 		{
 			if (!File.Exists(filename)) return false;
 			Phone.OpenedPDFs.Add(filename);
+			Debug.Log("Phone: PDF viewer opened " + filename);
 			return true;
 		}
 		public static bool SendEmail(string to, string title, string body) => Phone.Draft(new[] { to }, title, body, null);

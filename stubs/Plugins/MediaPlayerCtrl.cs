@@ -1,4 +1,4 @@
-// Stand-in for Easy Movie Texture's MediaPlayerCtrl: loads a video file, reports ready, first frame and end as play time passes (no picture is decoded).
+// Stand-in for Easy Movie Texture's MediaPlayerCtrl: loads a video file (the AVI the phone's encoder stand-in writes), reports ready, first frame and end as play time passes (no picture is decoded).
 using System.IO;
 using UnityEngine;
 
@@ -71,46 +71,17 @@ public class MediaPlayerCtrl : MonoBehaviour
 		OnEnd?.Invoke();
 	}
 
-	// The length an MP4 file gives in its movie header (moov/mvhd); a file without one plays for no time; an unreadable one fails.
+	// The length the phone's encoder gives the file in its AVI main header (RIFF "AVI ", LIST hdrl, avih): its frame count
+	// times each frame's microseconds; a file without that header plays for no time; an unreadable one fails.
 	static float VideoDuration(string path)
 	{
 		try
 		{
-			byte[] data = File.ReadAllBytes(path);
-			return MovieHeaderDuration(data, 0, data.Length);
+			byte[] d = File.ReadAllBytes(path);
+			if (d.Length < 52 || System.Text.Encoding.ASCII.GetString(d, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(d, 24, 4) != "avih")
+				return 0f;
+			return System.BitConverter.ToInt32(d, 32) * 1e-6f * System.BitConverter.ToInt32(d, 48);
 		}
 		catch (IOException) { return -1f; }
-	}
-
-	static float MovieHeaderDuration(byte[] d, int start, int end)
-	{
-		for (int at = start; at + 8 <= end;)
-		{
-			long size = BigEndian(d, at, 4);
-			string type = System.Text.Encoding.ASCII.GetString(d, at + 4, 4);
-			int header = 8;
-			if (size == 1 && at + 16 <= end) { size = BigEndian(d, at + 8, 8); header = 16; }
-			else if (size == 0) size = end - at;
-			if (size < header || at + size > end)
-				break;
-			if (type == "moov")
-				return MovieHeaderDuration(d, at + header, (int)(at + size));
-			if (type == "mvhd" && size >= header + 32)
-			{
-				int b = at + header, wide = d[b] == 1 ? 4 : 0;
-				long timescale = BigEndian(d, b + 12 + 2 * wide, 4), duration = BigEndian(d, b + 16 + 2 * wide, 4 + wide);
-				return timescale > 0 ? (float)duration / timescale : 0f;
-			}
-			at += (int)size;
-		}
-		return 0f;
-	}
-
-	static long BigEndian(byte[] d, int at, int count)
-	{
-		long v = 0;
-		for (int i = 0; i < count; i++)
-			v = v << 8 | d[at + i];
-		return v;
 	}
 }
