@@ -20,9 +20,6 @@ namespace Host
 			Pages.Register("bumblebeebeach", BumblebeeBeach);
 		}
 
-		static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
-		static Material Mat(string name) => new Material(Shader.Find("Unlit/Transparent")) { name = name };
-
 		static BoxCollider Box(GameObject go, Vector3 size, bool trigger = true, Vector3 centre = default)
 		{
 			BoxCollider box = go.AddComponent<BoxCollider>();
@@ -40,20 +37,8 @@ namespace Host
 			return rb;
 		}
 
-		static GameObject At(GameObject go, float x, float y, float z = 0f)
-		{
-			go.transform.localPosition = new Vector3(x, y, z);
-			return go;
-		}
-
 		// A label placed on the interface, shown by `show` while its group is active.
 		static GameObject Text(string name, Transform parent, string text, float y = 0f) => At(Label(name, parent, null, text).gameObject, 0f, y);
-		static GameObject Btn(string name, Transform parent, string text, float x, float y)
-		{
-			GameObject b = At(Button(name, parent), x, y);
-			Label(name + "Label", b.transform, null, text);
-			return b;
-		}
 
 		static AnimatorController Controller(string defaultState, params string[] states)
 		{
@@ -85,7 +70,7 @@ namespace Host
 			ui.fadeTexture.SetDimensions(2000, 2000);
 			ui.fadeTexture.color = Color.black;
 			ui.introUIGroup = Obj("IntroGroup", t);
-			ui.tapToPlayButtonGO = Btn("TapToPlayButton", ui.introUIGroup.transform, "Tap to play", 0f, -300f);
+			ui.tapToPlayButtonGO = Btn("TapToPlayButton", ui.introUIGroup.transform, 0f, -300f, text: "Tap to play");
 			ui.missionTutorialUIGroup = Obj("TutorialGroup", t);
 			ui.missionTutorialGroup = new GameObject[intros.Length];
 			ui.missionIntroUIGroup = Obj("MissionIntroGroup", t);
@@ -103,9 +88,9 @@ namespace Host
 			ui.beginLabel = Text("Begin", ui.missionCountdownUIGroup.transform, "Go!");
 			ui.missionFailedUIGroup = Obj("MissionFailedGroup", t);
 			Text("MissionFailed", ui.missionFailedUIGroup.transform, failed, 200f);
-			ui.gameOverTryAgainButtonGO = Btn("TryAgainButton", ui.missionFailedUIGroup.transform, "Start again", -150f, -200f);
-			ui.gameOverRetryLevelButtonGO = Btn("RetryMissionButton", ui.missionFailedUIGroup.transform, "Try this mission again", 150f, -200f);
-			ui.exitButtonGO = Btn("ExitGameButton", t, "Exit", -300f, 580f);
+			ui.gameOverTryAgainButtonGO = Btn("TryAgainButton", ui.missionFailedUIGroup.transform, -150f, -200f, text: "Start again");
+			ui.gameOverRetryLevelButtonGO = Btn("RetryMissionButton", ui.missionFailedUIGroup.transform, 150f, -200f, text: "Try this mission again");
+			ui.exitButtonGO = Btn("ExitGameButton", t, -300f, 580f, text: "Exit");
 			ui.finger = Sprite("Finger", t).gameObject;
 			ui.fingerArrow = Sprite("FingerArrow", t).gameObject;
 			ui.powerHolder = At(Obj("PowerGauge", t), 0f, -120f);
@@ -256,9 +241,9 @@ namespace Host
 			ui.m1TutStep2 = Text("Tutorial1Power", tut1, "Lanterns give your float power", 300f);
 			ui.m3TutStep1 = Text("Tutorial2Gates", tut2, "Row between the flags for power; touching a flag costs power", 300f);
 			ui.m2TutStep1 = Text("Tutorial3Floats", tut3, "Other floats hold you up: steer around them", 300f);
-			ui.m1SkipTutButton = Btn("SkipTutorialButton", tut1, "Skip", 250f, -500f);
-			ui.m2SkipTutButton = Btn("SkipTutorialButton", tut2, "Skip", 250f, -500f);
-			ui.m3SkipTutButton = Btn("SkipTutorialButton", tut3, "Skip", 250f, -500f);
+			ui.m1SkipTutButton = Btn("SkipTutorialButton", tut1, 250f, -500f, text: "Skip");
+			ui.m2SkipTutButton = Btn("SkipTutorialButton", tut2, 250f, -500f, text: "Skip");
+			ui.m3SkipTutButton = Btn("SkipTutorialButton", tut3, 250f, -500f, text: "Skip");
 			ui.lantern = Add<CarnevaleLantern>("Lantern", ui.powerHolder.transform);
 			ui.lantern.lanternTexture = Add<UITexture>("LanternTexture", ui.lantern.transform);
 			ui.lantern.lanternSparkleTexture = Add<UITexture>("LanternSparkle", ui.lantern.transform);

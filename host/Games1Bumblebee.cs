@@ -121,7 +121,7 @@ namespace Host
 			Transform t = root.transform;
 			UIWidget intro = Add<UIWidget>("Intro", t);
 			Text("Instructions", intro.transform, instructions, 200f);
-			GameObject start = Btn("StartButton", intro.transform, "Start", 0f, -200f);
+			GameObject start = Btn("StartButton", intro.transform, 0f, -200f, text: "Start");
 			UILabel countdown = Label("Countdown", t);
 			UIWidget play = Add<UIWidget>("Play", t);
 			GameObject tap = Obj("TapArea", play.transform, typeof(UIWidget), typeof(BoxCollider));
@@ -135,8 +135,8 @@ namespace Host
 			UIWidget over = Add<UIWidget>("GameOver", t);
 			UILabel result = Text("Result", over.transform, "", 200f).GetComponent<UILabel>();
 			UILabel record = Text("Record", over.transform, "", 100f).GetComponent<UILabel>();
-			GameObject replay = Btn("ReplayButton", over.transform, "Play again", 0f, -200f);
-			GameObject clear = Btn("ClearRecordButton", over.transform, "Clear record", 0f, -350f);
+			GameObject replay = Btn("ReplayButton", over.transform, 0f, -200f, text: "Play again");
+			GameObject clear = Btn("ClearRecordButton", over.transform, 0f, -350f, text: "Clear record");
 			foreach ((string field, object value) in new (string, object)[] { ("introWidget", intro), ("startButton", start), ("countdownNumberLabel", countdown),
 				("tickSound", Clip("Tick")), ("goSound", Clip("Go")), ("playWidget", play), ("distanceLabel", distance), ("timeLabel", time), ("tapBackground", tap),
 				("gameOverWidget", over), ("replayButton", replay), ("gameOverLabel", result), ("recordLabel", record), ("clearRecordButton", clear) })

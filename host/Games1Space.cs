@@ -103,7 +103,7 @@ namespace Host
 			for (int i = 0; i < 4; i++)
 			{
 				tut[i] = Text("Tutorial" + (i + 1) + "Step", ui.missionTutorialGroup[i].transform, steps[i], 300f);
-				skip[i] = Btn("SkipTutorialButton", ui.missionTutorialGroup[i].transform, "Skip", 250f, -500f);
+				skip[i] = Btn("SkipTutorialButton", ui.missionTutorialGroup[i].transform, 250f, -500f, text: "Skip");
 			}
 			ui.m1TutStep1 = tut[0];
 			ui.m1TutStep2 = Text("Tutorial1Power", ui.missionTutorialGroup[0].transform, "Pink stars in the net give power", 300f);

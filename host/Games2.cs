@@ -5,7 +5,6 @@
 // z up the page (-0.71..0.71), y off it. Some code measures in world units (the quiz and map rays reach 100 units, the
 // map drags only within 1 unit of the page centre and flies 0.2 units a second), so those parts sit near the page
 // centre and are played with the phone held close (`camera FILE CODE 4` or `20`).
-using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -34,16 +33,6 @@ namespace Host
 			GameObject content = Obj("Content", root.transform);
 			content.transform.localScale = Vector3.one * PageSize(code).x;
 			return content.transform;
-		}
-
-		static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
-		static Material Mat(string name) => new Material(Shader.Find("Standard")) { name = name };
-
-		static GameObject At(GameObject go, float x, float y, float z, float scale = 1f)
-		{
-			go.transform.localPosition = new Vector3(x, y, z);
-			go.transform.localScale = Vector3.one * scale;
-			return go;
 		}
 
 		// A blank shape: a renderer with its own material.
@@ -78,27 +67,8 @@ namespace Host
 			((AnimatorController)a.runtimeAnimatorController).transitions.Add(t);
 		}
 
-		static GameObject Btn(string name, Transform parent, string text, float x, float y)
-		{
-			GameObject b = Button(name, parent);
-			b.transform.localPosition = new Vector3(x, y, 0f);
-			Label(name + "Label", b.transform, null, text);
-			return b;
-		}
-
 		// An FSM that logs when its object is switched on (PlayMaker starts an FSM as its object is enabled).
 		static void LogWhenShown(GameObject go, string text) => Pages.Fsm(go, go.name).Fsm.AddState("Shown", Pages.Log(text));
-
-		// PlayMaker's built-in Send Message action, as a page's FSM holds it: calls the named method on the owner.
-		public sealed class SendMessage : FsmStateAction
-		{
-			public string methodName;
-			public override void OnEnter()
-			{
-				Owner.SendMessage(methodName);
-				Finish();
-			}
-		}
 
 		// 44: the rocket launches from the intro into space, the comparison steps through sizes 1-8 (the planets' animator
 		// follows "Step"), and the quiz asks for three of the ten objects dragged onto the circles smallest first; the
@@ -237,20 +207,20 @@ namespace Host
 			GameObject go = Obj("SpaceComparisonUI", null, typeof(UIWidget));
 			SpaceComparisonUI ui = go.AddComponent<SpaceComparisonUI>();
 			Transform t = go.transform;
-			ui.goToIntroPartButton = Btn("IntroButton", t, "Launch pad", -240f, -560f);
-			ui.goToComparisonPartButton = Btn("CompareButton", t, "Compare sizes", 0f, -560f);
-			ui.goToQuizPartButton = Btn("QuizButton", t, "Quiz", 240f, -560f);
+			ui.goToIntroPartButton = Btn("IntroButton", t, -240f, -560f, text: "Launch pad");
+			ui.goToComparisonPartButton = Btn("CompareButton", t, 0f, -560f, text: "Compare sizes");
+			ui.goToQuizPartButton = Btn("QuizButton", t, 240f, -560f, text: "Quiz");
 			ui.comparisonPartUIGroup = Obj("ComparisonGroup", t);
-			ui.moveComparisonLeftButton = Btn("SmallerButton", ui.comparisonPartUIGroup.transform, "Smaller", -280f, -400f);
-			ui.moveComparisonRightButton = Btn("BiggerButton", ui.comparisonPartUIGroup.transform, "Bigger", 280f, -400f);
+			ui.moveComparisonLeftButton = Btn("SmallerButton", ui.comparisonPartUIGroup.transform, -280f, -400f, text: "Smaller");
+			ui.moveComparisonRightButton = Btn("BiggerButton", ui.comparisonPartUIGroup.transform, 280f, -400f, text: "Bigger");
 			ui.quizPartUIGroup = Obj("QuizGroup", t);
 			Transform q = ui.quizPartUIGroup.transform;
-			ui.quizModeReturnButton = Btn("QuizReturnButton", q, "Back", -280f, -560f);
+			ui.quizModeReturnButton = Btn("QuizReturnButton", q, -280f, -560f, text: "Back");
 			ui.quizModeInstructionsPanel = Obj("QuizInstructions", q, typeof(UIPanel));
 			Label("QuizInstructionsLabel", ui.quizModeInstructionsPanel.transform, null, "Drag the three objects onto the circles, smallest first");
 			ui.quizModeWonPanel = Obj("QuizWonPanel", q);
 			ui.winningStreakLabel = Label("StreakLabel", ui.quizModeWonPanel.transform);
-			ui.quizModePlayAgainButton = Btn("PlayAgainButton", ui.quizModeWonPanel.transform, "Play again", 0f, -200f);
+			ui.quizModePlayAgainButton = Btn("PlayAgainButton", ui.quizModeWonPanel.transform, 0f, -200f, text: "Play again");
 			return go;
 		}
 	}

@@ -2,6 +2,7 @@
 // interface the Dot Day and pumpkin pages carry (job 34's flow). The parts the code switches on carry an FSM that logs
 // as it starts ("dotday: dot popped up", "pumpkincarving: pumpkin shown", "fireworks: burst", the Dot Day effects).
 using System.Collections.Generic;
+using HutongGames.PlayMaker.Actions;
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -154,7 +155,7 @@ namespace Host
 			{
 				GameObject go = Obj("FireworksUI", null, typeof(UIWidget));
 				GeoffreyFireworksUI ui = go.AddComponent<GeoffreyFireworksUI>();
-				ui.ToggleTextureButtonGO = Btn("ToggleTextureButton", go.transform, "Switch pictures", 0f, -450f);
+				ui.ToggleTextureButtonGO = Btn("ToggleTextureButton", go.transform, 0f, -450f, text: "Switch pictures");
 				ui.GuideTextGO = Label("GuideText", go.transform, null, "Touch the magician for fireworks!").gameObject;
 				ui.GuideTextGO.transform.localPosition = new Vector3(0f, 500f, 0f);
 				return go;
@@ -179,8 +180,8 @@ namespace Host
 			Set(ui, "uploadTabContentsGO", upload);
 			Set(ui, "historyTabContentsGO", history);
 			Set(ui, previewField, Add<UITexture>("Preview", upload.transform));
-			if (ui is DotDayUI) Set(ui, "dotButtonGO", Btn("DotButton", upload.transform, "Dot", -150f, -450f));
-			Set(ui, "submitButtonGO", Btn("SubmitButton", upload.transform, "Submit", 150f, -450f));
+			if (ui is DotDayUI) Set(ui, "dotButtonGO", Btn("DotButton", upload.transform, -150f, -450f, text: "Dot"));
+			Set(ui, "submitButtonGO", Btn("SubmitButton", upload.transform, 150f, -450f, text: "Submit"));
 			Set(ui, "submissionHistoryHolderGO", Obj("HistoryGrid", history.transform, typeof(UIGrid)));
 			Set(ui, emptyLabelField, Label("NothingUploadedLabel", history.transform, null, "Nothing uploaded yet"));
 			Set(ui, "submissionHistoryItemPrefabGO", Engine.BuildAsset(() =>
@@ -191,7 +192,7 @@ namespace Host
 				Set(si, "nameLabel", Label("SubmissionName", item.transform));
 				Set(si, "captionLabel", Label("SubmissionCaption", item.transform));
 				Set(si, "codeLabel", Label("SubmissionCode", item.transform));
-				Set(si, "viewOnlineButtonGO", Btn("ViewOnlineButton", item.transform, "View online", 0f, -60f));
+				Set(si, "viewOnlineButtonGO", Btn("ViewOnlineButton", item.transform, 0f, -60f, text: "View online"));
 				return item;
 			}));
 
@@ -201,20 +202,20 @@ namespace Host
 			Set(ui, "blackBackground", background);
 			GameObject screen = Obj("SubmissionScreen", t);
 			Set(ui, "submissionScreenGO", screen);
-			Set(ui, "closeSubmissionScreenButtonGO", Btn("CloseSubmissionButton", screen.transform, "Close", 250f, 400f));
+			Set(ui, "closeSubmissionScreenButtonGO", Btn("CloseSubmissionButton", screen.transform, 250f, 400f, text: "Close"));
 			GameObject entry = Obj("EntryGroup", screen.transform);
 			Set(ui, "entryGroupGO", entry);
 			Set(ui, "nameInput", TextInput("NameInput", entry.transform, ui, "OnNameChanged", 200f));
 			Set(ui, "captionInput", TextInput("CaptionInput", entry.transform, ui, "OnCaptionChanged", 100f));
-			Set(ui, "uploadButtonGO", Btn("UploadButton", entry.transform, "Upload", 0f, -100f));
+			Set(ui, "uploadButtonGO", Btn("UploadButton", entry.transform, 0f, -100f, text: "Upload"));
 			Set(ui, "uploadingGroupGO", Label("UploadingLabel", screen.transform, null, "Uploading...").gameObject);
 			GameObject success = Obj("SuccessGroup", screen.transform), failure = Obj("FailureGroup", screen.transform);
 			Label("SuccessLabel", success.transform, null, "Thank you! Your picture is uploaded.");
 			Set(ui, "successGroupGO", success);
-			Set(ui, "uploadThanksButtonGO", Btn("ThanksButton", success.transform, "OK", 0f, -100f));
+			Set(ui, "uploadThanksButtonGO", Btn("ThanksButton", success.transform, 0f, -100f, text: "OK"));
 			Label("FailureLabel", failure.transform, null, "The upload did not work.");
 			Set(ui, "failureGroupGO", failure);
-			Set(ui, "tryAgainLaterButtonGO", Btn("TryAgainLaterButton", failure.transform, "Try again later", 0f, -100f));
+			Set(ui, "tryAgainLaterButtonGO", Btn("TryAgainLaterButton", failure.transform, 0f, -100f, text: "Try again later"));
 			return go;
 		}
 

@@ -63,7 +63,7 @@ namespace Host
 			Transform t = go.transform;
 			ui.introPart = Obj("IntroPart", t, typeof(UIPanel));
 			Label("IntroLabel", ui.introPart.transform, null, "Fly around the world and answer a quiz at every stop");
-			ui.closeIntroButtonGO = Btn("CloseIntroButton", ui.introPart.transform, "Let's go", 0f, -200f);
+			ui.closeIntroButtonGO = Btn("CloseIntroButton", ui.introPart.transform, 0f, -200f, text: "Let's go");
 
 			ui.mainPart = Obj("MainPart", t);
 			Transform m = ui.mainPart.transform;
@@ -72,7 +72,7 @@ namespace Host
 			ui.buttonGO.GetComponent<UITexture>().ResizeCollider();
 			ui.planeLandButtonTexture = new Texture2D(2, 2) { name = "FlyThere" };
 			ui.planeTakeOffButtonTexture = new Texture2D(2, 2) { name = "TakeOff" };
-			ui.quizButtonGO = Btn("QuizAgainButton", m, "Quiz again", 250f, -450f);
+			ui.quizButtonGO = Btn("QuizAgainButton", m, 250f, -450f, text: "Quiz again");
 			ui.selectADestinationLabel = Label("SelectDestinationLabel", m, null, "Tap a place on the map to go there");
 			ui.portraitLabelsGO = At(Obj("PortraitLabels", m), 0f, 500f, 0f);
 			ui.welcomeToLabelP = Label("WelcomeLabel", ui.portraitLabelsGO.transform);

@@ -27,8 +27,6 @@ namespace Host
 			Pages.Register("pirateship", PirateShip);
 		}
 
-		static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
-
 		static AudioSource Sound(GameObject go, string clip, bool loop = false)
 		{
 			AudioSource s = go.AddComponent<AudioSource>();
@@ -38,17 +36,16 @@ namespace Host
 			return s;
 		}
 
-		static GameObject At(string name, Transform parent, Vector3 position, Vector3? collider = null)
+		static GameObject Part(string name, Transform parent, Vector3 position, Vector3? collider = null)
 		{
-			GameObject go = Obj(name, parent);
-			go.transform.localPosition = position;
+			GameObject go = At(Obj(name, parent), position.x, position.y, position.z);
 			if (collider != null) go.AddComponent<BoxCollider>().size = collider.Value;
 			return go;
 		}
 
 		static Transform Stage(GameObject root)
 		{
-			Transform stage = At("Stage", root.transform, new Vector3(0f, 2f, 0f)).transform;
+			Transform stage = Part("Stage", root.transform, new Vector3(0f, 2f, 0f)).transform;
 			stage.localScale = Vector3.one * 100f;
 			return stage;
 		}
@@ -97,13 +94,6 @@ namespace Host
 			return ui;
 		}
 
-		static GameObject ButtonAt(string name, Transform parent, float x, float y)
-		{
-			GameObject b = Button(name, parent);
-			b.transform.localPosition = new Vector3(x, y, 0f);
-			return b;
-		}
-
 		static Texture2D Tex(string name, int size) => new Texture2D(size, size) { name = name };
 
 		// Job 49: Geoffrey walks to where the ground is touched and picks up the presents that appear near him.
@@ -111,12 +101,12 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("presentchase");
 			Transform stage = Stage(root);
-			GameObject ground = At("Ground", stage, Vector3.zero, new Vector3(2.1f, 0.01f, 2.97f));
+			GameObject ground = Part("Ground", stage, Vector3.zero, new Vector3(2.1f, 0.01f, 2.97f));
 			ground.layer = LayerMask.NameToLayer("Minigame");
 			GroundPlane plane = ground.AddComponent<GroundPlane>();
 			plane.layersToHit = 1 << ground.layer;
 
-			GameObject geoffreyGO = At("Geoffrey", stage, Vector3.zero, new Vector3(0.2f, 0.3f, 0.2f));
+			GameObject geoffreyGO = Part("Geoffrey", stage, Vector3.zero, new Vector3(0.2f, 0.3f, 0.2f));
 			geoffreyGO.GetComponent<BoxCollider>().center = new Vector3(0f, 0.15f, 0f);
 			geoffreyGO.AddComponent<Rigidbody>().isKinematic = true;
 			Material skin = new Material(Shader.Find("Custom/GeoffreyOfficialBlend")) { name = "Geoffrey" };
@@ -126,11 +116,11 @@ namespace Host
 			GeoffreyPresentChaser geoffrey = geoffreyGO.AddComponent<GeoffreyPresentChaser>();
 			geoffrey.groundPlane = plane;
 
-			GameObject game = At("PresentChaseGame", stage, Vector3.zero);
+			GameObject game = Part("PresentChaseGame", stage, Vector3.zero);
 			PresentChaseGame g = game.AddComponent<PresentChaseGame>();
 			g.geoffrey = geoffrey;
 			g.geoffreyMaterial = skin;
-			g.presentHolder = At("Presents", stage, Vector3.zero);
+			g.presentHolder = Part("Presents", stage, Vector3.zero);
 			g.presentPrefabs = new[] { PresentPrefab("RedPresent"), PresentPrefab("BluePresent") };
 			g.successClips = new[] { Clip("Yay"), Clip("Woohoo") };
 			g.tickNormalClip = Clip("Tick", 0.2f);
@@ -140,13 +130,13 @@ namespace Host
 
 			GameObject ui = UI("PresentChaseUI");
 			PresentChaseUI pui = ui.AddComponent<PresentChaseUI>();
-			pui.ToggleTextureButtonGO = ButtonAt("ToggleTextureButton", ui.transform, -250f, -450f);
+			pui.ToggleTextureButtonGO = Btn("ToggleTextureButton", ui.transform, -250f, -450f);
 			pui.timerBackgroundGO = Sprite("TimerBackground", ui.transform).gameObject;
 			pui.timerBackgroundGO.transform.localPosition = new Vector3(0f, 450f, 0f);
 			pui.timerForeground = Add<UITexture>("TimerForeground", pui.timerBackgroundGO.transform);
 			pui.scoreScreenGO = Sprite("ScoreScreen", ui.transform).gameObject;
 			pui.scoreText = Label("Score", pui.scoreScreenGO.transform);
-			pui.replayButtonGO = ButtonAt("ReplayButton", pui.scoreScreenGO.transform, 0f, -150f);
+			pui.replayButtonGO = Btn("ReplayButton", pui.scoreScreenGO.transform, 0f, -150f);
 			root.GetComponent<PageInfo>().uiPrefabGO = ui;
 			return root;
 		}
@@ -166,17 +156,17 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("shark");
 			SharkInteraction si = root.AddComponent<SharkInteraction>();
-			GameObject fish = At("Fish", root.transform, new Vector3(40f, 10f, 40f));
+			GameObject fish = Part("Fish", root.transform, new Vector3(40f, 10f, 40f));
 			si.fishAnim = Anim(fish, "swim", new[] { State("swim", 2f, true), State("escape", 2f, true) },
 				When("swim", "escape", "Blend", AnimatorController.Mode.Less, 0.5f), When("escape", "swim", "Blend", AnimatorController.Mode.Greater, 0.5f));
 			si.fishAnim.SetFloat("Blend", 1f);
-			si.sharkTouchPoint = At("SharkTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 60f));
-			si.touchIndicator = At("TouchIndicator", fish.transform, Vector3.zero);
+			si.sharkTouchPoint = Part("SharkTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 60f));
+			si.touchIndicator = Part("TouchIndicator", fish.transform, Vector3.zero);
 			si.touchIndicator.AddComponent<SharkTouchIndicator>().pointerCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 			si.successSound = Clip("FishSaved");
 			si.failSound = Clip("FishEaten");
 
-			GameObject shark = At("Shark", root.transform, new Vector3(-40f, 10f, -40f));
+			GameObject shark = Part("Shark", root.transform, new Vector3(-40f, 10f, -40f));
 			si.biteAudioSource = Sound(shark, "Bite");
 			// One lap of 6 s: the pointer shows from 2 s to 3.5 s, then the bite and, half a second later, its result.
 			Anim(shark, "circle", new[] { State("circle", 6f, true, (2f, "ShowIndicator"), (3.5f, "HideIndicator"), (3.5f, "SharkBite"), (4f, "SharkBiteResult")) });
@@ -191,14 +181,14 @@ namespace Host
 			TrainScene ts = root.AddComponent<TrainScene>();
 			ts.whistleAudio = Sound(root, "Whistle");
 			ts.allAboardClip = Clip("AllAboard");
-			ts.trainScene = At("TrainView", root.transform, new Vector3(0f, 10f, 0f));
-			ts.trackScene = At("TrackView", root.transform, Vector3.zero);
+			ts.trainScene = Part("TrainView", root.transform, new Vector3(0f, 10f, 0f));
+			ts.trackScene = Part("TrackView", root.transform, Vector3.zero);
 			Animation loop = Add<Animation>("Track", ts.trackScene.transform);
 			loop.AddClip(new AnimationClip { name = "loop", length = 8f, wrapMode = WrapMode.Loop }, "loop");
 
 			GameObject ui = UI("TrainUI");
 			TrainSceneUI tui = ui.AddComponent<TrainSceneUI>();
-			tui.whistleButtonGO = ButtonAt("WhistleButton", ui.transform, -250f, -450f);
+			tui.whistleButtonGO = Btn("WhistleButton", ui.transform, -250f, -450f);
 			GameObject toggle = Add<UITexture>("ToggleButton", ui.transform).gameObject;
 			toggle.transform.localPosition = new Vector3(250f, -450f, 0f);
 			toggle.AddComponent<BoxCollider>();
@@ -220,23 +210,23 @@ namespace Host
 			bs.hornAudio = Sound(root, "Horn");
 			bs.headLightSwitchSound = Clip("Switch", 0.2f);
 			bs.roadMaterial = new Material(Shader.Find("Custom/ScrollingRoad")) { name = "Road" };
-			bs.dayLightsGO = At("DayLights", root.transform, Vector3.zero);
-			bs.nightLightsGO = At("NightLights", root.transform, Vector3.zero);
+			bs.dayLightsGO = Part("DayLights", root.transform, Vector3.zero);
+			bs.nightLightsGO = Part("NightLights", root.transform, Vector3.zero);
 			Transform stage = Stage(root);
-			GameObject bus = At("Bus", stage, new Vector3(0.2f, 0f, 0.3f), new Vector3(0.3f, 0.25f, 0.6f));
+			GameObject bus = Part("Bus", stage, new Vector3(0.2f, 0f, 0.3f), new Vector3(0.3f, 0.25f, 0.6f));
 			bus.GetComponent<BoxCollider>().center = new Vector3(0f, 0.125f, 0f);
 			bus.AddComponent<Bus>();
 			bs.headLightsOnMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "HeadLightsOn" };
 			bs.headLightsOffMaterial = new Material(Shader.Find("Unlit/Texture")) { name = "HeadLightsOff" };
-			bs.headLightsGO = At("HeadLights", bus.transform, new Vector3(0f, 0.1f, 0.3f));
+			bs.headLightsGO = Part("HeadLights", bus.transform, new Vector3(0f, 0.1f, 0.3f));
 			bs.headLightsGO.AddComponent<MeshRenderer>().sharedMaterial = bs.headLightsOffMaterial;
-			bs.headLightBeamsGO = At("HeadLightBeams", bus.transform, new Vector3(0f, 0.1f, 0.5f));
-			bs.busShadowGO = At("BusShadow", bus.transform, Vector3.zero);
+			bs.headLightBeamsGO = Part("HeadLightBeams", bus.transform, new Vector3(0f, 0.1f, 0.5f));
+			bs.busShadowGO = Part("BusShadow", bus.transform, Vector3.zero);
 
 			GameObject ui = UI("BusUI");
 			BusSceneUI bui = ui.AddComponent<BusSceneUI>();
-			bui.hornButtonGO = ButtonAt("HornButton", ui.transform, -250f, -450f);
-			bui.lightsButtonGO = ButtonAt("LightsButton", ui.transform, 250f, -450f);
+			bui.hornButtonGO = Btn("HornButton", ui.transform, -250f, -450f);
+			bui.lightsButtonGO = Btn("LightsButton", ui.transform, 250f, -450f);
 			root.GetComponent<PageInfo>().uiPrefabGO = ui;
 			return root;
 		}
@@ -246,12 +236,12 @@ namespace Host
 		static GameObject Butterfly()
 		{
 			GameObject root = Pages.PlainModel("butterfly");
-			GameObject bf = At("Butterfly", root.transform, new Vector3(0f, 1.284f, 0f), new Vector3(20f, 6f, 20f));
+			GameObject bf = Part("Butterfly", root.transform, new Vector3(0f, 1.284f, 0f), new Vector3(20f, 6f, 20f));
 			Sound(bf, "Wings", true);
 			Butterfly b = bf.AddComponent<Butterfly>();
 			b.butterflyAnim = Anim(bf, "idle", new[] { State("idle", 1f, true), State("fly", 0.5f, true) },
 				When("idle", "fly", "Flying"), When("fly", "idle", "Flying", AnimatorController.Mode.IfNot));
-			GameObject bg = At("Background", root.transform, Vector3.zero);
+			GameObject bg = Part("Background", root.transform, Vector3.zero);
 			bg.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { name = "ButterflyBackground" };
 			bg.AddComponent<ButterflyBackground>().curve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0f));
 			return root;
@@ -261,7 +251,7 @@ namespace Host
 		static GameObject Dragonfly()
 		{
 			GameObject root = Pages.PlainModel("dragonfly");
-			GameObject df = At("Dragonfly", Stage(root), new Vector3(0f, 0.1f, 0.5f), new Vector3(0.25f, 0.06f, 0.25f));
+			GameObject df = Part("Dragonfly", Stage(root), new Vector3(0f, 0.1f, 0.5f), new Vector3(0.25f, 0.06f, 0.25f));
 			Sound(df, "Buzz", true);
 			Anim(df, "idle", new[] { State("idle", 1f, true), State("fly", 0.3f, true) },
 				When("idle", "fly", "Flying"), When("fly", "idle", "Flying", AnimatorController.Mode.IfNot));
@@ -273,13 +263,13 @@ namespace Host
 		static GameObject Dinosaur()
 		{
 			GameObject root = Pages.PlainModel("dinosaur");
-			GameObject dino = At("Dinosaur", root.transform, new Vector3(-50f, 2f, -60f));
+			GameObject dino = Part("Dinosaur", root.transform, new Vector3(-50f, 2f, -60f));
 			Dinosaur d = dino.AddComponent<Dinosaur>();
 			d.footPrintClips = new[] { Clip("Step1", 0.3f), Clip("Step2", 0.3f) };
 			d.roarClips = new[] { Clip("Roar", 1.5f) };
 			Anim(dino, "walk", new[] { State("walk", 4f, true, (1f, "FootDown"), (2f, "FootDown"), (3f, "Roar")) });
 
-			GameObject volcano = At("Volcano", root.transform, new Vector3(40f, 15f, 60f), new Vector3(80f, 30f, 80f));
+			GameObject volcano = Part("Volcano", root.transform, new Vector3(40f, 15f, 60f), new Vector3(80f, 30f, 80f));
 			DinosaurVolcano v = volcano.AddComponent<DinosaurVolcano>();
 			v.smokePS = Particles("Smoke", volcano.transform, true);
 			v.firePS = Particles("Fire", volcano.transform, true);
@@ -294,7 +284,7 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("fish");
 			FishInteraction fi = root.AddComponent<FishInteraction>();
-			GameObject fish = At("Fish", root.transform, new Vector3(30f, 5f, 40f));
+			GameObject fish = Part("Fish", root.transform, new Vector3(30f, 5f, 40f));
 			fi.fishAnim = Anim(fish, "swim", new[] { State("swim", 2f, true), State("jump", 2f, false, (0.1f, "FishLaunch"), (0.8f, "FishWiggle"), (1.8f, "FishSplash")) },
 				When("swim", "jump", "Jump"), After("jump", "swim"));
 			FishAnimationEvents fe = fish.AddComponent<FishAnimationEvents>();
@@ -302,7 +292,7 @@ namespace Host
 			fe.splashParticleEffect = Particles("Splash", fish.transform);
 			fe.splashSoundEffect = Sound(fish, "Splash");
 			fe.wiggleSoundEffect = Sound(Obj("Wiggle", fish.transform), "Wiggle");
-			fi.fishTouchPoint = At("FishTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 40f));
+			fi.fishTouchPoint = Part("FishTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 40f));
 			return root;
 		}
 
@@ -311,9 +301,9 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("cow");
 			CowInteraction ci = root.AddComponent<CowInteraction>();
-			GameObject cow = At("Cow", root.transform, new Vector3(-20f, 2f, 20f));
+			GameObject cow = Part("Cow", root.transform, new Vector3(-20f, 2f, 20f));
 			ci.cowAnim = Anim(cow, "graze", new[] { State("graze", 3f, true), State("jump", 1f, false) }, When("graze", "jump", "Jump"), After("jump", "graze"));
-			ci.cowTouchPoint = At("CowTouchPoint", cow.transform, new Vector3(0f, 20f, 0f), new Vector3(80f, 40f, 50f));
+			ci.cowTouchPoint = Part("CowTouchPoint", cow.transform, new Vector3(0f, 20f, 0f), new Vector3(80f, 40f, 50f));
 			ci.mooClips = new[] { Clip("Moo1", 1.2f), Clip("Moo2", 1.2f) };
 			return root;
 		}
@@ -324,7 +314,7 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("horse");
 			HorseInteraction hi = root.AddComponent<HorseInteraction>();
-			GameObject horse = At("Horse", root.transform, new Vector3(0f, 2f, 0f));
+			GameObject horse = Part("Horse", root.transform, new Vector3(0f, 2f, 0f));
 			hi.horseAnim = Anim(horse, "standing idle",
 				new[] { State("standing idle", 2f, true), State("shake head", 1f, false), State("rear", 2f, false), State("shake butt", 1f, false),
 					State("kick", 1f, false), State("lie down", 1.5f, false), State("lie down idle", 2f, true), State("sleeping idle", 3f, true), State("get up", 1.5f, false) },
@@ -335,14 +325,14 @@ namespace Host
 				When("standing idle", "lie down", "Up and Down"), After("lie down", "lie down idle"),
 				When("lie down idle", "sleeping idle", "Sleep"), When("lie down idle", "get up", "Up and Down"),
 				When("sleeping idle", "get up", "Up and Down"), After("get up", "standing idle"));
-			GameObject butterfly = At("HorseButterfly", horse.transform, new Vector3(60f, 60f, 50f));
+			GameObject butterfly = Part("HorseButterfly", horse.transform, new Vector3(60f, 60f, 50f));
 			hi.butterflyAnim = Anim(butterfly, "sit", new[] { State("sit", 1f, true) });
 			Vector3 box = new Vector3(30f, 20f, 30f);
-			hi.headTouchPoint = At("HeadTouchPoint", horse.transform, new Vector3(70f, 40f, 50f), box);
-			hi.neckTouchPoint = At("NeckTouchPoint", horse.transform, new Vector3(35f, 40f, 50f), box);
-			hi.bellyTouchPoint = At("BellyTouchPoint", horse.transform, new Vector3(0f, 30f, 50f), box);
-			hi.buttTouchPoint = At("ButtTouchPoint", horse.transform, new Vector3(-35f, 40f, 50f), box);
-			hi.footTouchPoint = At("FootTouchPoint", horse.transform, new Vector3(-70f, 10f, 50f), box);
+			hi.headTouchPoint = Part("HeadTouchPoint", horse.transform, new Vector3(70f, 40f, 50f), box);
+			hi.neckTouchPoint = Part("NeckTouchPoint", horse.transform, new Vector3(35f, 40f, 50f), box);
+			hi.bellyTouchPoint = Part("BellyTouchPoint", horse.transform, new Vector3(0f, 30f, 50f), box);
+			hi.buttTouchPoint = Part("ButtTouchPoint", horse.transform, new Vector3(-35f, 40f, 50f), box);
+			hi.footTouchPoint = Part("FootTouchPoint", horse.transform, new Vector3(-70f, 10f, 50f), box);
 			hi.neighClips = new[] { Clip("Neigh1"), Clip("Neigh2") };
 			hi.snortClip = Clip("Snort");
 			hi.kickClip = Clip("Kick");
@@ -356,10 +346,10 @@ namespace Host
 		static GameObject Sailboat()
 		{
 			GameObject root = Pages.PlainModel("sailboat");
-			GameObject water = At("Water", root.transform, new Vector3(0f, 3f, 0f), new Vector3(200f, 2f, 280f));
+			GameObject water = Part("Water", root.transform, new Vector3(0f, 3f, 0f), new Vector3(200f, 2f, 280f));
 			SailboatInteraction si = water.AddComponent<SailboatInteraction>();
-			si.sailboatRotation = At("SailboatRotation", root.transform, new Vector3(0f, 4f, 0f));
-			si.sailboat = At("Sailboat", si.sailboatRotation.transform, new Vector3(60f, 0f, 0f));
+			si.sailboatRotation = Part("SailboatRotation", root.transform, new Vector3(0f, 4f, 0f));
+			si.sailboat = Part("Sailboat", si.sailboatRotation.transform, new Vector3(60f, 0f, 0f));
 			return root;
 		}
 
@@ -367,7 +357,7 @@ namespace Host
 		static GameObject PirateShip()
 		{
 			GameObject root = Pages.PlainModel("pirateship");
-			GameObject ship = At("PirateShip", root.transform, new Vector3(0f, 15f, 40f), new Vector3(60f, 30f, 120f));
+			GameObject ship = Part("PirateShip", root.transform, new Vector3(0f, 15f, 40f), new Vector3(60f, 30f, 120f));
 			PirateShip ps = ship.AddComponent<PirateShip>();
 			ps.cannonPS = new[] { Particles("CannonLeft", ship.transform), Particles("CannonRight", ship.transform) };
 			ps.cannonAudioSources = new[] { Sound(ps.cannonPS[0].gameObject, "CannonLeft"), Sound(ps.cannonPS[1].gameObject, "CannonRight") };

@@ -125,36 +125,9 @@ namespace Host
 			return go;
 		}
 
-		static Material Mat(string shader) => new Material(Shader.Find("Custom/" + shader));
-
-		static AudioClip Clip(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
-
 		static Texture2D Blank() => new Texture2D(2, 2);
 
-		static T At<T>(T c, float x, float y) where T : Component
-		{
-			c.transform.localPosition = new Vector3(x, y, 0f);
-			return c;
-		}
-
-		static GameObject At(GameObject go, float x, float y)
-		{
-			go.transform.localPosition = new Vector3(x, y, 0f);
-			return go;
-		}
-
 		static GameObject Group(string name, Transform parent, float x = 0f, float y = 0f) => At(Obj(name, parent), x, y);
-
-		// A button as the scene holds it: sprite, collider and UIButton at a place, with its label when it has one.
-		static GameObject Btn(string name, Transform parent, float x, float y, string key = null, int w = 100, int h = 80)
-		{
-			GameObject b = At(Button(name, parent), x, y);
-			UISprite s = b.GetComponent<UISprite>();
-			s.SetDimensions(w, h);
-			s.ResizeCollider();
-			if (key != null) Label(name + "Label", b.transform, key);
-			return b;
-		}
 
 		// A sprite with a collider whose size is set: a tappable area that is not an NGUI button.
 		static UISprite Area(string name, Transform parent, int w, int h, int depth = 0)

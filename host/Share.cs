@@ -1,5 +1,5 @@
 // Page prefabs of jobs 31-38 (the games pack's "sharing", "actions" and "actionsbox" pages), whose FSMs run the app's
-// PlayMaker actions (with the built-in ones of ShareActions.cs).
+// PlayMaker actions (with PlayMaker's built-in ones).
 // sharing: its buttons make the shareable 1024x1024 card of a screenshot and save it (ShareImageButton), write the Block
 //   model as ASCII and binary STL (STLButton), email the STL (EmailButton), submit the colouring to the "dotday" campaign
 //   from the button's own Campaign (CampaignButton), paint the colouring through the style-transfer plug-in (StyleButton)
@@ -94,7 +94,7 @@ namespace Host
 					Say("sharing: screenshot {0}, shareable image {1} saved", shot, image)));
 
 			// The model is the scene's, so the buttons ask the scene's FSMs to write and send it.
-			Chain(ButtonFsm("STLButton", ui, -80f, -420f), "OnPress", S(new Broadcast { eventName = "WriteSTL" }));
+			Chain(ButtonFsm("STLButton", ui, -80f, -420f), "OnPress", S(new BroadcastEvent { eventName = "WriteSTL" }));
 			PlayMakerFSM stl = Pages.Fsm(root, code + " STL");
 			FsmString asciiPath = Var<FsmString>(stl, "ascii"), binaryPath = Var<FsmString>(stl, "binary");
 			Chain(stl, "WriteSTL", S(
@@ -102,7 +102,7 @@ namespace Host
 				new GenerateSTLFile { _gameObject = block, useAscii = false, Filename = "sharing_binary.stl", OutputFilePath = binaryPath },
 				Say("sharing: STL written to {0} and {1}", asciiPath, binaryPath)));
 
-			Chain(ButtonFsm("EmailButton", ui, 80f, -420f), "OnPress", S(new Broadcast { eventName = "EmailSTL" }));
+			Chain(ButtonFsm("EmailButton", ui, 80f, -420f), "OnPress", S(new BroadcastEvent { eventName = "EmailSTL" }));
 			PlayMakerFSM email = Pages.Fsm(root, code + " email");
 			FsmString stlPath = Var<FsmString>(email, "stl");
 			Chain(email, "EmailSTL", S(

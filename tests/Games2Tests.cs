@@ -1,10 +1,8 @@
 // Jobs 44-48 through the host: the space comparison and its ordering quiz, the travel-map quiz, the Dot Day popup, the
 // pumpkin carving and the fireworks magician, each started by its captured page; then the rules they rest on.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using StbImageWriteSharp;
 using UnityEngine;
@@ -31,62 +29,41 @@ namespace Tests
 
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
-		// The host played live: each step's commands go in once the last step's output is back, as a person at the phone.
-		sealed class LiveHost : IDisposable
+		// Job 44 in this process, where the quiz's draw of three objects is read off the scene: the rocket launches, the
+		// comparison steps through sizes, and the quiz (phone held close) judges an order largest-first wrong and
+		// smallest-first right; the streak shows after one and after two rounds in a row.
+		[Collection("Games2 in process")]
+		public class InProcess
 		{
-			readonly Process p;
-
-			public LiveHost(string data)
+			[Fact]
+			public void SpaceComparisonLaunchesStepsAndJudgesTheOrderingQuiz()
 			{
-				// The app's log (standard error) joins the host's output, so each step reads both in the order they came.
-				ProcessStartInfo psi = new ProcessStartInfo("sh") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = data };
-				foreach (string a in new[] { "-c", "exec dotnet \"$0\" --data \"$1\" 2>&1", Path.Combine(AppContext.BaseDirectory, "host.dll"), data }) psi.ArgumentList.Add(a);
-				p = Process.Start(psi);
-			}
-
-			// Types the commands, then an unknown one whose error marks the end of their output.
-			public string Do(string commands)
-			{
-				p.StandardInput.Write(commands.Replace("; ", "\n") + "\nsync\n");
-				p.StandardInput.Flush();
-				StringBuilder sb = new StringBuilder();
-				for (string line; (line = p.StandardOutput.ReadLine()) != null && !line.Contains("unknown command sync");) sb.AppendLine(line);
-				return sb.ToString();
-			}
-
-			public void Dispose()
-			{
-				p.StandardInput.Write("quit\n");
-				p.StandardInput.Close();
-				if (!p.WaitForExit(60000)) p.Kill(true);
-				p.Dispose();
+				string[] bySize = { "Moon", "Mercury", "Mars", "Venus", "Earth", "Neptune", "Uranus", "Saturn", "Jupiter", "Sun" };
+				int[] x = { 99, 360, 621 };
+				using InProcessApp host = new InProcessApp(WithPage(), ToPlay);
+				string page = Path.Combine(host.Data, "page.png");
+				host.Do($"camera {page} spacecomparison; wait 5; touch 539 909; wait 3; tap CompareButton; tap BiggerButton; wait 1; tap BiggerButton; wait 1");
+				SpaceComparisonScene scene = UnityEngine.Object.FindObjectOfType<SpaceComparisonScene>();
+				Assert.True(scene.rocket.Launched);
+				Assert.Equal(3, scene.step);
+				host.Do("tap SmallerButton; wait 1");
+				Assert.Equal(2, scene.step);
+				host.Do($"camera {page} spacecomparison 4; tap QuizButton; wait 1");
+				for (int round = 1; round <= 2; round++)
+				{
+					string[] held = scene.quiz.dragHolders.Select(h => h.transform.GetChild(0).name).ToArray();
+					int[] order = Enumerable.Range(0, 3).OrderBy(i => Array.IndexOf(bySize, held[i])).ToArray();
+					string Place(Func<int, int> holder) => host.Do(string.Concat(Enumerable.Range(0, 3).Select(k => $"drag {x[holder(k)]} 151 {x[k]} 803 0.5; ")) + "wait 1.5; show");
+					if (round == 1) Assert.DoesNotContain("StreakLabel", Place(k => order[2 - k]));
+					string won = host.Do("wait 4") + Place(k => order[k]);
+					Assert.Contains(round == 1 ? "label StreakLabel: Have another go!" : "label StreakLabel: 2 in a row!", won);
+					host.Do("tap PlayAgainButton; wait 1");
+				}
 			}
 		}
 
-		// Job 44: the rocket launches, the comparison steps through sizes, and the quiz (phone held close) judges an
-		// order largest-first wrong and smallest-first right; the streak shows after one and after two rounds in a row.
-		[Fact]
-		public void SpaceComparisonLaunchesStepsAndJudgesTheOrderingQuiz()
-		{
-			string[] bySize = { "Moon", "Mercury", "Mars", "Venus", "Earth", "Neptune", "Uranus", "Saturn", "Jupiter", "Sun" };
-			int[] x = { 99, 360, 621 };
-			using LiveHost host = new LiveHost(WithPage());
-			string intro = host.Do(ToPlay + "camera page.png spacecomparison; wait 5; touch 539 909; wait 3; tap CompareButton; tap BiggerButton; wait 1; tap BiggerButton; wait 1; tap SmallerButton; wait 1; show");
-			Assert.Contains("Launching", intro);
-			Assert.Contains("Moving to step: 3", intro);
-			Assert.Contains("Moving to step: 2", intro.Substring(intro.IndexOf("step: 3")));
-			host.Do("camera page.png spacecomparison 4; tap QuizButton; wait 1");
-			for (int round = 1; round <= 2; round++)
-			{
-				string[] held = Regex.Matches(host.Do("touch 99 151; touch 360 151; touch 621 151"), "Selected: (\\w+)").Select(m => m.Groups[1].Value).ToArray();
-				int[] order = Enumerable.Range(0, 3).OrderBy(i => Array.IndexOf(bySize, held[i])).ToArray();
-				string Place(Func<int, int> holder) => host.Do(string.Concat(Enumerable.Range(0, 3).Select(k => $"drag {x[holder(k)]} 151 {x[k]} 803 0.5; ")) + "wait 1.5; show");
-				if (round == 1) Assert.DoesNotContain("StreakLabel", Place(k => order[2 - k]));
-				string won = host.Do("wait 4") + Place(k => order[k]);
-				Assert.Contains(round == 1 ? "label StreakLabel: Have another go!" : "label StreakLabel: 2 in a row!", won);
-				host.Do("tap PlayAgainButton; wait 1");
-			}
-		}
+		[CollectionDefinition("Games2 in process", DisableParallelization = true)]
+		public class InProcessCollection { }
 
 		// Job 45: held close to the map, Paris is tapped and flown to; its two questions come from the quiz file, one
 		// answered right and one wrong, and the score shows; the quiz can be replayed, and taking off returns to the map.
