@@ -2,9 +2,9 @@
 // travel-map quiz, the Dot Day popup, the pumpkin carving and the fireworks magician. Art is blank; the objects,
 // colliders, placeholder animator controllers, clips and field values are those the game code reads.
 // Each scene is laid out under "Content", scaled to the page's width as content under a Vuforia target is: x right,
-// z up the page (-0.71..0.71), y off it. Some code measures in world units (the quiz and map rays reach 100 units, the
-// map drags only within 1 unit of the page centre and flies 0.2 units a second), so those parts sit near the page
-// centre and are played with the phone held close (`camera FILE CODE 4` or `20`).
+// z up the page (-0.71..0.71), y off it. The pages are 2.1 units wide, the scale the code's world units imply (the quiz
+// keeps its objects 0.2 apart, the map drags within 1 unit of the page centre and flies 0.2 units a second), so all is
+// played at the camera's default distance.
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -164,8 +164,9 @@ namespace Host
 			return o;
 		}
 
-		// The quiz lies on a surface near the page centre (rays reach 100 units): three holders below, three circles above;
-		// a circle takes an object within 0.2 of its own units (0.02 of the page's width).
+		// The quiz lies on a surface over the page: three holders below, three circles above, 0.3 of the page's width (0.63
+		// units) apart, as the quiz pushes a dragged object 0.2 units clear of the others; a circle takes an object within
+		// 0.2 of its own units (0.06 of the page's width).
 		static SpaceComparisonQuiz Quiz(SpaceComparisonScene scene)
 		{
 			GameObject quizGO = At(Obj("Quiz", scene.quizPartGO.transform), 0f, 0.04f, 0f);
@@ -177,9 +178,9 @@ namespace Host
 			TextMesh[] names = new TextMesh[3];
 			for (int i = 0; i < 3; i++)
 			{
-				float x = -0.08f + 0.08f * i;
-				quiz.dragHolders[i] = At(Obj("DragHolder" + i, scene.quizPartGO.transform), x, 0.045f, -0.15f, 0.03f);
-				quiz.placementCircles[i] = At(Obj("Circle" + i, scene.quizPartGO.transform), x, 0.045f, 0.05f, 0.1f);
+				float x = -0.3f + 0.3f * i;
+				quiz.dragHolders[i] = At(Obj("DragHolder" + i, scene.quizPartGO.transform), x, 0.045f, -0.3f, 0.1f);
+				quiz.placementCircles[i] = At(Obj("Circle" + i, scene.quizPartGO.transform), x, 0.045f, 0.15f, 0.3f);
 				quiz.placementCircles[i].AddComponent<SpaceComparisonPlacementCircle>();
 				Shape("Ring", quiz.placementCircles[i].transform);
 				names[i] = At(Obj("SizeLabel", quiz.placementCircles[i].transform), 0f, 0f, -0.4f).AddComponent<TextMesh>();

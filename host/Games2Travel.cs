@@ -1,5 +1,6 @@
-// Job 45's page prefab: the travel map. A small map at the page centre (held close: `camera FILE zenvelor 20`) carries
-// three destinations; the plane flies to the one tapped, and the quiz there is read from the quiz text below.
+// Job 45's page prefab: the travel map. The map lies over the page in world units, as its code measures them (drags
+// within 1 unit of the page centre, markers shown within 0.75 of it, flights at 0.2 units a second), and carries three
+// destinations; the plane flies to the one tapped, and the quiz there is read from the quiz text below.
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -17,8 +18,10 @@ namespace Host
 			"D\tBora Bora\nQ\tWhich ocean is Bora Bora in?\nA\tAtlantic\nA*\tPacific\nA\tIndian\n" +
 			"D\tBora Bora\nQ\tWhat surrounds the island?\nA*\tA lagoon\nA\tA desert\nA\tA glacier\n";
 
-		// Where each destination lies on the map (map units; the map is turned half round, so a pan brings it to the centre).
-		static readonly (string name, float x, float z)[] destinations = { ("Paris", 0.3f, -0.5f), ("Tokyo", -0.6f, -0.2f), ("Bora Bora", -0.4f, 0.55f) };
+		// Where each destination lies on the map (map units: the map is turned half round and scaled by its code, 8 at rest
+		// and 16 at a destination, so a flight brings the destination to the centre; at the start each lies 0.6-0.7 units
+		// from it).
+		static readonly (string name, float x, float z)[] destinations = { ("Paris", 0.04f, -0.06f), ("Tokyo", -0.07f, -0.025f), ("Bora Bora", -0.05f, 0.07f) };
 
 		static GameObject ZenveLor()
 		{
@@ -26,19 +29,18 @@ namespace Host
 			GameObject root = Pages.PlainModel(code);
 			Transform c = Content(root, code);
 			ZenveLorScene scene = root.AddComponent<ZenveLorScene>();
-			scene.mapFadeDistance = c.localScale.x * 0.02f;
 
-			// The map lies just above the page's own model, within 1 unit of the centre where it can be dragged.
-			GameObject holder = At(Obj("MapHolder", c), 0f, 0.0033f, 0f, 0.0015f);
+			// The map lies just above the page's own model, 8 units across at rest.
+			GameObject holder = At(Obj("MapHolder", root.transform), 0f, 0.02f, 0f);
 			GameObject mapGO = Obj("Map", holder.transform);
 			mapGO.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
 			mapGO.AddComponent<MeshRenderer>().sharedMaterial = Mat("WorldMap");
-			mapGO.AddComponent<BoxCollider>().size = new Vector3(3f, 0.02f, 3f);
+			mapGO.AddComponent<BoxCollider>().size = new Vector3(1f, 0.001f, 1f);
 			ZenveLorMap map = mapGO.AddComponent<ZenveLorMap>();
 			map.destinationPrefabGO = Engine.BuildAsset(() =>
 			{
 				GameObject d = Obj("Destination", null);
-				d.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+				d.AddComponent<BoxCollider>().size = Vector3.one * 0.04f;
 				ZenveLorDestination dest = d.AddComponent<ZenveLorDestination>();
 				dest.markerGO = Shape("Marker", d.transform);
 				dest.markerRenderer = dest.markerGO.GetComponent<Renderer>();
@@ -46,9 +48,9 @@ namespace Host
 				return d;
 			});
 			foreach (var (name, x, z) in destinations)
-				At(Obj(name, mapGO.transform), x, 0.1f, z).AddComponent<ZenveLorDestinationLocation>().DestinationName = name;
+				At(Obj(name, mapGO.transform), x, 0.001f, z).AddComponent<ZenveLorDestinationLocation>().DestinationName = name;
 
-			GameObject planeHolder = At(Obj("PlaneHolder", c), 0f, 0.01f, 0f, 0.01f);
+			GameObject planeHolder = At(Obj("PlaneHolder", c), 0f, 0.05f, 0f, 0.05f);
 			ZenveLorPlane plane = Obj("Plane", planeHolder.transform).AddComponent<ZenveLorPlane>();
 			plane.planeModel = Shape("PlaneModel", plane.transform);
 

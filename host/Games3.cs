@@ -1,8 +1,8 @@
 // Builds the page prefabs of jobs 49-51 as their asset bundles hold them: present chase, shark and the touch scenes
 // (train, bus, butterfly, dragonfly, dinosaur and volcano, fish, cow, horse, sailboat, pirate ship).
-// Page space is the tracked page's: millimetres, x right, z up the page, y off it; the page's own model (Pages.PlainModel)
-// lies at y 1, so every touch point stands above it. Scenes whose code counts in page-sized units (present chase, bus,
-// dragonfly) hang from a "Stage" 100 times larger, where the page is 2.1 units wide.
+// Page space is the tracked page's, in the units the scenes' code counts in (the page is 2.1 x 2.97): x right, z up the
+// page, y off it; the page's own model (Pages.PlainModel) lies 0.021 above the page, so every touch point stands above
+// it. Present chase, bus and dragonfly stand on a "Stage" just above the page.
 using UnityEngine;
 using UnityEngine.StandIn;
 using static Host.Build;
@@ -45,9 +45,7 @@ namespace Host
 
 		static Transform Stage(GameObject root)
 		{
-			Transform stage = Part("Stage", root.transform, new Vector3(0f, 2f, 0f)).transform;
-			stage.localScale = Vector3.one * 100f;
-			return stage;
+			return Part("Stage", root.transform, new Vector3(0f, 0.02f, 0f)).transform;
 		}
 
 		static ParticleSystem Particles(string name, Transform parent, bool playOnAwake = false)
@@ -156,17 +154,17 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("shark");
 			SharkInteraction si = root.AddComponent<SharkInteraction>();
-			GameObject fish = Part("Fish", root.transform, new Vector3(40f, 10f, 40f));
+			GameObject fish = Part("Fish", root.transform, new Vector3(0.4f, 0.1f, 0.4f));
 			si.fishAnim = Anim(fish, "swim", new[] { State("swim", 2f, true), State("escape", 2f, true) },
 				When("swim", "escape", "Blend", AnimatorController.Mode.Less, 0.5f), When("escape", "swim", "Blend", AnimatorController.Mode.Greater, 0.5f));
 			si.fishAnim.SetFloat("Blend", 1f);
-			si.sharkTouchPoint = Part("SharkTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 60f));
+			si.sharkTouchPoint = Part("SharkTouchPoint", fish.transform, new Vector3(0f, 0.05f, 0f), new Vector3(0.6f, 0.2f, 0.6f));
 			si.touchIndicator = Part("TouchIndicator", fish.transform, Vector3.zero);
 			si.touchIndicator.AddComponent<SharkTouchIndicator>().pointerCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 			si.successSound = Clip("FishSaved");
 			si.failSound = Clip("FishEaten");
 
-			GameObject shark = Part("Shark", root.transform, new Vector3(-40f, 10f, -40f));
+			GameObject shark = Part("Shark", root.transform, new Vector3(-0.4f, 0.1f, -0.4f));
 			si.biteAudioSource = Sound(shark, "Bite");
 			// One lap of 6 s: the pointer shows from 2 s to 3.5 s, then the bite and, half a second later, its result.
 			Anim(shark, "circle", new[] { State("circle", 6f, true, (2f, "ShowIndicator"), (3.5f, "HideIndicator"), (3.5f, "SharkBite"), (4f, "SharkBiteResult")) });
@@ -181,7 +179,7 @@ namespace Host
 			TrainScene ts = root.AddComponent<TrainScene>();
 			ts.whistleAudio = Sound(root, "Whistle");
 			ts.allAboardClip = Clip("AllAboard");
-			ts.trainScene = Part("TrainView", root.transform, new Vector3(0f, 10f, 0f));
+			ts.trainScene = Part("TrainView", root.transform, new Vector3(0f, 0.1f, 0f));
 			ts.trackScene = Part("TrackView", root.transform, Vector3.zero);
 			Animation loop = Add<Animation>("Track", ts.trackScene.transform);
 			loop.AddClip(new AnimationClip { name = "loop", length = 8f, wrapMode = WrapMode.Loop }, "loop");
@@ -231,12 +229,12 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, butterfly: touched, it flies five hops about its resting point above the page's centre and lands. It flies
-		// 0.4 world units a second, so it hangs in page units, its hops a millimetre or so.
+		// Job 51, butterfly: touched, it flies five hops (up to 0.7 units aside, 0.4 units a second) about its resting point
+		// above the page's centre and lands.
 		static GameObject Butterfly()
 		{
 			GameObject root = Pages.PlainModel("butterfly");
-			GameObject bf = Part("Butterfly", root.transform, new Vector3(0f, 1.284f, 0f), new Vector3(20f, 6f, 20f));
+			GameObject bf = Part("Butterfly", root.transform, new Vector3(0f, 1.284f, 0f), new Vector3(0.2f, 0.06f, 0.2f));
 			Sound(bf, "Wings", true);
 			Butterfly b = bf.AddComponent<Butterfly>();
 			b.butterflyAnim = Anim(bf, "idle", new[] { State("idle", 1f, true), State("fly", 0.5f, true) },
@@ -263,13 +261,13 @@ namespace Host
 		static GameObject Dinosaur()
 		{
 			GameObject root = Pages.PlainModel("dinosaur");
-			GameObject dino = Part("Dinosaur", root.transform, new Vector3(-50f, 2f, -60f));
+			GameObject dino = Part("Dinosaur", root.transform, new Vector3(-0.5f, 0.02f, -0.6f));
 			Dinosaur d = dino.AddComponent<Dinosaur>();
 			d.footPrintClips = new[] { Clip("Step1", 0.3f), Clip("Step2", 0.3f) };
 			d.roarClips = new[] { Clip("Roar", 1.5f) };
 			Anim(dino, "walk", new[] { State("walk", 4f, true, (1f, "FootDown"), (2f, "FootDown"), (3f, "Roar")) });
 
-			GameObject volcano = Part("Volcano", root.transform, new Vector3(40f, 15f, 60f), new Vector3(80f, 30f, 80f));
+			GameObject volcano = Part("Volcano", root.transform, new Vector3(0.4f, 0.15f, 0.6f), new Vector3(0.8f, 0.3f, 0.8f));
 			DinosaurVolcano v = volcano.AddComponent<DinosaurVolcano>();
 			v.smokePS = Particles("Smoke", volcano.transform, true);
 			v.firePS = Particles("Fire", volcano.transform, true);
@@ -284,7 +282,7 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("fish");
 			FishInteraction fi = root.AddComponent<FishInteraction>();
-			GameObject fish = Part("Fish", root.transform, new Vector3(30f, 5f, 40f));
+			GameObject fish = Part("Fish", root.transform, new Vector3(0.3f, 0.05f, 0.4f));
 			fi.fishAnim = Anim(fish, "swim", new[] { State("swim", 2f, true), State("jump", 2f, false, (0.1f, "FishLaunch"), (0.8f, "FishWiggle"), (1.8f, "FishSplash")) },
 				When("swim", "jump", "Jump"), After("jump", "swim"));
 			FishAnimationEvents fe = fish.AddComponent<FishAnimationEvents>();
@@ -292,7 +290,7 @@ namespace Host
 			fe.splashParticleEffect = Particles("Splash", fish.transform);
 			fe.splashSoundEffect = Sound(fish, "Splash");
 			fe.wiggleSoundEffect = Sound(Obj("Wiggle", fish.transform), "Wiggle");
-			fi.fishTouchPoint = Part("FishTouchPoint", fish.transform, new Vector3(0f, 5f, 0f), new Vector3(60f, 20f, 40f));
+			fi.fishTouchPoint = Part("FishTouchPoint", fish.transform, new Vector3(0f, 0.05f, 0f), new Vector3(0.6f, 0.2f, 0.4f));
 			return root;
 		}
 
@@ -301,9 +299,9 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("cow");
 			CowInteraction ci = root.AddComponent<CowInteraction>();
-			GameObject cow = Part("Cow", root.transform, new Vector3(-20f, 2f, 20f));
+			GameObject cow = Part("Cow", root.transform, new Vector3(-0.2f, 0.02f, 0.2f));
 			ci.cowAnim = Anim(cow, "graze", new[] { State("graze", 3f, true), State("jump", 1f, false) }, When("graze", "jump", "Jump"), After("jump", "graze"));
-			ci.cowTouchPoint = Part("CowTouchPoint", cow.transform, new Vector3(0f, 20f, 0f), new Vector3(80f, 40f, 50f));
+			ci.cowTouchPoint = Part("CowTouchPoint", cow.transform, new Vector3(0f, 0.2f, 0f), new Vector3(0.8f, 0.4f, 0.5f));
 			ci.mooClips = new[] { Clip("Moo1", 1.2f), Clip("Moo2", 1.2f) };
 			return root;
 		}
@@ -314,7 +312,7 @@ namespace Host
 		{
 			GameObject root = Pages.PlainModel("horse");
 			HorseInteraction hi = root.AddComponent<HorseInteraction>();
-			GameObject horse = Part("Horse", root.transform, new Vector3(0f, 2f, 0f));
+			GameObject horse = Part("Horse", root.transform, new Vector3(0f, 0.02f, 0f));
 			hi.horseAnim = Anim(horse, "standing idle",
 				new[] { State("standing idle", 2f, true), State("shake head", 1f, false), State("rear", 2f, false), State("shake butt", 1f, false),
 					State("kick", 1f, false), State("lie down", 1.5f, false), State("lie down idle", 2f, true), State("sleeping idle", 3f, true), State("get up", 1.5f, false) },
@@ -325,14 +323,14 @@ namespace Host
 				When("standing idle", "lie down", "Up and Down"), After("lie down", "lie down idle"),
 				When("lie down idle", "sleeping idle", "Sleep"), When("lie down idle", "get up", "Up and Down"),
 				When("sleeping idle", "get up", "Up and Down"), After("get up", "standing idle"));
-			GameObject butterfly = Part("HorseButterfly", horse.transform, new Vector3(60f, 60f, 50f));
+			GameObject butterfly = Part("HorseButterfly", horse.transform, new Vector3(0.6f, 0.6f, 0.5f));
 			hi.butterflyAnim = Anim(butterfly, "sit", new[] { State("sit", 1f, true) });
-			Vector3 box = new Vector3(30f, 20f, 30f);
-			hi.headTouchPoint = Part("HeadTouchPoint", horse.transform, new Vector3(70f, 40f, 50f), box);
-			hi.neckTouchPoint = Part("NeckTouchPoint", horse.transform, new Vector3(35f, 40f, 50f), box);
-			hi.bellyTouchPoint = Part("BellyTouchPoint", horse.transform, new Vector3(0f, 30f, 50f), box);
-			hi.buttTouchPoint = Part("ButtTouchPoint", horse.transform, new Vector3(-35f, 40f, 50f), box);
-			hi.footTouchPoint = Part("FootTouchPoint", horse.transform, new Vector3(-70f, 10f, 50f), box);
+			Vector3 box = new Vector3(0.3f, 0.2f, 0.3f);
+			hi.headTouchPoint = Part("HeadTouchPoint", horse.transform, new Vector3(0.7f, 0.4f, 0.5f), box);
+			hi.neckTouchPoint = Part("NeckTouchPoint", horse.transform, new Vector3(0.35f, 0.4f, 0.5f), box);
+			hi.bellyTouchPoint = Part("BellyTouchPoint", horse.transform, new Vector3(0f, 0.3f, 0.5f), box);
+			hi.buttTouchPoint = Part("ButtTouchPoint", horse.transform, new Vector3(-0.35f, 0.4f, 0.5f), box);
+			hi.footTouchPoint = Part("FootTouchPoint", horse.transform, new Vector3(-0.7f, 0.1f, 0.5f), box);
 			hi.neighClips = new[] { Clip("Neigh1"), Clip("Neigh2") };
 			hi.snortClip = Clip("Snort");
 			hi.kickClip = Clip("Kick");
@@ -342,14 +340,13 @@ namespace Host
 		}
 
 		// Job 51, sailboat: touching the water turns the boat about to one side and swings it round the page to the touch.
-		// Its touch ray reaches 100 units, so the phone must be brought close to the page (the camera command's fill, e.g. 4).
 		static GameObject Sailboat()
 		{
 			GameObject root = Pages.PlainModel("sailboat");
-			GameObject water = Part("Water", root.transform, new Vector3(0f, 3f, 0f), new Vector3(200f, 2f, 280f));
+			GameObject water = Part("Water", root.transform, new Vector3(0f, 0.03f, 0f), new Vector3(2f, 0.02f, 2.8f));
 			SailboatInteraction si = water.AddComponent<SailboatInteraction>();
-			si.sailboatRotation = Part("SailboatRotation", root.transform, new Vector3(0f, 4f, 0f));
-			si.sailboat = Part("Sailboat", si.sailboatRotation.transform, new Vector3(60f, 0f, 0f));
+			si.sailboatRotation = Part("SailboatRotation", root.transform, new Vector3(0f, 0.04f, 0f));
+			si.sailboat = Part("Sailboat", si.sailboatRotation.transform, new Vector3(0.6f, 0f, 0f));
 			return root;
 		}
 
@@ -357,7 +354,7 @@ namespace Host
 		static GameObject PirateShip()
 		{
 			GameObject root = Pages.PlainModel("pirateship");
-			GameObject ship = Part("PirateShip", root.transform, new Vector3(0f, 15f, 40f), new Vector3(60f, 30f, 120f));
+			GameObject ship = Part("PirateShip", root.transform, new Vector3(0f, 0.15f, 0.4f), new Vector3(0.6f, 0.3f, 1.2f));
 			PirateShip ps = ship.AddComponent<PirateShip>();
 			ps.cannonPS = new[] { Particles("CannonLeft", ship.transform), Particles("CannonRight", ship.transform) };
 			ps.cannonAudioSources = new[] { Sound(ps.cannonPS[0].gameObject, "CannonLeft"), Sound(ps.cannonPS[1].gameObject, "CannonRight") };

@@ -59,7 +59,9 @@ namespace Host
 			ColARPageInfo info = root.AddComponent<ColARPageInfo>();
 			info.musicTrack = AudioClip.Create(code + "Music", 44100 * 30, 1, 44100, false);
 			info.popupSound = AudioClip.Create(code + "Popup", 22050, 1, 44100, false);
-			info.materialsToTexture = new[] { Model("Model", root.transform, Size(code), 1f) };
+			// A millimetre above the page, or a hundredth of its width on a page measured in larger units.
+			float lift = Mathf.Min(1f, Size(code).x / 100f);
+			info.materialsToTexture = new[] { Model("Model", root.transform, Size(code), lift, null, lift) };
 			PlayMakerFSM fsm = Fsm(root, code);
 			fsm.Fsm.AddState("Idle");
 			fsm.Fsm.AddState("Reset", Log(code + ": reset"));
@@ -71,8 +73,9 @@ namespace Host
 			return root;
 		}
 
-		// A quad of the page's size lying just above it, its texture spread over the page; returns its material.
-		static Material Model(string name, Transform parent, Vector2 size, float lift, Vector3? normal = null)
+		// A quad of the page's size lying just above it, its texture spread over the page, over a collider that thick; returns
+		// its material.
+		static Material Model(string name, Transform parent, Vector2 size, float lift, Vector3? normal = null, float thickness = 1f)
 		{
 			GameObject model = Obj(name, parent);
 			model.transform.localRotation = Quaternion.FromToRotation(Vector3.up, normal ?? Vector3.up);
@@ -85,7 +88,7 @@ namespace Host
 			model.AddComponent<MeshFilter>().sharedMesh = mesh;
 			Material material = new Material(Shader.Find("Unlit/Texture")) { name = name + "Material" };
 			model.AddComponent<MeshRenderer>().sharedMaterial = material;
-			model.AddComponent<BoxCollider>().size = new Vector3(size.x, 1f, size.y);
+			model.AddComponent<BoxCollider>().size = new Vector3(size.x, thickness, size.y);
 			return material;
 		}
 
@@ -128,12 +131,13 @@ namespace Host
 		static QuiverMultiPageTarget Side(GameObject root, string side, Vector2 size, float half, Vector3 normal) =>
 			new QuiverMultiPageTarget { materialsToTexture = new List<Material> { Model(side, root.transform, size, half + 1f, normal) } };
 
-		// The VR scene: the page's plain model stood up in front of the VR camera, which looks along +z from the holder.
+		// The VR scene: the page's plain model stood up in front of the VR camera (five times its longer side away), which looks
+		// along +z from the holder.
 		static GameObject VRScene(string code)
 		{
 			GameObject root = new GameObject(code + "_vr");
 			GameObject model = Obj("VRModel", root.transform);
-			model.transform.localPosition = new Vector3(0f, 0f, 1500f);
+			model.transform.localPosition = new Vector3(0f, 0f, 5f * Mathf.Max(Size(code).x, Size(code).y));
 			model.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
 			Model("Model", model.transform, Size(code), 0f);
 			return root;

@@ -30,8 +30,8 @@ namespace Tests
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
 		// Job 44 in this process, where the quiz's draw of three objects is read off the scene: the rocket launches, the
-		// comparison steps through sizes, and the quiz (phone held close) judges an order largest-first wrong and
-		// smallest-first right; the streak shows after one and after two rounds in a row.
+		// comparison steps through sizes, and the quiz judges an order largest-first wrong and smallest-first right; the
+		// streak shows after one and after two rounds in a row.
 		[Collection("Games2 in process")]
 		public class InProcess
 		{
@@ -39,7 +39,7 @@ namespace Tests
 			public void SpaceComparisonLaunchesStepsAndJudgesTheOrderingQuiz()
 			{
 				string[] bySize = { "Moon", "Mercury", "Mars", "Venus", "Earth", "Neptune", "Uranus", "Saturn", "Jupiter", "Sun" };
-				int[] x = { 99, 360, 621 };
+				int[] x = { 183, 360, 537 };
 				using InProcessApp host = new InProcessApp(WithPage(), ToPlay);
 				string page = Path.Combine(host.Data, "page.png");
 				host.Do($"camera {page} spacecomparison; wait 5; touch 539 909; wait 3; tap CompareButton; tap BiggerButton; wait 1; tap BiggerButton; wait 1");
@@ -48,12 +48,12 @@ namespace Tests
 				Assert.Equal(3, scene.step);
 				host.Do("tap SmallerButton; wait 1");
 				Assert.Equal(2, scene.step);
-				host.Do($"camera {page} spacecomparison 4; tap QuizButton; wait 1");
+				host.Do("tap QuizButton; wait 1");
 				for (int round = 1; round <= 2; round++)
 				{
 					string[] held = scene.quiz.dragHolders.Select(h => h.transform.GetChild(0).name).ToArray();
 					int[] order = Enumerable.Range(0, 3).OrderBy(i => Array.IndexOf(bySize, held[i])).ToArray();
-					string Place(Func<int, int> holder) => host.Do(string.Concat(Enumerable.Range(0, 3).Select(k => $"drag {x[holder(k)]} 151 {x[k]} 803 0.5; ")) + "wait 1.5; show");
+					string Place(Func<int, int> holder) => host.Do(string.Concat(Enumerable.Range(0, 3).Select(k => $"drag {x[holder(k)]} 463 {x[k]} 729 0.5; ")) + "wait 1.5; show");
 					if (round == 1) Assert.DoesNotContain("StreakLabel", Place(k => order[2 - k]));
 					string won = host.Do("wait 4") + Place(k => order[k]);
 					Assert.Contains(round == 1 ? "label StreakLabel: Have another go!" : "label StreakLabel: 2 in a row!", won);
@@ -65,13 +65,15 @@ namespace Tests
 		[CollectionDefinition("Games2 in process", DisableParallelization = true)]
 		public class InProcessCollection { }
 
-		// Job 45: held close to the map, Paris is tapped and flown to; its two questions come from the quiz file, one
-		// answered right and one wrong, and the score shows; the quiz can be replayed, and taking off returns to the map.
+		// Job 45: the map dragged a hundred pixels right, Paris is tapped where it has gone (not where it was) and flown to;
+		// its two questions come from the quiz file, one answered right and one wrong, and the score shows; the quiz can be
+		// replayed, and taking off returns to the map with Paris at its centre.
 		[Fact]
 		public void TravelMapFliesToADestinationAndScoresItsQuiz()
 		{
-			HostRun run = Play("zenvelor", "camera page.png zenvelor 20; wait 2; tap CloseIntroButton; wait 1; touch 305 732; show; tap GoButton; wait 10.5; show; " +
-				"touch 360 790; wait 3; touch 360 790; wait 4; show; wait 2; tap QuizAgainButton; wait 1; show; tap GoButton; wait 2; show");
+			HostRun run = Play("zenvelor", "wait 2; tap CloseIntroButton; wait 1; drag 360 600 460 600 1; touch 272 773; touch 372 773; show; tap GoButton; wait 10.5; show; " +
+				"touch 360 790; wait 3; touch 360 790; wait 4; show; wait 2; tap QuizAgainButton; wait 1; show; tap GoButton; wait 2; show; touch 360 640");
+			Assert.Equal(2, Count(run.Log, "User tapped: Paris"));
 			Assert.Contains("label DestinationLabel: Paris", run.Output);
 			Assert.Contains("label QuestionLabel: Which tower stands in Paris?", run.Output);
 			Assert.Contains("label AnswerLabel: The CN Tower", run.Output);

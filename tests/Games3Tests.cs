@@ -42,9 +42,9 @@ namespace Tests
 		string Do(string commands) => host.Do(commands);
 
 		// The page's scene, freshly popped up: whatever scene was up is refreshed away first.
-		GameObject Capture(string code, string fill = "")
+		GameObject Capture(string code)
 		{
-			Do($"tap RefreshButton; camera {host.Picture} {code}; wait 3" + (fill != "" ? $"; camera {host.Picture} {code} {fill}; wait 0.2" : ""));
+			Do($"tap RefreshButton; camera {host.Picture} {code}; wait 3");
 			return Find(code);
 		}
 
@@ -217,13 +217,23 @@ namespace Tests
 			Do("wait 0.5");
 			Assert.True(In("Dragonfly", "fly"));
 
-			Capture("butterfly");
-			Touch(Find("Butterfly"));
+			// The butterfly's flight crosses the page in view: it is seen on the screen over 100 pixels from where it rested.
+			Transform butterfly = Capture("butterfly").transform.Find("Butterfly");
+			Vector2 rest = Camera.main.WorldToScreenPoint(butterfly.position);
+			Touch(butterfly.gameObject);
 			Do("wait 0.5");
 			Assert.True(In("Butterfly", "fly"));
+			bool seenAway = false;
+			for (int i = 0; i < 40 && !seenAway; i++)
+			{
+				Do("wait 0.5");
+				Vector2 p = Camera.main.WorldToScreenPoint(butterfly.position);
+				seenAway = (p - rest).magnitude > 100f && new Rect(0, 0, 720, 1280).Contains(p);
+			}
+			Assert.True(seenAway);
 
-			// Its touch reaches 100 units, so the phone goes close to the page; the boat swings round towards the touch.
-			Capture("sailboat", "4");
+			// The boat swings round towards the touch on the water.
+			Capture("sailboat");
 			Do("touch 360 1000; wait 5");
 			Assert.InRange(Find("SailboatRotation").transform.eulerAngles.y, 265f, 285f);
 		}
