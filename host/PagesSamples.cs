@@ -75,8 +75,8 @@ namespace Host
 				FsmButton("PinPrefabButton", ui, new SetPinnableManagerPrefab { gamePrefab = new FsmGameObject { Value = prefab } }, new PinFromPrefab()),
 				FsmButton("CleanupPinButton", ui, new CleanupPinFromPrefab()),
 				FsmButton("SwitchCameraButton", ui, new ToggleCameraDirection()),
-				FsmButton("GyroButton", ui, new Broadcast { eventName = "ActivateGyroCamera" }),
-				FsmButton("WhereButton", ui, new Broadcast { eventName = "WhereIsModel" }),
+				FsmButton("GyroButton", ui, new BroadcastEvent { eventName = "ActivateGyroCamera" }),
+				FsmButton("WhereButton", ui, new BroadcastEvent { eventName = "WhereIsModel" }),
 			};
 			for (int i = 0; i < buttons.Length; i++) buttons[i].transform.localPosition = new Vector3(-240f + 160f * (i % 4), -500f + 120f * (i / 4), 0f);
 			return root;
