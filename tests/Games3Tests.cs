@@ -228,7 +228,7 @@ namespace Tests
 			{
 				Do("wait 0.5");
 				Vector2 p = Camera.main.WorldToScreenPoint(butterfly.position);
-				seenAway = (p - rest).magnitude > 100f && new Rect(0, 0, 720, 1280).Contains(p);
+				seenAway = (p - rest).magnitude > 100f && p.x >= 0 && p.x < 720 && p.y >= 0 && p.y < 1280;
 			}
 			Assert.True(seenAway);
 
