@@ -4,7 +4,8 @@
 // and its interface steps through them (NextPageButton, PrevPageButton), starts and resets the page (ActivateButton,
 // ResetButton), pauses time (PauseButton) and changes the colouring (NextTextureButton, PrevTextureButton,
 // CorrectTextureButton). The page prefabs read their pack from a PagePackManager, which finds none installed here, and the
-// settings from an AppSettings pointed at the server stand-in as the main scene's is.
+// settings from an AppSettings pointed at the server stand-in as the main scene's is; their analytics go to an AnalyticsManager
+// as the main scene's do.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -21,6 +22,9 @@ namespace Host
 			Current = "Studio";
 			Engine.SceneNames[0] = "Studio";
 			PointAtServer(new GameObject("AppSettings").AddComponent<AppSettings>());
+			GameObject analytics = new GameObject("AnalyticsManager");
+			analytics.AddComponent<GoogleAnalyticsV4>();
+			analytics.AddComponent<AnalyticsManager>();
 			Transform ui = UIRootObject();
 			GameObject managerGO = new GameObject("StudioManager");
 			managerGO.AddComponent<AudioSource>();

@@ -228,7 +228,7 @@ public class PagePackManager : MonoBehaviour, Download.DownloadListener
   /// </summary>
   private IEnumerator LoadPagePacksFromCatalog(string xmlPath)
   {
-    // The catalog is not applied while any pack's data set is in a state other than NotSet.
+    // The catalog is not applied while any pack is loading or queued for tracking.
     while (StillPagesWaitingToLoad())
     {
       // Whilst Pages (PagePacks & Tracking) are loading or unloading we wait

@@ -167,7 +167,7 @@ public class PinningDragManager : MonoBehaviour
 						}
 					}
 				}
-				if (flag2 && PinningManager.Instance.pinnedMode != PinningManager.PinnedTrackingMode.GyroFree)
+				if (flag2 && PinningManager.Instance.pinnedMode != PinningManager.PinnedTrackingMode.None)
 				{
 					PinningManager.Instance.PinOnScreen(this.lastTouchPosition);
 					if (this.enableScale)

@@ -153,16 +153,22 @@ namespace Tests
 			Assert.Equal(1, Count(run.Log.Substring(run.Log.IndexOf("Lock page button pressed")), "Forgetting page Barn"));
 		}
 
-		// Job 27: pinning keeps the scene out of view past the idle time; unpin; pin a copy from a prefab and drop it.
+		// Job 27: pinning keeps the scene out of view past the idle time; a tap on empty space places the pinned scene
+		// there; unpin; pin a copy from a prefab and drop it; with nothing pinned a tap on empty space does nothing.
 		[Fact]
 		public void PinUnpinAndPinFromPrefab()
 		{
-			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; camera none; wait 7; show; tap PinButton; tap PinPrefabButton; wait 0.2; tap PinButton; tap CleanupPinButton", null, Landscape);
+			HostRun run = Run(ToPlay + "camera wide.png farm02; wait 3; tap PinButton; camera none; wait 7; show; tap WhereButton; touch 200 300; wait 0.5; tap WhereButton; " +
+				"tap PinButton; tap PinPrefabButton; wait 0.2; tap PinButton; tap CleanupPinButton; camera wide.png farm02; wait 1; touch 360 900; wait 1", null, Landscape);
 			Assert.Contains("label PageTitle: Tractor", run.Output);
 			int pinned = run.Log.IndexOf("farm02: pinned"), unpinned = run.Log.IndexOf("farm02: unpinned");
 			Assert.True(pinned > 0 && unpinned > pinned, run.Log);
 			Assert.DoesNotContain("Forgetting page Tractor", run.Log.Substring(pinned, unpinned - pinned));
+			string[] at = Regex.Matches(run.Log, @"farm02: model at .* turned").Select(m => m.Value).ToArray();
+			Assert.Equal(2, at.Length);
+			Assert.NotEqual(at[0], at[1]);
 			Assert.True(run.Log.IndexOf("farm02 prefab: unpinned") > run.Log.IndexOf("farm02 prefab: pinned"), run.Log);
+			Assert.DoesNotContain("Exception", run.Log);
 		}
 
 		// Job 27: a drag turns the pinned scene, a pinch grows it, the gyro turns the AR camera; the page's gyro camera

@@ -248,7 +248,7 @@ namespace Tests
 	{
 		// The studio steps through the pages (wrapping round), activates, pauses and resets the page; every page shows
 		// without an error, the Dot Day dot pops up in the colouring shown, and the pumpkin is carved from it, anew from the
-		// next colouring.
+		// next colouring; its upload completes.
 		[Fact]
 		public void StudioStepsPagesActivatesPausesResetsAndChangesColouring()
 		{
@@ -277,6 +277,9 @@ namespace Tests
 				Vector3[] first = Carve();
 				studio.Do("tap NextTextureButton");
 				Assert.False(first.SequenceEqual(Carve()));
+				studio.Do("tap SubmitButton; wait 1; type NameInput Ana; type CaptionInput Grin; tap UploadButton; wait 3");
+				Assert.Contains("PumpkinCarving:UploadSuccess", log.ToString());
+				Assert.DoesNotContain("Exception", log.ToString());
 			}
 			finally { Console.SetError(stderr); }
 		}
