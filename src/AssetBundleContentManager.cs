@@ -118,8 +118,14 @@ public class AssetBundleContentManager : ContentManagerImpl
         bool hasFinished = false;
         AssetManager.Instance.RequestAsset(pagePack.code, page.page.code, pagePack.asset.bundle.LocalPath, (prefab) =>
         {
-            // Assumes a non-null prefab with a ColARMultiPageInfo component; otherwise this throws
+            // Assumes the prefab carries a ColARMultiPageInfo component; otherwise this throws
             // and hasFinished stays false.
+            if (prefab == null)
+            {
+                Logger.LogError(this, "No asset found called: " + page.page.code);
+                hasFinished = true;
+                return;
+            }
             ColARMultiPageInfo MultiPageInfo = prefab.GetComponent<ColARMultiPageInfo>();
 
             Dictionary<ColARMultiPage.enumSides, QuiverMultiPageTarget> Targets = new Dictionary<ColARMultiPage.enumSides, QuiverMultiPageTarget>();
@@ -208,12 +214,10 @@ public class AssetBundleContentManager : ContentManagerImpl
     {
         if(InstanceToPrefab.ContainsKey(gameObject))
         {
-            // The instance entry is dropped only when the bundle was unloaded; otherwise it stays,
-            // and a later release decrements the prefab's count again.
-            if (AssetManager.Instance.ReleaseAsset(InstanceToPrefab[gameObject]))
-            {
-                InstanceToPrefab.Remove(gameObject);
-            }
+            // The instance entry is dropped on every release, so the prefab's count is
+            // decremented once per instance.
+            AssetManager.Instance.ReleaseAsset(InstanceToPrefab[gameObject]);
+            InstanceToPrefab.Remove(gameObject);
         }
         else
         {
