@@ -38,8 +38,7 @@ public class AssetBundleContentManager : ContentManagerImpl
 
         // request VR Scene content
         bool sceneHasFinished = false;
-        // Scene and UI requests run in parallel; the wait below needs both flags, so a missing
-        // bundle file means the callback is never called.
+        // Scene and UI requests run in parallel; the wait below needs both flags.
         AssetManager.Instance.RequestAsset(pagePack.code, vrAssetName, pagePack.asset.bundle.LocalPath, (VRGO) =>
         {
             if (VRGO != null)

@@ -15,6 +15,7 @@ public class AssetBundleManager : AssetManagerImpl
     /// the same prefab object they were given.
     /// </summary>
     private Dictionary<GameObject, ActiveAssetBundleRef> ActiveAssetBundleReferences = new Dictionary<GameObject, ActiveAssetBundleRef>();
+    private HashSet<string> loadingAssetBundles = new HashSet<string>();
     public Dictionary<string, AssetBundleRef> loadedAssetBundles { get; private set; }
 
     public AssetBundleManager()
@@ -24,8 +25,7 @@ public class AssetBundleManager : AssetManagerImpl
 
 #region AssetManagerImpl Methods
     /// <summary>
-    /// Does nothing, and never invokes the callback, when the bundle file is not on disk; callers
-    /// that wait on the callback will wait forever.
+    /// Invokes the callback with null when the bundle file is not on disk.
     /// </summary>
     public void RequestAsset(string assetBundleName, string assetName, string assetBundlePath, AssetManager.AssetLoadedCallback callback)
     {
@@ -39,6 +39,10 @@ public class AssetBundleManager : AssetManagerImpl
             {
                 AssetManager.Instance.StartCoroutine(LoadAssetBundle(assetBundlePath, assetName, callback));
             }
+        }
+        else
+        {
+            callback(null);
         }
     }
 
@@ -140,28 +144,42 @@ public class AssetBundleManager : AssetManagerImpl
     IEnumerator LoadAssetBundle(string assetBundlePath, string assetName, AssetManager.AssetLoadedCallback callback)
     {
         // Two requests for the same unloaded bundle can both pass RequestAsset's check; the second
-        // one exits here without loading and without calling its callback.
+        // one waits for the first load to finish and then uses the loaded bundle.
+        while(loadingAssetBundles.Contains(assetBundlePath))
+        {
+            yield return new WaitForEndOfFrame();
+        }
+
         if(loadedAssetBundles.ContainsKey(assetBundlePath) == false)
         {
+            loadingAssetBundles.Add(assetBundlePath);
             AssetBundleCreateRequest acr = AssetBundle.LoadFromFileAsync(assetBundlePath);
 
             while(acr.isDone == false)
             {
                 yield return new WaitForEndOfFrame();
             }
+            loadingAssetBundles.Remove(assetBundlePath);
+
+            // If loading failed, acr.assetBundle is null; nothing is stored and the callback
+            // receives null.
+            if(acr.assetBundle == null)
+            {
+                Logger.LogWarning(this, "Failed to load asset bundle " + assetBundlePath);
+                callback(null);
+                yield break;
+            }
 
             // Checked again after the wait so a bundle added by another coroutine is not added
             // twice.
             if(loadedAssetBundles.ContainsKey(assetBundlePath) == false)
             {
-                // If loading failed, acr.assetBundle is null and LoadAsset will throw when it
-                // dereferences it.
                 loadedAssetBundles.Add(assetBundlePath, new AssetBundleRef() { assetBundle = acr.assetBundle, ActiveReferences = new List<GameObject>() });
             }
-
-            // load the asset
-            AssetManager.Instance.StartCoroutine(LoadAsset(assetBundlePath, assetName, callback));
         }
+
+        // load the asset
+        AssetManager.Instance.StartCoroutine(LoadAsset(assetBundlePath, assetName, callback));
     }
 #endregion
 
