@@ -12,6 +12,7 @@ public class AudioRecorder : MonoBehaviour {
 
 	private int headerSize = 44; //default for uncompressed wav
 	private FileStream fileStream;
+	private readonly object streamLock = new object();
 
 	public float OutputVolume = 1.0F;
 	
@@ -63,8 +64,10 @@ public class AudioRecorder : MonoBehaviour {
 				byteArr = System.BitConverter.GetBytes(intData[i]);
 	            byteArr.CopyTo(bytesData, i * 2);
 	        }
+			lock (streamLock) {
 			if (fileStream.CanWrite) { // sanity check, sometimes OnAudioFilterRead() was being called AFTER StopRecording()
 	        	fileStream.Write(bytesData, 0, bytesData.Length);
+			}
 			}
 		}
 		
@@ -81,6 +84,7 @@ public class AudioRecorder : MonoBehaviour {
 	/// </summary>
 	public void WriteHeader()
 	{
+		lock (streamLock) {
 		fileStream.Seek(0, SeekOrigin.Begin);
 
 		byte[] riff = System.Text.Encoding.UTF8.GetBytes("RIFF");
@@ -131,5 +135,6 @@ public class AudioRecorder : MonoBehaviour {
 		fileStream.Write(subChunk2, 0, 4);
 
 		fileStream.Close();
+		}
 	}
 }
