@@ -30,7 +30,7 @@ namespace Bumblebee {
 		}
 
 		public void ResetBee() {
-			rb.MovePosition(new Vector3(0f, 0f, 0f));
+			rb.MovePosition(transform.parent.TransformPoint(new Vector3(0f, 0f, 0f)));
 			rb.velocity = new Vector3(0f, 0f, 0f);
 		}
 
