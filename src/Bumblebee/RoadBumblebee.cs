@@ -36,7 +36,7 @@ namespace Bumblebee {
         /// once.
         /// </summary>
         public void ResetBee() {
-            rb.MovePosition(Vector3.zero);
+            rb.MovePosition(transform.parent.position);
             rb.velocity = Vector3.zero;
         }
 
