@@ -125,9 +125,12 @@ namespace Bumblebee {
         }
 
         /// <summary>
-        /// A finish after a timeout in the same frame still counts as a win.
+        /// A finish only counts while the round is still running.
         /// </summary>
         public void ReachedFinish() {
+            if (CurrentGameState != GameState.Running) {
+                return;
+            }
             GameWon = true;
             SetGameState(GameState.GameOver);
         }
