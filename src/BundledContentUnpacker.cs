@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Unpacks bundled_android.zip from the APK into persistentDataPath/DLC once per bundled version.
@@ -108,7 +109,7 @@ public class BundledContentUnpacker : MonoBehaviour
             if (bundledContentsVersion != lastUnpackedVersion)
             {
                 // Only evaluates when upgrading to 3.2.
-                var d = 0f; float.TryParse(lastUnpackedVersion, out d);
+                var d = 0f; float.TryParse(lastUnpackedVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
                 // A missing or non-numeric saved version parses as 0 and also wipes the folder.
                 // For example, "3.1" wipes it and "3.20" keeps it.
                 if (d < 3.2)
