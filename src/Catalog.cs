@@ -87,8 +87,8 @@ public class Catalog
     /// <param name="path"></param>
     public static void SavePagePackNode(PagePackNode node, string path)
     {
-		// StreamWriter uses UTF-8 by default while LoadPagePackNode reads UTF-16, so a file saved
-		// here may not load back through that method.
+		// StreamWriter uses UTF-8 by default, which LoadPagePackNode detects when reading the
+		// file back.
 		using (StreamWriter writer = new StreamWriter (path))
 		{
 			XmlSerializer xmlSerializer = new XmlSerializer (typeof(PagePackNode));
@@ -119,7 +119,7 @@ public class Catalog
     /// <returns></returns>
     public static PagePackNode LoadPagePackNode(string path)
     {
-		return LoadPagePackNodeFromString( File.ReadAllText (path, System.Text.Encoding.Unicode) );
+		return LoadPagePackNodeFromString( File.ReadAllText (path) );
     }
 
 
