@@ -429,6 +429,8 @@ public class ColARMultiPage : ColARTarget {
             // retexture the existing scene.
             ColARManager.Instance.OnPageCaptured(this);
 
+            generating = true;
+
             StartScene();
 
             ColARManager.Instance.OnPageGenerated(this);
