@@ -58,6 +58,7 @@ public class ColARPage : ColARTarget {
     private static readonly float GenerationDelay = 1f;
 
     private bool RenderTextureChanged;
+    private bool grabFailed;
 
     private GameObject captureCueGameObject;
     private GameObject maskGO;
@@ -433,6 +434,8 @@ public class ColARPage : ColARTarget {
 
         if (camImage == null) {
             Logger.LogError(this, "Camera image is null in GrabTextureHomography");
+            grabFailed = true;
+            return;
         }
 
         timeForPixelData = 0L;
@@ -465,6 +468,7 @@ public class ColARPage : ColARTarget {
 
         if (!pixelData.Valid) {
             pixelData = null;
+            grabFailed = true;
 
             if (completionHandler != null) {
                 completionHandler(false);
@@ -524,6 +528,7 @@ public class ColARPage : ColARTarget {
 
     void GrabTexture(Action<bool> completionHandler) {
         Stopwatch sw = new Stopwatch();
+        grabFailed = false;
 
         proj = arCam.projectionMatrix;
         view = arCam.worldToCameraMatrix;
@@ -532,12 +537,19 @@ public class ColARPage : ColARTarget {
         switch (AppSettings.Instance.ExtractionMode) {
             case AppSettings.ExtractionModes.Homography:
                 GrabTextureHomography(sw);
+                if (grabFailed && completionHandler != null) {
+                    completionHandler(false);
+                }
                 break;
 
             case AppSettings.ExtractionModes.BilinearNonThreaded:
             case AppSettings.ExtractionModes.BilinearThreaded:
                 GrabTextureBilinear(completionHandler, sw);
                 break;
+        }
+
+        if (grabFailed) {
+            return;
         }
 
 
