@@ -97,6 +97,8 @@ public class DownloadWebClient : Download
 
                     if ((downloadComplete.Error == null) && (!downloadComplete.Cancelled))
                     {
+                        try
+                        {
                         string pathDir = System.IO.Path.GetDirectoryName(Path);
 										
 										
@@ -125,6 +127,12 @@ public class DownloadWebClient : Download
                         Logger.Log(this, "Wrote " + DebugDescription + " downloaded file to: " + Path);
 
 						endTime = Time.realtimeSinceStartup;
+                        }
+                        catch (System.Exception e)
+                        {
+                            Logger.LogError(this, "Could not write: " + DebugDescription + " - " + Path + " error:" + e.Message);
+                            fileWriteOK = false;
+                        }
                     }
                     else
                     {
