@@ -185,6 +185,7 @@ public class GyroCameraController : MonoBehaviour {
     public void DisableGyroCamera()
     {
         // Cleared first so Update stops driving the camera while the state is restored.
+        StopAllCoroutines();
         trackingMode = TrackingMode.None;
 
         //Return the camera to normal and return vuforia functionality
