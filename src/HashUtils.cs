@@ -8,7 +8,7 @@ public class HashUtils
     {
         StringBuilder formatted = null;
 
-        using (FileStream stream = new FileStream(path, FileMode.Open))
+        using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
         {
             using (BufferedStream bufStream = new BufferedStream(stream))
             {
