@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -92,7 +93,7 @@ public class MurphyFenceLevel : MonoBehaviour
             string[] data = line.Split(new char[] { '\t' });
 
             // A line with a key but no tab gives data[1] out of range for the known keys.
-            // int.Parse and float.Parse use the current culture.
+            // int.Parse uses the current culture; float.Parse uses the invariant culture.
             if (data.Length == 0)
             {
                 continue;
@@ -109,7 +110,7 @@ public class MurphyFenceLevel : MonoBehaviour
                 break;
 
                 case "SPEED":
-                    Speed = float.Parse(data[1]);
+                    Speed = float.Parse(data[1], CultureInfo.InvariantCulture);
                 break;
 
                 case "FENCE":
@@ -153,7 +154,7 @@ public class MurphyFenceLevel : MonoBehaviour
             }
 
             // set token if needed
-            if (pi < tokens.Length)
+            if (tokens != null && pi < tokens.Length)
             {
                 if (tokens[pi] == 'c')
                 {
@@ -167,7 +168,7 @@ public class MurphyFenceLevel : MonoBehaviour
 
 
             // set bird if needed
-            if (pi < birds.Length)
+            if (birds != null && pi < birds.Length)
             {
                 newPart.hasBird = (birds[pi] == 'b');
             }
