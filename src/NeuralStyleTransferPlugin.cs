@@ -20,6 +20,9 @@ public class NeuralStyleTransferPlugin
 
     public delegate void StyleTransferCallback(int index, int width, int height);
 
+    // Holds the delegate passed to native code so it stays alive until the plugin invokes it.
+    private static StyleTransferCallback activeCallback;
+
     [DllImport("NeuralStyleTransfer")]
     private static extern void GetProcessedImage( int imageIndex, IntPtr image );
 
@@ -38,7 +41,8 @@ public class NeuralStyleTransferPlugin
         // Pinned so the collector cannot move the array while native code reads it.
         var pixelsHandle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
 
-        StyleTransfer_MT(pixelsHandle.AddrOfPinnedObject(), tex.width, tex.height, processingMaxDimension, numberOfOctaves, modelPath, callback );
+        activeCallback = callback;
+        StyleTransfer_MT(pixelsHandle.AddrOfPinnedObject(), tex.width, tex.height, processingMaxDimension, numberOfOctaves, modelPath, activeCallback );
 
         // The pin is released as soon as the call returns, so the plugin must copy the pixels
         // before returning.
