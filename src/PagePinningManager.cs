@@ -55,7 +55,11 @@ public class PagePinningManager : MonoBehaviour {
 	{
 		get
 		{
-			// Returns the Android value on every platform.
+			// Returns the iOS value on iOS and the Android value on every other platform.
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return cameraMirroredScaleTransform_iOS;
+			}
 			return cameraMirroredScaleTransform_Android;
 		}
 	}
