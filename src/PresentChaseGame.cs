@@ -95,6 +95,11 @@ public class PresentChaseGame : MonoBehaviour
 		{
 			ui.HideScore();
 			ui.ShowTimer(false);
+			if (ui.ToggleTextureButtonGO != null)
+			{
+				UIEventListener.Get(ui.ToggleTextureButtonGO).onClick -= ToggleOfficialTexture;
+				UIEventListener.Get(ui.replayButtonGO).onClick -= ReplayGame;
+			}
 		}
 		CurrentState = GameState.Pending;
 		ClearPresents();
