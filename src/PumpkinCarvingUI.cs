@@ -113,7 +113,8 @@ public class PumpkinCarvingUI : MonoBehaviour
 		if( pumpkinCarvingPage != null )
 			carvingPreviewUITexture.mainTexture = pumpkinCarvingPage.ExtractedTexture;
 
-		Debug.Log( pumpkinCarvingPage.ExtractedTexture );
+		if( pumpkinCarvingPage != null )
+			Debug.Log( pumpkinCarvingPage.ExtractedTexture );
 		
 		ShowStep( Step.Entry );
 	
