@@ -61,6 +61,9 @@ public class PumpkinGenerator {
 	
 	public delegate void PumpkinModelCreatedCallback();
 
+    // Holds the delegate handed to the native library so it stays alive until the library calls it.
+    private static PumpkinModelCreatedCallback activeCallback;
+
     /// <summary>
     /// Carve the specifed tex, mask, callback and debug. based on a image
     /// </summary>
@@ -79,6 +82,7 @@ public class PumpkinGenerator {
         // Meshes built at 1024×1024 image resolution, 1800×800 total size, and 20×20 subdivisions.
         // The pinned arrays are freed as soon as the call returns, so the library must copy any
         // pixels it needs before returning.
+        activeCallback = callback;
         CreateModels_NoAlign(
             colorHandle.AddrOfPinnedObject(), tex.width, tex.height,
             maskHandle.AddrOfPinnedObject(), mask.width, mask.height,
@@ -115,6 +119,7 @@ public class PumpkinGenerator {
 
         // Same sizes as the unaligned overload. The alignment texture is also passed to guide
         // placement.
+        activeCallback = callback;
         CreateModels_Align(
             colorHandle.AddrOfPinnedObject(), tex.width, tex.height,
             alignTexHandle.AddrOfPinnedObject(), alignTex.width, alignTex.height,
