@@ -24,6 +24,6 @@ public class RandomPosition : MonoBehaviour
 		Vector3 fly = new Vector3(Time.deltaTime * Mathf.Sin(Time.time + rangeX) * x,
 			Time.deltaTime * Mathf.Sin(Time.time + rangeY) * y,
 			Time.deltaTime * Mathf.Sin(Time.time + rangeZ) * z);
-		transform.position += fly * Time.deltaTime;
+		transform.position += fly;
 	}
 }
