@@ -41,7 +41,7 @@ public class Rocket : OGVehicle {
 			CheckDelay();
 		} else if (WarpTimeRemaining > 0f) {
 			TargetSpeed = 3f;
-			WarpTimeRemaining = Mathf.Clamp(WarpTimeRemaining - Time.deltaTime, 0f, 2f);
+			WarpTimeRemaining = Mathf.Max(WarpTimeRemaining - Time.deltaTime, 0f);
 		} else {
 			TargetSpeed = 1f;
 		}

@@ -219,7 +219,7 @@ namespace Tests
 			}
 
 			// The rocket's power: normal flight burns speed x 8 a second on mission 1; the net catches a pink star (+5, a star
-			// counted) and an alien (-10); a blue star warps the rocket (speed 3, burning 0.75); a comet stalls it (burning 0.5,
+			// counted) and an alien (-10); a blue star warps the rocket (speed 3, burning 0.75) for 8 s; a comet stalls it (burning 0.5,
 			// the spinning model shown); stopped it burns nothing.
 			[Fact]
 			public void RocketPowerUse()
@@ -243,6 +243,7 @@ namespace Tests
 				Assert.Equal(0.75f, rocket.GetCurrentPowerConsumption());
 				Assert.InRange(rocket.Speed, 2.8f, 3f);
 				app.Do("wait 1.5");
+				Assert.Equal(0.75f, rocket.GetCurrentPowerConsumption());
 				game.SpawnComet(holder, new Vector3(4f, -1.5f, 0f));
 				app.Do("wait 0.3");
 				Assert.Equal(0.5f, rocket.GetCurrentPowerConsumption());
