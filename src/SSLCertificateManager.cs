@@ -37,7 +37,7 @@ public class SSLCertificateManager : MonoBehaviour
 
     /// <summary>
     /// Accepts when there are no policy errors. Rejects a name mismatch or a missing chain.
-    /// Otherwise accepts if any certificate in the chain matches a bundled one by thumbprint.
+    /// Otherwise, when the only chain error is an untrusted root, accepts if any certificate in the chain matches a bundled one by thumbprint.
     /// </summary>
     static bool TrustCertificate(object sender, X509Certificate x509Certificate, X509Chain x509Chain, SslPolicyErrors sslPolicyErrors)
     {
@@ -55,6 +55,15 @@ public class SSLCertificateManager : MonoBehaviour
             return false;
         }
       
+        // a bundled certificate only makes up for an untrusted root, not for other chain errors
+        foreach (X509ChainStatus status in x509Chain.ChainStatus)
+        {
+            if (status.Status != X509ChainStatusFlags.NoError && status.Status != X509ChainStatusFlags.UntrustedRoot)
+            {
+                return false;
+            }
+        }
+
         // here we check each certificate in the chain, looking for the thumb print in the list of certificates
         foreach (X509ChainElement element in x509Chain.ChainElements)
         {
