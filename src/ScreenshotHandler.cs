@@ -91,6 +91,7 @@ public class ScreenshotHandler : MonoBehaviour {
 		hasSavedScreenshot = false;
 		SaveScreenshotButton.SetActive (true);
 		SaveScreenshotButton.GetComponent<UITexture> ().alpha = 1f;
+		SaveScreenshotButton.GetComponent<Collider>().enabled = true;
 	}
 
 	private void ScreenshotSaved() {
@@ -182,6 +183,7 @@ public class ScreenshotHandler : MonoBehaviour {
 		hasSavedVideo = false;
 		SaveVideoButton.SetActive (true);
 		SaveVideoButton.GetComponent<UITexture> ().alpha = 1f;
+		SaveVideoButton.GetComponent<Collider>().enabled = true;
 	}
 
 	private void SaveVideo(GameObject go) {
