@@ -151,11 +151,11 @@ public class SpaceComparisonQuiz : MonoBehaviour {
 						r1 = Mathf.Max(r1, minDist);
 						r2 = Mathf.Max(r2, minDist);
 						float xi, yi, xip, yip;
-						// Intersection is done in the XZ plane; the pushed point gets y = 0.
+						// Intersection is done in the XZ plane; the pushed point keeps the dragged height.
 						int points = circle_circle_intersection(c1.x, c1.z, r1, c2.x, c2.z, r2, out xi, out yi, out xip, out yip);
 						if (points == 1) {
-							Vector3 pt1 = new Vector3(xi, 0, yi);
-							Vector3 pt2 = new Vector3(xip, 0, yip);
+							Vector3 pt1 = new Vector3(xi, unsnappedPos.y, yi);
+							Vector3 pt2 = new Vector3(xip, unsnappedPos.y, yip);
 							if (Vector3.Distance(unsnappedPos, pt1) < Vector3.Distance(unsnappedPos, pt2)) {
 								unsnappedPos = pt1;
 							} else {
