@@ -15,6 +15,7 @@ public class SpaceComparisonRocket : MonoBehaviour {
 	public ParticleSystem rocketFlameParticles;
 
 	public bool Launched {get; private set;}
+	bool launching;
 
 	// Hand Indicator
 	public SpaceComparisonHandIndicator handIndicator;
@@ -104,13 +105,18 @@ public class SpaceComparisonRocket : MonoBehaviour {
 
 	public void ResetLaunch() {
 		Launched = false;
+		launching = false;
 		anim.SetTrigger("Start Intro");
 		rocketFlameParticles.startLifetime = 0.1f;
 	}
 
 	public void Launch() {
-		// Launched only becomes true once the animator reaches flying_in_space, so touches in the
-		// meantime do not launch again.
+		// Launched only becomes true once the animator reaches flying_in_space; a launch already
+		// under way ignores further calls, so touches in the meantime do not launch again.
+		if (launching) {
+			return;
+		}
+		launching = true;
 		Launched = false;
 		Debug.Log("Launching");
 		anim.SetTrigger("Launch");
@@ -141,6 +147,7 @@ public class SpaceComparisonRocket : MonoBehaviour {
 	IEnumerator WaitForLaunchComplete() {
 		yield return StartCoroutine(WaitForAnimationState("flying_in_space"));
 		Launched = true;
+		launching = false;
 	}
 
 	public IEnumerator WaitForFlying() {
