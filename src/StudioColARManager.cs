@@ -122,15 +122,15 @@ public class StudioColARManager : ColARManager
 
 	void NextTexture(GameObject sender)
 	{
-		// Assumes the current page carries its own ColARPageStudioManager. A tracker added on a
-		// parent container is not found here.
-		ColARPageStudioManager psm = studioManager.GetCurrentPage().GetComponent<ColARPageStudioManager>();
+		// Looks for the ColARPageStudioManager on the current page or its parents, so a tracker
+		// added on a parent container is found too.
+		ColARPageStudioManager psm = studioManager.GetCurrentPage().GetComponentInParent<ColARPageStudioManager>();
 		psm.NextTexture();
 	}
 
 	void PreviousTexture(GameObject sender)
 	{
-		ColARPageStudioManager psm = studioManager.GetCurrentPage().GetComponent<ColARPageStudioManager>();
+		ColARPageStudioManager psm = studioManager.GetCurrentPage().GetComponentInParent<ColARPageStudioManager>();
 		psm.PreviousTexture();
 	}
 
@@ -167,7 +167,7 @@ public class StudioColARManager : ColARManager
 
 	void UseCorrectTexture(bool uct)
 	{			
-		studioManager.GetCurrentPage().GetComponent<ColARPageStudioManager>().UseCorrectTexture();
+		studioManager.GetCurrentPage().GetComponentInParent<ColARPageStudioManager>().UseCorrectTexture();
 	}
 
 	void ToggleCorrectTexture(GameObject sender)
