@@ -21,9 +21,9 @@ public class TextureCycler : MonoBehaviour
   void Update()
   {
     timeSinceChange += Time.deltaTime;
-    // The hard-coded 10 seconds is what sets the switch time; interval is not read. An empty
+    // The interval field sets the switch time. An empty
     // textures array throws here.
-    if (timeSinceChange > 10)
+    if (timeSinceChange > interval)
     {
       current = (current + 1) % textures.Length;
       targetMaterial.mainTexture = textures[current];
