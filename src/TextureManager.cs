@@ -88,7 +88,11 @@ public class TextureManager: MonoBehaviour
 		}
 		else if(r.status == Resource.Status.Valid)
 		{
-			StartCoroutine(LoadTextureFromResource(r));
+			// A load already under way calls every callback in the list when it finishes.
+			if(dictResourceToCallback[r].Count == 1)
+			{
+				StartCoroutine(LoadTextureFromResource(r));
+			}
 		}
 		else
 		{
