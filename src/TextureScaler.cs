@@ -6,23 +6,32 @@ public  class TextureScaler
     public static Texture2D scaled( Texture2D src, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
         Rect texR = new Rect(0, 0, width, height);
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(src, width, height, mode);
 
         //Get rendered data back to a new texture
         Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
         result.Resize(width, height);
         result.ReadPixels(texR, 0, 0, true);
+        result.Apply(true);
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = prev;
+        rtt.Release();
         return result;
     }
 
     public static void scale(Texture2D tex, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
         Rect texR = new Rect(0, 0, width, height);
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(tex, width, height, mode);
 
         // Update new texture
         tex.Resize(width, height);
         tex.ReadPixels(texR, 0, 0, true);
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = prev;
+        rtt.Release();
         tex.Apply(true);
     }
 
