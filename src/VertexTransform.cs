@@ -36,7 +36,7 @@ public class VertexTransform : MonoBehaviour
             this.transform.position = cartesianCoordinate;
 
             // blink the transform if clipped
-            if (clipped && GetComponent<Renderer>().enabled)
+            if (clipped && (GetComponent<Renderer>().enabled || !clipRenderEnabledState))
             {
                 if (Time.time - recordedTime > clipDuration)
                 {
@@ -44,6 +44,11 @@ public class VertexTransform : MonoBehaviour
                     clipRenderEnabledState = !clipRenderEnabledState;
                 }
                 GetComponent<Renderer>().enabled = clipRenderEnabledState;
+            }
+            else if (!clipped && !clipRenderEnabledState)
+            {
+                clipRenderEnabledState = true;
+                GetComponent<Renderer>().enabled = true;
             }
 
         }
