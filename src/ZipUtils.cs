@@ -343,8 +343,8 @@ public class ZipUtils
 		zipStream.SetLevel(9); //0-9, 9 being the highest compression.
 		
 		// Skips the folder prefix and its separator, so "/logs" gives an offset of 6 and
-		// "/logs/a.txt" becomes "a.txt". Only a trailing backslash is taken as already present.
-		int folderOffset = folderName.Length + (folderName.EndsWith("\\") ? 0 : 1);
+		// "/logs/a.txt" becomes "a.txt". A trailing backslash or forward slash is taken as already present.
+		int folderOffset = folderName.Length + ((folderName.EndsWith("\\") || folderName.EndsWith("/")) ? 0 : 1);
 		
 		CompressFolder(folderName, zipStream, folderOffset);
 		
