@@ -32,6 +32,10 @@ public class NeuralStyleTransfer : MonoBehaviour
     /// Static so the static callback can add to it; only Update drains it.
     /// </summary>
     static List<NewPainting> NewPaintings = new List<NewPainting>();
+
+    // Holds the print delegate handed to the plugin, which keeps it, so it is not collected.
+    static NeuralStyleTransferPlugin.UnityPrintCallback printCallback = UnityPrintCallback;
+
     float timeSinceLastPainting = 0f;
 
     struct NewPainting
@@ -47,7 +51,7 @@ public class NeuralStyleTransfer : MonoBehaviour
 	void Start()
     {
         scriptIsAlive = true;
-        NeuralStyleTransferPlugin.SetPrintCallback(UnityPrintCallback);
+        NeuralStyleTransferPlugin.SetPrintCallback(printCallback);
     }
 
     void OnDestroy()
