@@ -18,6 +18,7 @@ public class AndroidVideoRecordAudio : MonoBehaviour {
 	/// </summary>
 	private int headerSize = 44; //default for uncompressed wav
 	private FileStream fileStream;
+	private readonly object streamLock = new object();
 
 	public float OutputVolume = 1.0F;
 
@@ -101,8 +102,10 @@ public class AndroidVideoRecordAudio : MonoBehaviour {
 				byteArr = System.BitConverter.GetBytes(intData[i]);
 		        byteArr.CopyTo(bytesData, i * 2);
 		    }
+			lock (streamLock) {
 			if (fileStream.CanWrite) { // sanity check, sometimes OnAudioFilterRead() was being called AFTER StopRecording()
 		    	fileStream.Write(bytesData, 0, bytesData.Length);
+			}
 			}
 			audioFrameCount++;
 		}
@@ -119,6 +122,7 @@ public class AndroidVideoRecordAudio : MonoBehaviour {
 	{
 		// Must run after recording stops; the sizes come from the final stream length, and the
 		// stream is closed here.
+		lock (streamLock) {
 		fileStream.Seek(0, SeekOrigin.Begin);
 
 		byte[] riff = System.Text.Encoding.UTF8.GetBytes("RIFF");
@@ -169,5 +173,6 @@ public class AndroidVideoRecordAudio : MonoBehaviour {
 		fileStream.Write(subChunk2, 0, 4);
 
 		fileStream.Close();
+		}
 	}
 }
