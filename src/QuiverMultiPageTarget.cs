@@ -215,9 +215,15 @@ public class QuiverMultiPageTarget
 	/// Picks the output size from the camera image, reallocates the shared buffer only when the
 	/// size changes, then warps the four viewport corners into a square image.
 	/// </summary>
-	void GrabTextureHomography(Stopwatch sw)
+	bool GrabTextureHomography(Stopwatch sw)
 	{
 		Vuforia.Image image = Vuforia.CameraDevice.Instance.GetCameraImage(ColARManager.Instance.VideoFrame.pixelFormat);
+
+		if (image == null)
+		{
+			Logger.LogError(this, "Camera image is null in GrabTextureHomography");
+			return false;
+		}
 
 		this.timeForPixelData = 0;
 		sw.Start();
@@ -234,6 +240,7 @@ public class QuiverMultiPageTarget
 		ViewportBasedHomographyBasedTextureExtraction.ExtractTexture(image, this.extractedTextureSize, ref extractedPixels, GetTargetViewportPositions(), arCam, false);
 
 		sw.Stop();
+		return true;
 	}
 
 
@@ -249,7 +256,17 @@ public class QuiverMultiPageTarget
 		AppSettings.ExtractionModes mode = AppSettings.Instance.ExtractionMode;
 		switch (mode)
 		{
-			case AppSettings.ExtractionModes.Homography: GrabTextureHomography(sw); break;
+			case AppSettings.ExtractionModes.Homography:
+				if (!GrabTextureHomography(sw))
+				{
+					if (completionHandler != null)
+					{
+						generating = false;
+						completionHandler(false);
+					}
+					return;
+				}
+				break;
 		}
 
 		this.timeForColoringExtraction = sw.ElapsedMilliseconds;
