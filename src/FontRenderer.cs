@@ -59,7 +59,7 @@ public class FontRenderer
         }
         if (!kern.ContainsKey(c))
         {
-          kern.Add(c, float.Parse(ll[1]));
+          kern.Add(c, float.Parse(ll[1], System.Globalization.CultureInfo.InvariantCulture));
         }
         col++;
         if (col >= cols)
