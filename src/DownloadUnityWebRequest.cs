@@ -72,6 +72,18 @@ public class DownloadUnityWebRequest : Download
                     // another status are retried.
                     if (webRequest.responseCode == 200 && !webRequest.isNetworkError)
                     {
+                        // The request can finish before the handler has flushed the file, so it
+                        // waits before moving it.
+                        if (!downloadHandler.IsComplete)
+                        {
+                            yield return new WaitUntil(() =>
+                           {
+                               return downloadHandler.IsComplete;
+                           });
+                        }
+
+                        try
+                        {
                         string PathToFile = System.IO.Path.GetDirectoryName(Path);
                         if (!System.IO.Directory.Exists(PathToFile))
                         {
@@ -82,16 +94,6 @@ public class DownloadUnityWebRequest : Download
                         if (File.Exists(Path))
                         {
                             File.Delete(Path);
-                        }
-
-                        // The request can finish before the handler has flushed the file, so it
-                        // waits before moving it.
-                        if (!downloadHandler.IsComplete)
-                        {
-                            yield return new WaitUntil(() =>
-                           {
-                               return downloadHandler.IsComplete;
-                           });
                         }
 
                         if (File.Exists(TmpFile))
@@ -106,7 +108,12 @@ public class DownloadUnityWebRequest : Download
                         FileUtils.ConfigureFileForNoBackup(Path);
                         Logger.Log(this, "Wrote " + DebugDescription + " downloaded file to: " + Path);
                         endTime = Time.realtimeSinceStartup;
-
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.LogError(this, "Could not write: " + DebugDescription + " - " + Path + " error:" + e.Message);
+                            fileWriteOK = false;
+                        }
                     }
                     else
                     {
