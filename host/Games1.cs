@@ -1,4 +1,4 @@
-// Page prefabs of jobs 39-43: the Carnevale float race and the rocket in space (VR games on the OG game classes), the
+// Page prefabs of the Carnevale float race and the rocket in space (VR games on the OG game classes), the
 // fence runner and the two Bumblebee minigames. Each prefab holds the objects, colliders, placeholder animator
 // controllers, clips and field values the game's code reads; art is blank.
 // Carnevale and the rocket game play on a "Game Play" object at half scale: a touch across the screen steers the vehicle

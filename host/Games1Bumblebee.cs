@@ -1,4 +1,4 @@
-// Page prefabs of jobs 42 and 43, the Bumblebee road and beach minigames: the page's AR scene with the minigame at the
+// Page prefabs of the Bumblebee road and beach minigames: the page's AR scene with the minigame at the
 // page's centre (world units, as the minigame's physics reads them) and its page interface. The road holds four
 // containers to jump (a jump lifts the bee 0.44 over the 0.25 high containers) before the finish at 12; the beach holds
 // eight obstacles in the right lane, two in the left near the end, and the finish at 12.5.

@@ -1,4 +1,4 @@
-// Page prefabs of job 41, the fence runner: the VR scene's launcher with the game scene, its level file and fence parts,
+// Page prefabs of the fence runner: the VR scene's launcher with the game scene, its level file and fence parts,
 // and the VR interface's launcher with the game's buttons and labels. The runner's trigger reaches from the fence line
 // to above the high chilli, so it meets every token, crow and the cup it passes; the jump (an animator state of 1.2 s)
 // carries it over a gap.

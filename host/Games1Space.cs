@@ -1,4 +1,4 @@
-// Page prefabs of job 40, the rocket in space: the rocket with its net, the falling entities, four missions and the
+// Page prefabs of the rocket in space: the rocket with its net, the falling entities, four missions and the
 // interface. The rocket's net spans 1 local unit each side of it, so holding the middle catches most pink stars and
 // holding an edge catches none.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Page prefabs of jobs 44-48 as their asset bundles hold them: the space comparison with its ordering quiz, the
+// Page prefabs as their asset bundles hold them: the space comparison with its ordering quiz, the
 // travel-map quiz, the Dot Day popup, the pumpkin carving and the fireworks magician. Art is blank; the objects,
 // colliders, placeholder animator controllers, clips and field values are those the game code reads.
 // Each scene is laid out under "Content", scaled to the page's width as content under a Vuforia target is: x right,
@@ -70,7 +70,7 @@ namespace Host
 		// An FSM that logs when its object is switched on (PlayMaker starts an FSM as its object is enabled).
 		static void LogWhenShown(GameObject go, string text) => Pages.Fsm(go, go.name).Fsm.AddState("Shown", Pages.Log(text));
 
-		// 44: the rocket launches from the intro into space, the comparison steps through sizes 1-8 (the planets' animator
+		// The rocket launches from the intro into space, the comparison steps through sizes 1-8 (the planets' animator
 		// follows "Step"), and the quiz asks for three of the ten objects dragged onto the circles smallest first; the
 		// objects' index is their size order: Moon, Mercury, Mars, Venus, Earth, Neptune, Uranus, Saturn, Jupiter, Sun.
 		static readonly string[] spaceObjects = { "Moon", "Mercury", "Mars", "Venus", "Earth", "Neptune", "Uranus", "Saturn", "Jupiter", "Sun" };

@@ -1,5 +1,5 @@
-// Page prefabs of jobs 46-48: the Dot Day popup, the pumpkin carving and the fireworks magician, with the campaign upload
-// interface the Dot Day and pumpkin pages carry (job 34's flow). The parts the code switches on carry an FSM that logs
+// Page prefabs of the Dot Day popup, the pumpkin carving and the fireworks magician, with the campaign upload
+// interface the Dot Day and pumpkin pages carry. The parts the code switches on carry an FSM that logs
 // as it starts ("dotday: dot popped up", "pumpkincarving: pumpkin shown", "fireworks: burst", the Dot Day effects).
 using System.Collections.Generic;
 using HutongGames.PlayMaker.Actions;
@@ -11,7 +11,7 @@ namespace Host
 {
 	public static partial class Games2
 	{
-		// 46: the dot is a dome on the page centre whose UVs are the page point beneath each vertex, so the popup's particles
+		// The dot is a dome on the page centre whose UVs are the page point beneath each vertex, so the popup's particles
 		// take their colours from the colouring there; the Dot button then cycles the effects.
 		static GameObject DotDay()
 		{
@@ -65,7 +65,7 @@ namespace Host
 			return new Mesh { name = "Dot", vertices = v.ToArray(), uv = uv.ToArray(), triangles = tris.ToArray(), normals = n.ToArray() };
 		}
 
-		// 47: as the scene begins its FSM asks PumpkinPage to carve; the native carver's model is shown under PumpkinHolder.
+		// As the scene begins its FSM asks PumpkinPage to carve; the native carver's model is shown under PumpkinHolder.
 		static GameObject Pumpkin()
 		{
 			const string code = "pumpkincarving";
@@ -104,7 +104,7 @@ namespace Host
 			return mask;
 		}
 
-		// 48: a touch on the magician waves the wand and, 1.3 s later, lights the three rockets; each bursts 3.2 to 4.2 s
+		// A touch on the magician waves the wand and, 1.3 s later, lights the three rockets; each bursts 3.2 to 4.2 s
 		// after it is lit. The UI's button blends the magician and tree between the colouring and the official art.
 		static GameObject Fireworks()
 		{

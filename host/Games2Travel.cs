@@ -1,4 +1,4 @@
-// Job 45's page prefab: the travel map. The map lies over the page in world units, as its code measures them (drags
+// The travel map's page prefab. The map lies over the page in world units, as its code measures them (drags
 // within 1 unit of the page centre, markers shown within 0.75 of it, flights at 0.2 units a second), and carries three
 // destinations; the plane flies to the one tapped, and the quiz there is read from the quiz text below.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Builds the page prefabs of jobs 49-51 as their asset bundles hold them: present chase, shark and the touch scenes
+// Builds the page prefabs as their asset bundles hold them: present chase, shark and the touch scenes
 // (train, bus, butterfly, dragonfly, dinosaur and volcano, fish, cow, horse, sailboat, pirate ship).
 // Page space is the tracked page's, in the units the scenes' code counts in (the page is 2.1 x 2.97): x right, z up the
 // page, y off it; the page's own model (Pages.PlainModel) lies 0.021 above the page, so every touch point stands above
@@ -94,7 +94,7 @@ namespace Host
 
 		static Texture2D Tex(string name, int size) => new Texture2D(size, size) { name = name };
 
-		// Job 49: Geoffrey walks to where the ground is touched and picks up the presents that appear near him.
+		// Geoffrey walks to where the ground is touched and picks up the presents that appear near him.
 		static GameObject PresentChase()
 		{
 			GameObject root = Pages.PlainModel("presentchase");
@@ -149,7 +149,7 @@ namespace Host
 			return p;
 		});
 
-		// Job 50: the shark circles; while the pointer shows over the fish, touching the fish saves it.
+		// The shark circles; while the pointer shows over the fish, touching the fish saves it.
 		static GameObject Shark()
 		{
 			GameObject root = Pages.PlainModel("shark");
@@ -172,7 +172,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, train: the whistle button and the toggle between the train and the looping track.
+		// Train: the whistle button and the toggle between the train and the looping track.
 		static GameObject Train()
 		{
 			GameObject root = Pages.PlainModel("train");
@@ -200,7 +200,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, bus: horn and headlights buttons; touching the bus moves it to the other lane.
+		// Bus: horn and headlights buttons; touching the bus moves it to the other lane.
 		static GameObject Bus()
 		{
 			GameObject root = Pages.PlainModel("bus");
@@ -229,7 +229,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, butterfly: touched, it flies five hops (up to 0.7 units aside, 0.4 units a second) about its resting point
+		// Butterfly: touched, it flies five hops (up to 0.7 units aside, 0.4 units a second) about its resting point
 		// above the page's centre and lands.
 		static GameObject Butterfly()
 		{
@@ -245,7 +245,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, dragonfly: touched, it hops five times about the page and comes back.
+		// Dragonfly: touched, it hops five times about the page and comes back.
 		static GameObject Dragonfly()
 		{
 			GameObject root = Pages.PlainModel("dragonfly");
@@ -257,7 +257,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, dinosaur and volcano: the dinosaur walks and roars; touching the volcano sets it erupting.
+		// Dinosaur and volcano: the dinosaur walks and roars; touching the volcano sets it erupting.
 		static GameObject Dinosaur()
 		{
 			GameObject root = Pages.PlainModel("dinosaur");
@@ -277,7 +277,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, fish: touching the fish makes it jump, with its launch, wiggle and splash.
+		// Fish: touching the fish makes it jump, with its launch, wiggle and splash.
 		static GameObject Fish()
 		{
 			GameObject root = Pages.PlainModel("fish");
@@ -294,7 +294,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, cow: touching the cow makes it jump and moo, at most once in 2 s.
+		// Cow: touching the cow makes it jump and moo, at most once in 2 s.
 		static GameObject Cow()
 		{
 			GameObject root = Pages.PlainModel("cow");
@@ -306,7 +306,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, horse: head, neck, rump, foot and belly each start their own move; the belly lies it down and gets it up,
+		// Horse: head, neck, rump, foot and belly each start their own move; the belly lies it down and gets it up,
 		// the head sends a lying horse to sleep.
 		static GameObject Horse()
 		{
@@ -339,7 +339,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, sailboat: touching the water turns the boat about to one side and swings it round the page to the touch.
+		// Sailboat: touching the water turns the boat about to one side and swings it round the page to the touch.
 		static GameObject Sailboat()
 		{
 			GameObject root = Pages.PlainModel("sailboat");
@@ -350,7 +350,7 @@ namespace Host
 			return root;
 		}
 
-		// Job 51, pirate ship: it rocks and creaks; touched, it fires its cannons.
+		// Pirate ship: it rocks and creaks; touched, it fires its cannons.
 		static GameObject PirateShip()
 		{
 			GameObject root = Pages.PlainModel("pirateship");

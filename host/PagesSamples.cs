@@ -1,6 +1,6 @@
 // The sample pages' prefabs (stubs/Server/content/content.json): the farm pack (farm01 a plain page; farm02 a page whose
 // scene can be pinned off the page, switches the camera and carries a gyro camera; box01 a box), the space pack's pages,
-// and from the games pack the colour-analysis bear (job 24) and pukeko (the home screen shows its last colouring).
+// and from the games pack the colour-analysis bear and pukeko (the home screen shows its last colouring).
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;

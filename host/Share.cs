@@ -1,4 +1,4 @@
-// Page prefabs of jobs 31-38 (the games pack's "sharing", "actions" and "actionsbox" pages), whose FSMs run the app's
+// Page prefabs of the games pack's "sharing", "actions" and "actionsbox" pages, whose FSMs run the app's
 // PlayMaker actions (with PlayMaker's built-in ones).
 // sharing: its buttons make the shareable 1024x1024 card of a screenshot and save it (ShareImageButton), write the Block
 //   model as ASCII and binary STL (STLButton), email the STL (EmailButton), submit the colouring to the "dotday" campaign

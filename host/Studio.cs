@@ -1,4 +1,4 @@
-// Builds the studio scene (job 52, the host's --studio option): the page-preview scene the project keeps beside the app.
+// Builds the studio scene (the host's --studio option): the page-preview scene the project keeps beside the app.
 // Every page prefab the host knows is laid in it at the origin, with a ColARPageStudioManager carrying two sample
 // colourings; a camera looks down on them as the AR camera would on a page; the StudioManager shows one page at a time
 // and its interface steps through them (NextPageButton, PrevPageButton), starts and resets the page (ActivateButton,

@@ -1,4 +1,4 @@
-// Jobs 19-28, the AR play screen, driven through the host: the camera sees a picture made here of a coloured page (four
+// The AR play screen, driven through the host: the camera sees a picture made here of a coloured page (four
 // coloured quarters in a dark frame) placed as the camera stand-in places the page; then the rules those jobs rest on.
 using System;
 using System.IO;
@@ -50,7 +50,7 @@ namespace Tests
 
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
-		// Job 19 (and job 20's locked-pack rule): a page of the paid pack becomes the active page; its purchase panel shows
+		// A page of the paid pack becomes the active page; its purchase panel shows
 		// and nothing is captured.
 		[Fact]
 		public void CameraOnLockedPageShowsItsPurchasePanelInsteadOfCapturing()
@@ -60,7 +60,7 @@ namespace Tests
 			Assert.False(Directory.Exists(Path.Combine(run.DataFolder, "pages", "space01")), run.Output);
 		}
 
-		// Job 20 in each extraction mode (0 Homography, 2 BilinearThreaded, 3 ShaderBased): the page area of the picture
+		// Capture in each extraction mode (0 Homography, 2 BilinearThreaded, 3 ShaderBased): the page area of the picture
 		// is saved as farm01_last.png, the scene comes from the bundle textured with it and hears reset then begin.
 		[Theory]
 		[InlineData(0)]
@@ -80,7 +80,7 @@ namespace Tests
 			Assert.Contains("label PageTitle: Barn", run.Output);
 		}
 
-		// Job 21: a box's sides are captured one by one; the first starts the scene.
+		// A box's sides are captured one by one; the first starts the scene.
 		[Fact]
 		public void BoxSidesAreCapturedOneByOne()
 		{
@@ -90,7 +90,7 @@ namespace Tests
 			Assert.Equal(1, Count(run.Log, "Loaded scene content: box01"));
 		}
 
-		// Job 22 and the forget timing: a scene out of view is kept for 5 s, then forgotten and counted; refresh forgets at
+		// Refresh and the forget timing: a scene out of view is kept for 5 s, then forgotten and counted; refresh forgets at
 		// once, and the page still in view is captured again.
 		[Fact]
 		public void IdleTimeoutAndRefreshForgetTheSceneAndCountTheView()
@@ -104,7 +104,7 @@ namespace Tests
 			Assert.Equal(3, Count(run.Log, "farm01: begin"));
 		}
 
-		// Job 23: the save button writes a new PNG of the colouring beside the last one (before a capture it saves nothing);
+		// The save button writes a new PNG of the colouring beside the last one (before a capture it saves nothing);
 		// the home screen shows the last colouring of its page, read back.
 		[Fact]
 		public void SaveButtonWritesTheColouringAndHomeReadsTheLastOneBack()
@@ -116,7 +116,7 @@ namespace Tests
 			Assert.Contains("image ExplanationPage: 256x256", run.Output);
 		}
 
-		// Job 24: the colour-analysis page counts red over its left and right halves, samples the top-left quarter's colour
+		// The colour-analysis page counts red over its left and right halves, samples the top-left quarter's colour
 		// and its capture button reports the texture.
 		[Fact]
 		public void ColourAnalysisAndSamplingOfTheCapturedPage()
@@ -129,7 +129,7 @@ namespace Tests
 			Assert.Contains("label ToastLabel: Texture Captured", run.Output);
 		}
 
-		// Job 25: with no page in view a touch focuses the camera; the page's button turns to the front camera, which
+		// With no page in view a touch focuses the camera; the page's button turns to the front camera, which
 		// forgets the scene, and the page is captured again through it.
 		[Fact]
 		public void CameraFocusAndDirection()
@@ -140,7 +140,7 @@ namespace Tests
 			Assert.True(back > 0 && forgot > back && run.Log.IndexOf("farm02: front camera True") > forgot, run.Log);
 		}
 
-		// Job 26: the lock button shows the page's VR scene and UI; unlock returns to AR.
+		// The lock button shows the page's VR scene and UI; unlock returns to AR.
 		[Fact]
 		public void LockButtonEntersVRAndUnlockReturns()
 		{
@@ -153,7 +153,7 @@ namespace Tests
 			Assert.Equal(1, Count(run.Log.Substring(run.Log.IndexOf("Lock page button pressed")), "Forgetting page Barn"));
 		}
 
-		// Job 27: pinning keeps the scene out of view past the idle time; a tap on empty space places the pinned scene
+		// Pinning keeps the scene out of view past the idle time; a tap on empty space places the pinned scene
 		// there; unpin; pin a copy from a prefab and drop it; with nothing pinned a tap on empty space does nothing.
 		[Fact]
 		public void PinUnpinAndPinFromPrefab()
@@ -171,7 +171,7 @@ namespace Tests
 			Assert.DoesNotContain("Exception", run.Log);
 		}
 
-		// Job 27: a drag turns the pinned scene, a pinch grows it, the gyro turns the AR camera; the page's gyro camera
+		// A drag turns the pinned scene, a pinch grows it, the gyro turns the AR camera; the page's gyro camera
 		// turns with the gyro, a double tap resets it, Back returns to the AR camera (WhereButton reports the transforms).
 		[Fact]
 		public void DragPinchAndGyroMoveThePinnedSceneAndTheGyroCamera()
@@ -189,7 +189,7 @@ namespace Tests
 			Assert.Contains("screen: Play", run.Output);
 		}
 
-		// Job 28: pause and resume, scale, the help overlay, and turning the phone tells the page.
+		// Pause and resume, scale, the help overlay, and turning the phone tells the page.
 		[Fact]
 		public void ButtonBarPauseScaleHelpAndOrientation()
 		{

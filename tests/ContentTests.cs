@@ -1,4 +1,4 @@
-// Jobs 11-18, content: catalog, pack downloads, offline start, tracking data, browsing, printing, purchase and accounts,
+// Content: catalog, pack downloads, offline start, tracking data, browsing, printing, purchase and accounts,
 // driven through the host against the server stand-in (run here when a test needs its hooks); then the rules they rest on.
 using System;
 using System.Collections.Generic;
@@ -69,12 +69,12 @@ namespace Tests
 			return file;
 		}
 
-		// Job 11: in each download mode the catalog is fetched from the second mirror when the first fails, and its packs show.
+		// In each download mode the catalog is fetched from the second mirror when the first fails, and its packs show.
 		[Theory]
 		[InlineData(0, "DownloadWWW")]
 		[InlineData(1, "DownloadWebClient")]
 		[InlineData(2, "DownloadUnityWebRequest")]
-		public void Job11_CatalogComesFromTheSecondMirrorInEachDownloadMode(int mode, string downloader)
+		public void CatalogComesFromTheSecondMirrorInEachDownloadMode(int mode, string downloader)
 		{
 			using ContentServer server = ContentServer.Start();
 			string data = HostRun.NewDataFolder();
@@ -86,10 +86,10 @@ namespace Tests
 			foreach (string pack in new[] { "Farm", "Games", "Space" }) Assert.Contains("label PackTileName: " + pack, run.Output);
 		}
 
-		// Job 11: after the next fetch a pack added on the server shows, a removed one is gone from the list and the disk,
-		// and a changed one offers its update; Download on the Packs screen (job 12's download-all) installs the new revision.
+		// After the next fetch a pack added on the server shows, a removed one is gone from the list and the disk,
+		// and a changed one offers its update; Download on the Packs screen (the download-all) installs the new revision.
 		[Fact]
-		public void Job11_PackAddedChangedAndRemovedOnTheServerShowAfterTheNextFetch()
+		public void PackAddedChangedAndRemovedOnTheServerShowAfterTheNextFetch()
 		{
 			HostRun before;
 			using (ContentServer a = ContentServer.Start())
@@ -113,10 +113,10 @@ namespace Tests
 			Assert.Equal(2, Count(after.Log, "Installing page pack: farm"));
 		}
 
-		// Job 12: a page of a pack not yet downloaded brings the update panel; its download shows progress; a bundle served with
+		// A page of a pack not yet downloaded brings the update panel; its download shows progress; a bundle served with
 		// a wrong hash is refused (the panel offers the download again) and fetched again, then the pack is complete.
 		[Fact]
-		public void Job12_UpdatePanelDownloadRefusesAWrongHashAndFetchesAgain()
+		public void UpdatePanelDownloadRefusesAWrongHashAndFetchesAgain()
 		{
 			using ContentServer server = Server(GamesWithoutBoxes);
 			server.Corrupt("games/bundle_Android_1", 1);
@@ -132,10 +132,10 @@ namespace Tests
 			Assert.Equal(1, Count(run.Log, "Page pack just become complete [games]"));
 		}
 
-		// Job 12: the first run offers to download the free pages; declined, a pack's own download shows its progress on the
+		// The first run offers to download the free pages; declined, a pack's own download shows its progress on the
 		// pack and completes it, its resource hashes saved in resources.xml.
 		[Fact]
-		public void Job12_FirstDownloadPanelThenAPacksDownloadShowsProgressAndCompletes()
+		public void FirstDownloadPanelThenAPacksDownloadShowsProgressAndCompletes()
 		{
 			using ContentServer server = Server(GamesWithoutBoxes);
 			HostRun run = HostRun.Start("wait 8; show; tap FirstDownloadNoButton; tap PacksButton; wait 1; tap 1 Page Pack: Games; wait 1; show; tap UpdateButton; show; wait 5; show", null, "--server", server.BaseUrl);
@@ -149,12 +149,12 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(run.DataFolder, "DLC", "resources.xml")));
 		}
 
-		// Job 13: started again with the server gone, the installed packs load from DLC and show, with the pack files saved
+		// Started again with the server gone, the installed packs load from DLC and show, with the pack files saved
 		// encrypted or plain as encryptCatalog says.
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
-		public void Job13_InstalledPacksShowWithTheServerStopped(bool plain)
+		public void InstalledPacksShowWithTheServerStopped(bool plain)
 		{
 			string[] mode = plain ? new[] { "--plain-catalog" } : new string[0];
 			HostRun online = HostRun.Start("wait 8; tap FirstDownloadYesButton; wait 8", null, mode);
@@ -166,9 +166,9 @@ namespace Tests
 			Assert.Equal(plain, File.ReadAllText(Path.Combine(online.DataFolder, "DLC", "farm", "pagepack.xml")).StartsWith("<?xml"));
 		}
 
-		// Job 14: the tracking zip is unzipped beside it and every target of the data set registers its page, the box too.
+		// The tracking zip is unzipped beside it and every target of the data set registers its page, the box too.
 		[Fact]
-		public void Job14_TrackingZipIsUnzippedAndEachTargetRegistersItsPage()
+		public void TrackingZipIsUnzippedAndEachTargetRegistersItsPage()
 		{
 			HostRun run = HostRun.Start(Home + "wait 4");
 			string unzipped = Directory.GetDirectories(Path.Combine(run.DataFolder, "DLC", "farm"), "*_unzipped").Single();
@@ -176,10 +176,10 @@ namespace Tests
 			foreach (string page in new[] { "farm01", "farm02", "box01", "space01", "train" }) Assert.Contains("Registered page: " + page + ".", run.Log);
 		}
 
-		// Job 15: the pack grid shows names and thumbnails; a tile tapped by its name opens the pack's page list with its
+		// The pack grid shows names and thumbnails; a tile tapped by its name opens the pack's page list with its
 		// thumbnails; a page's preview shows its picture, name and description with the page's last colouring beside it.
 		[Fact]
-		public void Job15_PackGridAndPageListShowNamesThumbnailsPreviewAndLastColouring()
+		public void PackGridAndPageListShowNamesThumbnailsPreviewAndLastColouring()
 		{
 			string data = HostRun.NewDataFolder();
 			Png(Path.Combine(data, "pages", "farm01", "farm01_last.png"), 37, 53);
@@ -195,10 +195,10 @@ namespace Tests
 			Assert.Contains("image PagePreviewColoring: 37x53", shows[2]);
 		}
 
-		// Job 18: accounts are created and logged into, a wrong password refused, logged out; a login unlocks only the packs
+		// Accounts are created and logged into, a wrong password refused, logged out; a login unlocks only the packs
 		// the server was told the account bought, and purchases are posted back with addiap.
 		[Fact]
-		public void Job18_AccountsUnlockOnlyThePacksTheAccountWasGiven()
+		public void AccountsUnlockOnlyThePacksTheAccountWasGiven()
 		{
 			using ContentServer server = ContentServer.Start();
 			server.GivePacks("ann@example.com", "space");
@@ -235,9 +235,9 @@ namespace Tests
 		[Collection("Content in process")]
 		public class InProcess
 		{
-			// Job 16: the PDF button, past the gate, downloads the page's PDF, copies it to PDF/<code>.pdf and opens it.
+			// The PDF button, past the gate, downloads the page's PDF, copies it to PDF/<code>.pdf and opens it.
 			[Fact]
-			public void Job16_PrintOpensThePagePdfAfterTheGate()
+			public void PrintOpensThePagePdfAfterTheGate()
 			{
 				using Session s = new Session();
 				s.Do(Home + "tap PacksButton; wait 1; tap 0 Page Pack: Farm; wait 1; tap 0 Button for farm01; wait 2; tap PDFButton");
@@ -249,10 +249,10 @@ namespace Tests
 				Assert.StartsWith("%PDF", File.ReadAllText(pdf));
 			}
 
-			// Job 17: buying the paid pack past the gate, the store answers unpaid and the panel stays; restore says it is not
+			// Buying the paid pack past the gate, the store answers unpaid and the panel stays; restore says it is not
 			// bought; once the store answers paid, buying unlocks it.
 			[Fact]
-			public void Job17_PaidPackStaysLockedUntilTheStoreAnswersPaid()
+			public void PaidPackStaysLockedUntilTheStoreAnswersPaid()
 			{
 				using Session s = new Session();
 				string page = Png(Path.Combine(s.Data, "page.png"));

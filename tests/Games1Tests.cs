@@ -1,4 +1,4 @@
-// Jobs 39-43 through the host: the Carnevale float race and the rocket in space (played in VR from the locked page), the
+// Through the host: the Carnevale float race and the rocket in space (played in VR from the locked page), the
 // fence runner (VR) and the two Bumblebee minigames (on the page), each lost and won; then the rules they rest on, in this
 // process: power use and the mission sequence of the OG games, the fence level's parsing and the fence's position maths.
 using System;
@@ -34,7 +34,7 @@ namespace Tests
 		// The screen printed by the first `show` that printed `label`.
 		static string ScreenWith(string output, string label) => output.Split("scene: ").First(s => s.Contains(label));
 
-		// Job 39: the intro, a tutorial, the float held at the lane's edge gathers no lantern and its power runs out after
+		// The intro, a tutorial, the float held at the lane's edge gathers no lantern and its power runs out after
 		// 100 / (1.5 burn x speed 4) = 17 s (on mission 1 only "start again" is offered); started again and held in the
 		// middle it gathers lanterns through the three missions, wins, and the fireworks end waits for the restart tap.
 		[Fact]
@@ -55,7 +55,7 @@ namespace Tests
 			Assert.Contains("label Tutorial1Steer", run.Output.Substring(run.Output.LastIndexOf("scene: ")));
 		}
 
-		// Job 40: held at the edge the rocket's net catches nothing and the power runs out; started again and held in the
+		// Held at the edge the rocket's net catches nothing and the power runs out; started again and held in the
 		// middle the net catches the pink stars through the four missions to the landing.
 		[Fact]
 		public void RocketLostInSpaceThenLanded()
@@ -68,7 +68,7 @@ namespace Tests
 			Assert.Contains("label MissionComplete4: You landed the rocket!", run.Output);
 		}
 
-		// Job 41: the level file's run with jumps timed before its three gaps: seven chillies, a life lost to the crow, the
+		// The level file's run with jumps timed before its three gaps: seven chillies, a life lost to the crow, the
 		// cup wins; again without jumping three gaps take the three lives; close returns to the page.
 		[Fact]
 		public void FenceRunWonAtTheCupThenLostInTheGaps()
@@ -90,7 +90,7 @@ namespace Tests
 		// The minigames on the page, beside the VR games (a class of their own, so they run alongside them).
 		public class Minigames
 		{
-			// Job 42: jumping the containers reaches the finish in 24 s, beating the kept 30 s record; without jumping the first
+			// Jumping the containers reaches the finish in 24 s, beating the kept 30 s record; without jumping the first
 			// container holds the bee until the 30 s run out, and the record stays.
 			[Fact]
 			public void BumblebeeRoadWonWithARecordThenTooSlow()
@@ -104,7 +104,7 @@ namespace Tests
 				Assert.Contains("bumblebee_road_record\ti\t24", run.PlayerPrefs);
 			}
 
-			// Job 43: swerving out of the obstacles' lane and back finishes in 25 s, slower than the kept 22 s record, which
+			// Swerving out of the obstacles' lane and back finishes in 25 s, slower than the kept 22 s record, which
 			// stays; the record cleared, a run without swerving hits the obstacles and takes too long; the next win is the record.
 			[Fact]
 			public void BumblebeeBeachKeepsClearsAndSetsTheRecord()

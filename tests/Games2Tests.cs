@@ -1,4 +1,4 @@
-// Jobs 44-48 through the host: the space comparison and its ordering quiz, the travel-map quiz, the Dot Day popup, the
+// Through the host: the space comparison and its ordering quiz, the travel-map quiz, the Dot Day popup, the
 // pumpkin carving and the fireworks magician, each started by its captured page; then the rules they rest on.
 using System;
 using System.IO;
@@ -29,8 +29,8 @@ namespace Tests
 
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
-		// Job 44 in this process, where the quiz's draw of three objects is read off the scene: the rocket launches, the
-		// comparison steps through sizes, and the quiz judges an order largest-first wrong and smallest-first right; the
+		// The space comparison in this process, where the quiz's draw of three objects is read off the scene: the rocket
+		// launches, the comparison steps through sizes, and the quiz judges an order largest-first wrong and smallest-first right; the
 		// streak shows after one and after two rounds in a row.
 		[Collection("Games2 in process")]
 		public class InProcess
@@ -65,7 +65,7 @@ namespace Tests
 		[CollectionDefinition("Games2 in process", DisableParallelization = true)]
 		public class InProcessCollection { }
 
-		// Job 45: the map dragged a hundred pixels right, Paris is tapped where it has gone (not where it was) and flown to;
+		// The map dragged a hundred pixels right, Paris is tapped where it has gone (not where it was) and flown to;
 		// its two questions come from the quiz file, one answered right and one wrong, and the score shows; the quiz can be
 		// replayed, and taking off returns to the map with Paris at its centre.
 		[Fact]
@@ -83,7 +83,7 @@ namespace Tests
 			Assert.Contains("label SelectDestinationLabel: Tap a place on the map to go there", run.Output.Substring(run.Output.LastIndexOf("scene: Main")));
 		}
 
-		// Job 46: the dot pops up from the colouring, and each tap of the Dot button shows another effect than the last.
+		// The dot pops up from the colouring, and each tap of the Dot button shows another effect than the last.
 		[Fact]
 		public void DotDayPopsTheDotUpAndCyclesToADifferentEffect()
 		{
@@ -94,7 +94,7 @@ namespace Tests
 			for (int i = 1; i < effects.Length; i++) Assert.NotEqual(effects[i - 1], effects[i]);
 		}
 
-		// Job 47: the scene's FSM asks for the carve as it begins; the native carver's model is turned into the pumpkin.
+		// The scene's FSM asks for the carve as it begins; the native carver's model is turned into the pumpkin.
 		[Fact]
 		public void PumpkinIsCarvedFromTheCapturedPage()
 		{
@@ -104,7 +104,7 @@ namespace Tests
 			Assert.DoesNotContain("Exception", run.Log);
 		}
 
-		// Job 48: a touch on the magician bursts three fireworks; a touch while they fly is ignored (no third show); the next
+		// A touch on the magician bursts three fireworks; a touch while they fly is ignored (no third show); the next
 		// one fires again.
 		[Fact]
 		public void MagicianTouchLaunchesRocketsOncePerShow()

@@ -1,4 +1,4 @@
-// Jobs 49-52: present chase, shark, the touch scenes and the studio. The page scenes answer with 3D moves and sounds that
+// Present chase, shark, the touch scenes and the studio. The page scenes answer with 3D moves and sounds that
 // `show` cannot print, so these run the host in this process (its own HostApp, typed commands) and look at the scene the
 // way the player does: where a thing is on the screen, what it is doing. The studio runs as a user starts it.
 using System;
@@ -64,7 +64,7 @@ namespace Tests
 
 		string Show() => host.Do("show");
 
-		// Job 49: touching the opening present sends Geoffrey to it and starts the 20 s round; presents he reaches count;
+		// Touching the opening present sends Geoffrey to it and starts the 20 s round; presents he reaches count;
 		// at the end the score shows with a replay button, and replay clears it and sets out a new opening present.
 		[Fact]
 		public void PresentChaseScoresThePresentsCollectedInTheRoundAndReplays()
@@ -142,7 +142,7 @@ namespace Tests
 			Assert.Equal(Vector3.zero, presents.GetChild(0).localPosition);
 		}
 
-		// Job 50: touching the fish while the pointer shows saves it (it escapes); a touch after the pointer has gone does not.
+		// Touching the fish while the pointer shows saves it (it escapes); a touch after the pointer has gone does not.
 		[Fact]
 		public void SharkTouchInsideTheWindowSavesTheFishOutsideItDoesNot()
 		{
@@ -159,7 +159,7 @@ namespace Tests
 			Assert.True(In("Fish", "swim"));
 		}
 
-		// Job 51, the scenes with buttons: the train's toggle swaps train and track (and its icon), the whistle blows; the bus's
+		// The scenes with buttons: the train's toggle swaps train and track (and its icon), the whistle blows; the bus's
 		// lights button turns night on, the horn sounds, and touching the bus moves it to the other lane.
 		[Fact]
 		public void TrainAndBusAnswerTheirButtonsAndTouch()
@@ -180,7 +180,7 @@ namespace Tests
 			Assert.Equal(-0.2f, Find("Bus").transform.localPosition.x, 3);
 		}
 
-		// Job 51, the scenes touched in 3D: each answers a touch on its own part.
+		// The scenes touched in 3D: each answers a touch on its own part.
 		[Fact]
 		public void TouchScenesReactToTheirTouch()
 		{
@@ -242,7 +242,7 @@ namespace Tests
 	[CollectionDefinition("Studio in process", DisableParallelization = true)]
 	public class StudioCollection { }
 
-	// Job 52: the studio, started in this process with its log read.
+	// The studio, started in this process with its log read.
 	[Collection("Studio in process")]
 	public class StudioTests
 	{

@@ -1,4 +1,4 @@
-// Jobs 29-38, capture and share, driven through the host: screenshot, video, the sharing page's card, STL, email, campaign
+// Capture and share, driven through the host: screenshot, video, the sharing page's card, STL, email, campaign
 // and style-transfer buttons, the campaign upload of the Dot Day page, favourite upload, push and analytics, and the
 // actions page; then the rules they rest on (video size, campaign submission steps and mirrors, history, STL writing).
 using System;
@@ -40,9 +40,9 @@ namespace Tests
 
 		static ImageResult Image(string file) => ImageResult.FromMemory(File.ReadAllBytes(file), StbImageSharp.ColorComponents.RedGreenBlue);
 
-		// Job 29: the screenshot is previewed, saved as a PNG of the screen under DCIM with a toast.
+		// The screenshot is previewed, saved as a PNG of the screen under DCIM with a toast.
 		[Fact]
-		public void Job29_ScreenshotIsPreviewedThenSavedUnderDCIM()
+		public void ScreenshotIsPreviewedThenSavedUnderDCIM()
 		{
 			HostRun run = HostRun.Start(ToPlay + "tap ScreenshotButton; wait 1; show; tap SaveScreenshotButton; wait 1; show");
 			Assert.Contains("image ScreenshotPreview: 720x1280", run.Output);
@@ -51,11 +51,11 @@ namespace Tests
 			Assert.Equal((720, 1280), (png.Width, png.Height));
 		}
 
-		// Job 30: the video button offers the four audio sources; a recording with scene and microphone sound is muxed with
+		// The video button offers the four audio sources; a recording with scene and microphone sound is muxed with
 		// its audio, previewed for the 2 s recorded and saved at the screen's size (the Amazon build keeps it); a second one,
 		// without sound, is discarded from the preview and deleted.
 		[Fact]
-		public void Job30_VideoIsRecordedMuxedPreviewedThenSavedOrDiscarded()
+		public void VideoIsRecordedMuxedPreviewedThenSavedOrDiscarded()
 		{
 			HostRun run = HostRun.Start(ToPlay + "tap VideoButton; show; tap SceneAndMicAudioButton; wait 2; tap VideoButton; wait 5; show; tap PlayVideoButton; wait 1; show; " +
 				"wait 2; show; tap SaveVideoButton; wait 1; tap CloseVideoButton; tap VideoButton; tap NoAudioButton; wait 1; tap VideoButton; wait 1; tap CloseVideoButton; wait 1");
@@ -73,11 +73,11 @@ namespace Tests
 			Assert.Empty(Files(run, "RecordedVideos", "*"));
 		}
 
-		// Jobs 31-33: the sharing page's buttons save the 1024x1024 card of a screenshot to the pictures (the screen's middle
+		// The sharing page's buttons save the 1024x1024 card of a screenshot to the pictures (the screen's middle
 		// square, without the picture's bands, inside the frame's white border; another picture, another card), write its
 		// block as ASCII and binary STL with the mesh's 12 triangles, and hand an email with the STL to the phone.
 		[Fact]
-		public void Job31to33_ShareableCardStlAndEmailFromTheSharingPage()
+		public void ShareableCardStlAndEmailFromTheSharingPage()
 		{
 			Task<HostRun> other = Task.Run(() => HostRun.Start(ToPage + "sharing; wait 3; tap ShareImageButton; wait 1", Data(tone: 10)));
 			HostRun run = HostRun.Start(ToPage + "sharing; wait 3; tap ShareImageButton; wait 1; tap STLButton; tap EmailButton; wait 1; show", Data());
@@ -94,10 +94,10 @@ namespace Tests
 			Assert.Equal(File.ReadAllBytes(stl), File.ReadAllBytes(Path.Combine(draft, "sharing.stl")));
 		}
 
-		// Job 34: on the Dot Day page, upload stays off until both name and caption are given; the campaign server stores
+		// On the Dot Day page, upload stays off until both name and caption are given; the campaign server stores
 		// the submission, the history file and list show it, and its online view opens past the gate.
 		[Fact]
-		public void Job34_DotDayUploadIsStoredListedAndViewedOnline()
+		public void DotDayUploadIsStoredListedAndViewedOnline()
 		{
 			HostRun run = HostRun.Start(ToPage + "dotday; wait 3; tap SubmitButton; wait 1; type NameInput Ana; type CaptionInput  ; tap UploadButton; " +
 				"type CaptionInput Dots everywhere; tap UploadButton; wait 3; show; tap ThanksButton; tap HistoryTab; wait 1; tap ViewOnlineButton; hold {gate} 2.5; wait 1", Data());
@@ -112,10 +112,10 @@ namespace Tests
 			Assert.Contains("OpenURL: http://www.colorbook.example/dotday/" + code, run.Output);
 		}
 
-		// Job 34's action and job 35: the sharing page's button submits the colouring from its FSM through its own
-		// Campaign; the play screen's favourite button uploads it to the capture server.
+		// The campaign action and the favourite upload: the sharing page's button submits the colouring from its FSM through
+		// its own Campaign; the play screen's favourite button uploads it to the capture server.
 		[Fact]
-		public void Job34and35_CampaignActionAndFavouriteUploadReachTheServer()
+		public void CampaignActionAndFavouriteUploadReachTheServer()
 		{
 			HostRun run = HostRun.Start(ToPage + "sharing; wait 3; tap CampaignButton; wait 2; tap FavoriteButton; wait 2", Data());
 			Assert.Contains("sharing: campaign submission stored", run.Log);
@@ -124,9 +124,9 @@ namespace Tests
 			Assert.Equal(256, favourite.Width);
 		}
 
-		// Job 36: a push message becomes a toast and an analytics event, beside the screens and screenshot recorded.
+		// A push message becomes a toast and an analytics event, beside the screens and screenshot recorded.
 		[Fact]
-		public void Job36_PushBecomesAToastAndAnalyticsAreRecorded()
+		public void PushBecomesAToastAndAnalyticsAreRecorded()
 		{
 			HostRun run = HostRun.Start(ToPlay + "push Colour the new pumpkin page!; wait 0.5; show; tap ScreenshotButton; wait 1; tap SaveScreenshotButton; wait 1; analytics");
 			Assert.Contains("label ToastLabel: Colour the new pumpkin page!", run.Output);
@@ -135,10 +135,10 @@ namespace Tests
 			Assert.Contains("analytics: event UI:ScreenshotTaken:NONE:0", run.Output);
 		}
 
-		// Job 37: the style transfer paints the colouring in three octaves, each delivered to the FSM; a picture picked from
+		// The style transfer paints the colouring in three octaves, each delivered to the FSM; a picture picked from
 		// the gallery is delivered too, and backing out of the gallery takes the other event.
 		[Fact]
-		public void Job37_StyleTransferAndGalleryPictureReachTheFsm()
+		public void StyleTransferAndGalleryPictureReachTheFsm()
 		{
 			HostRun run = HostRun.Start(ToPage + "sharing; wait 3; tap StyleButton; wait 4; gallery page.png; tap GalleryButton; wait 1; gallery none; tap GalleryButton; wait 1", Data());
 			Assert.Equal(new[] { "64x64", "128x128", "256x256" }, Regex.Matches(run.Log, @"sharing: painting (\d+x\d+) of 256x256").Select(m => m.Groups[1].Value));
@@ -146,10 +146,10 @@ namespace Tests
 			Assert.Contains("sharing: no picture picked", run.Log);
 		}
 
-		// Job 38: the actions box's scene reports its captured side; the actions page's FSMs run the app's other PlayMaker
+		// The actions box's scene reports its captured side; the actions page's FSMs run the app's other PlayMaker
 		// actions as its scene begins, then keep the scene on the page out of view and turn to the front camera.
 		[Fact]
-		public void Job38_ActionsPageRunsThePlayMakerActions()
+		public void ActionsPageRunsThePlayMakerActions()
 		{
 			HostRun run = HostRun.Start(ToPage + "actionsbox.Left; wait 3; camera page.png actions; wait 3; tap KeepButton; camera none; wait 7; show; camera page.png actions; tap FrontCameraButton; wait 3", Data());
 			string[] expected =

@@ -1,4 +1,4 @@
-// Jobs 1-10, the app shell, driven through the host as a user would; then the rules they rest on (parental gate,
+// The app shell, driven through the host as a user would; then the rules they rest on (parental gate,
 // screen stack and Back, language choice), checked in one app started in this process through the host's own code.
 using System;
 using System.Collections.Generic;
@@ -24,9 +24,9 @@ namespace Tests
 		// The screens' reports in order.
 		static string[] Shows(HostRun run) => run.Output.Split("scene: ").Skip(1).ToArray();
 
-		// Job 1: the loader unpacks the bundled pack once per bundled version and loads the main scene.
+		// The loader unpacks the bundled pack once per bundled version and loads the main scene.
 		[Fact]
-		public void Job1_BootUnpacksTheBundledPackOnceAndLoadsTheMainScene()
+		public void BootUnpacksTheBundledPackOnceAndLoadsTheMainScene()
 		{
 			HostRun run = HostRun.Start("wait 5; show");
 			Assert.True(File.Exists(Path.Combine(run.DataFolder, "DLC", "space", "pagepack.xml")), run.Log);
@@ -39,9 +39,9 @@ namespace Tests
 			Assert.StartsWith("Main", Shows(again)[0]);
 		}
 
-		// Job 1, camera denied: asked again every 2 s, the loader stays with its instructions.
+		// Camera denied: asked again every 2 s, the loader stays with its instructions.
 		[Fact]
-		public void Job1_DeniedCameraIsAskedAgainEveryTwoSeconds()
+		public void DeniedCameraIsAskedAgainEveryTwoSeconds()
 		{
 			HostRun run = HostRun.Start("wait 5; show", null, "--deny-camera");
 			Assert.Equal(3, Count(run.Log, "Access=Denied"));
@@ -50,9 +50,9 @@ namespace Tests
 			Assert.False(Directory.Exists(Path.Combine(run.DataFolder, "DLC")));
 		}
 
-		// Job 2: the main scene loads local packs, fetches the catalog and goes to Home, offering the first download.
+		// The main scene loads local packs, fetches the catalog and goes to Home, offering the first download.
 		[Fact]
-		public void Job2_MainSceneStartsOnHome()
+		public void MainSceneStartsOnHome()
 		{
 			HostRun run = HostRun.Start("wait 8; show");
 			Assert.Contains("Loading local pack", run.Log);
@@ -63,9 +63,9 @@ namespace Tests
 			Assert.DoesNotContain("button BackButton", run.Output);
 		}
 
-		// Job 3: the home and header buttons reach each screen, Back returns Home, Escape twice on Home quits.
+		// The home and header buttons reach each screen, Back returns Home, Escape twice on Home quits.
 		[Fact]
-		public void Job3_ButtonsReachEachScreenAndEscapeTwiceQuits()
+		public void ButtonsReachEachScreenAndEscapeTwiceQuits()
 		{
 			HostRun run = HostRun.Start(Home + "tap PacksButton; show; tap 0 Page Pack: Farm; show; tap HeaderPlayButton; wait 1; show; tap PlayBackButton; tap SettingsButton; show; tap BackButton; show; key Escape; key Escape; show");
 			string[] shows = Shows(run);
@@ -74,9 +74,9 @@ namespace Tests
 			Assert.Contains("application quit", run.Output);
 		}
 
-		// Job 4: picking French in the language panel re-localizes the labels, the host-built panels' too, and saves the choice.
+		// Picking French in the language panel re-localizes the labels, the host-built panels' too, and saves the choice.
 		[Fact]
-		public void Job4_LanguagePanelSwitchesToFrench()
+		public void LanguagePanelSwitchesToFrench()
 		{
 			HostRun run = HostRun.Start("wait 8; tap LanguageButton; tap Français; wait 1; show");
 			Assert.Contains("label PlayButtonLabel: Jouer", run.Output);
@@ -87,19 +87,19 @@ namespace Tests
 			Assert.Contains("Language\ts\tFrench", run.PlayerPrefs);
 		}
 
-		// Job 4 in the loader (camera denied, so it stays): the pick reaches the loader, whose flag changes; its labels' keys
-		// are all in the CSV.
+		// The language in the loader (camera denied, so it stays): the pick reaches the loader, whose flag changes; its labels'
+		// keys are all in the CSV.
 		[Fact]
-		public void Job4_LanguagePickedInTheLoaderChangesItsFlag()
+		public void LanguagePickedInTheLoaderChangesItsFlag()
 		{
 			HostRun run = HostRun.Start("tap LanguageButton; tap Français; wait 1; show", null, "--deny-camera");
 			Assert.Contains("button LanguageButton (flag fr-FR)", run.Output);
 			Assert.DoesNotContain("key not found", run.Log);
 		}
 
-		// Job 5: the toggles save their modes; clearing the cache behind the gate empties DLC and fetches the catalog again.
+		// The toggles save their modes; clearing the cache behind the gate empties DLC and fetches the catalog again.
 		[Fact]
-		public void Job5_SettingsTogglesAndClearCache()
+		public void SettingsTogglesAndClearCache()
 		{
 			HostRun run = HostRun.Start(Home + "tap SettingsButton; tap WebClientToggle; tap ShaderCaptureToggle; tap CardboardToggle; show; tap ClearCacheButton; hold {gate} 2.2; wait 2");
 			Assert.Contains("DownloadMode\ti\t1", run.PlayerPrefs);
@@ -111,9 +111,9 @@ namespace Tests
 			Assert.True(empty > 0 && cleared.IndexOf("catalog.xml", empty) > 0, cleared);
 		}
 
-		// Job 6: the gate refuses a wrong picture, an early release and a tap beside it; the restore runs after a full hold.
+		// The gate refuses a wrong picture, an early release and a tap beside it; the restore runs after a full hold.
 		[Fact]
-		public void Job6_GateRefusesThenLetsRestoreRun()
+		public void GateRefusesThenLetsRestoreRun()
 		{
 			HostRun run = HostRun.Start(Home + "tap PacksButton; tap RestoreButton; hold {other} 2.2; tap RestoreButton; hold {gate} 1; wait 0.5; tap RestoreButton; tap ParentalGateBackground; wait 0.5; tap RestoreButton; hold {gate} 2.2; wait 1");
 			Assert.Equal(new[] { "False", "False", "False", "True" }, Regex.Matches(run.Log, @"Success:(\w+)").Select(m => m.Groups[1].Value));
@@ -121,17 +121,17 @@ namespace Tests
 			Assert.True(run.Log.IndexOf("PurchaseRestored") > run.Log.IndexOf("Success:True"));
 		}
 
-		// Job 7: the guide's website link, through the gate, opens the localized "Website.URL".
+		// The guide's website link, through the gate, opens the localized "Website.URL".
 		[Fact]
-		public void Job7_WebsiteLinkOpensTheSiteThroughTheGate()
+		public void WebsiteLinkOpensTheSiteThroughTheGate()
 		{
 			HostRun run = HostRun.Start(Home + "tap GuideButton; tap GuideWebsiteLink; hold {gate} 2.2; wait 1");
 			Assert.Contains("OpenURL: https://www.example.com/\n", run.Output.Replace("\r", ""));
 		}
 
-		// Job 8: Settings' contact support, through the gate, writes info.txt, zips the logs and drafts the email with the zip.
+		// Settings' contact support, through the gate, writes info.txt, zips the logs and drafts the email with the zip.
 		[Fact]
-		public void Job8_SupportEmailDraftCarriesTheZippedLogs()
+		public void SupportEmailDraftCarriesTheZippedLogs()
 		{
 			HostRun run = HostRun.Start(Home + "tap SettingsButton; tap ContactSupportButton; hold {gate} 2.2; wait 1");
 			Assert.Contains("App Language: US English", File.ReadAllText(Path.Combine(run.DataFolder, "Logs", "info.txt")));
@@ -143,9 +143,9 @@ namespace Tests
 			Assert.Equal(new[] { "info.txt", "log.txt" }, zip.Entries.Select(e => e.Name).OrderBy(n => n));
 		}
 
-		// Job 9: a catalog failure shows the error panel once per code, its support email carries the code; toasts time out.
+		// A catalog failure shows the error panel once per code, its support email carries the code; toasts time out.
 		[Fact]
-		public void Job9_CatalogFailureShowsTheErrorPanelOnceAndToastsTimeOut()
+		public void CatalogFailureShowsTheErrorPanelOnceAndToastsTimeOut()
 		{
 			HostRun run = HostRun.Start("wait 8; show; tap ErrorSupportButton; hold {gate} 2.2; tap ErrorOKButton; tap SettingsButton; tap ClearCacheButton; hold {gate} 2.2; wait 3; tap BackButton; key Escape; show; wait 2.5; show", null, "--server", "http://127.0.0.1:9/");
 			string[] shows = Shows(run).Where(s => !s.Contains("ParentalGateChallenge")).ToArray();
@@ -157,9 +157,9 @@ namespace Tests
 			Assert.DoesNotContain("ToastLabel", shows[2]);
 		}
 
-		// Job 10: tutorial popup, guide, help overlay and third-party screen are shown and dismissed.
+		// Tutorial popup, guide, help overlay and third-party screen are shown and dismissed.
 		[Fact]
-		public void Job10_TutorialGuideHelpAndThirdPartyShowAndClose()
+		public void TutorialGuideHelpAndThirdPartyShowAndClose()
 		{
 			HostRun run = HostRun.Start(Home + "tap TutorialPrintButton; show; tap TutorialCloseButton; wait 0.5; show; tap GuideButton; show; tap BackButton; tap PlayButton; wait 1; tap HelpButton; show; tap HelpCloseButton; show; tap PlayBackButton; tap SettingsButton; tap ThirdPartySoftwareButton; show; tap BackButton; show");
 			string[] shows = Shows(run);
