@@ -23,9 +23,9 @@ namespace Host
 			csv.name = "Localization";
 			Engine.Resources["Localization"] = csv;
 			Pages.RegisterSamplePages();
-			Games1.Register();
-			Games2.Register();
-			Games3.Register();
+			VRGamesAndMinigames.Register();
+			QuizAndCampaignGames.Register();
+			TouchGames.Register();
 			Share.Register();
 		}
 

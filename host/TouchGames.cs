@@ -9,7 +9,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static class Games3
+	public static class TouchGames
 	{
 		public static void Register()
 		{

@@ -11,7 +11,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games2
+	public static partial class QuizAndCampaignGames
 	{
 		public static void Register()
 		{

@@ -12,9 +12,9 @@ using Xunit;
 namespace Tests
 {
 	// One booted app for the class, alone in the test process while it runs: free packs downloaded, play screen.
-	public sealed class Games3App : InProcessApp
+	public sealed class TouchGamesApp : InProcessApp
 	{
-		public Games3App() : base(PageFolder(), "wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2") { }
+		public TouchGamesApp() : base(PageFolder(), "wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2") { }
 
 		public string Picture => Path.Combine(Data, "page.png");
 
@@ -29,15 +29,15 @@ namespace Tests
 		}
 	}
 
-	[CollectionDefinition("Games3 in process", DisableParallelization = true)]
-	public class Games3Collection : ICollectionFixture<Games3App> { }
+	[CollectionDefinition("TouchGames in process", DisableParallelization = true)]
+	public class TouchGamesCollection : ICollectionFixture<TouchGamesApp> { }
 
-	[Collection("Games3 in process")]
-	public class Games3Tests
+	[Collection("TouchGames in process")]
+	public class TouchGamesTests
 	{
-		readonly Games3App host;
+		readonly TouchGamesApp host;
 
-		public Games3Tests(Games3App host) { this.host = host; }
+		public TouchGamesTests(TouchGamesApp host) { this.host = host; }
 
 		string Do(string commands) => host.Do(commands);
 

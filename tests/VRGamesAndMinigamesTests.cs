@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Games1Tests
+	public class VRGamesAndMinigamesTests
 	{
 		const string ToPlay = "wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2; ";
 
@@ -138,10 +138,10 @@ namespace Tests
 			public string Screen() => Do("show");
 		}
 
-		[CollectionDefinition("Games1 in process", DisableParallelization = true)]
+		[CollectionDefinition("VRGamesAndMinigames in process", DisableParallelization = true)]
 		public class AppCollection : ICollectionFixture<App> { }
 
-		[Collection("Games1 in process")]
+		[Collection("VRGamesAndMinigames in process")]
 		public class Rules
 		{
 			readonly App app;

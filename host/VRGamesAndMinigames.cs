@@ -9,7 +9,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games1
+	public static partial class VRGamesAndMinigames
 	{
 		public static void Register()
 		{

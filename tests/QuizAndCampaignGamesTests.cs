@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class Games2Tests
+	public class QuizAndCampaignGamesTests
 	{
 		const string ToPlay = "wait 8; tap FirstDownloadYesButton; wait 10; tap PlayButton; wait 2; ";
 
@@ -32,7 +32,7 @@ namespace Tests
 		// The space comparison in this process, where the quiz's draw of three objects is read off the scene: the rocket
 		// launches, the comparison steps through sizes, and the quiz judges an order largest-first wrong and smallest-first right; the
 		// streak shows after one and after two rounds in a row.
-		[Collection("Games2 in process")]
+		[Collection("QuizAndCampaignGames in process")]
 		public class InProcess
 		{
 			[Fact]
@@ -62,7 +62,7 @@ namespace Tests
 			}
 		}
 
-		[CollectionDefinition("Games2 in process", DisableParallelization = true)]
+		[CollectionDefinition("QuizAndCampaignGames in process", DisableParallelization = true)]
 		public class InProcessCollection { }
 
 		// The map dragged a hundred pixels right, Paris is tapped where it has gone (not where it was) and flown to;

@@ -8,7 +8,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games1
+	public static partial class VRGamesAndMinigames
 	{
 		// The level file as the game reads it: tab after each key; parts, tokens and crows one character per fence part.
 		internal const string FenceLevel =

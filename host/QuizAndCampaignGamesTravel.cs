@@ -7,7 +7,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games2
+	public static partial class QuizAndCampaignGames
 	{
 		// The quiz file: "D<tab>destination" starts a question, "Q" its text, "A" an option, "A*" the right option.
 		internal const string TravelQuiz =

@@ -9,7 +9,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games2
+	public static partial class QuizAndCampaignGames
 	{
 		// The dot is a dome on the page centre whose UVs are the page point beneath each vertex, so the popup's particles
 		// take their colours from the colouring there; the Dot button then cycles the effects.

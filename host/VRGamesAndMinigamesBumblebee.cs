@@ -9,7 +9,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games1
+	public static partial class VRGamesAndMinigames
 	{
 		// The page's scene root: its page info, whose colouring goes on the minigame's model, and the minigame at its centre.
 		static GameObject MinigamePage(string code, out Transform minigame)

@@ -7,7 +7,7 @@ using static Host.Build;
 
 namespace Host
 {
-	public static partial class Games1
+	public static partial class VRGamesAndMinigames
 	{
 		static GameObject SpaceEntity<T>(string name, Vector3 collider) where T : SpaceEntity => Engine.BuildAsset(() =>
 		{
