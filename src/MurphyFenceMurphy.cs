@@ -164,13 +164,13 @@ public class MurphyFenceMurphy : MonoBehaviour {
 		Quaternion currentRot = transform.localRotation;
 		Quaternion targetRot = currentRot * Quaternion.AngleAxis(90, Vector3.up);
 
-		// Drops fast and drifts sideways above 2.5, then slowly until the local height reaches
-		// 3.0; the loop ends only there.
-		while (transform.localPosition.y > 3.0f) {
+		// Drops fast and drifts sideways above 3.0, then slowly until the local height reaches
+		// 2.5; the loop ends only there.
+		while (transform.localPosition.y > 2.5f) {
 
 			Speed = Mathf.MoveTowards(Speed, targetSpeed, Time.deltaTime * 2.5f);
 
-			if (transform.localPosition.y > 2.5f) {
+			if (transform.localPosition.y > 3.0f) {
 				transform.localRotation = Quaternion.RotateTowards(transform.localRotation, targetRot, Time.deltaTime * 360.0f);
 				transform.localPosition -= Vector3.up * 2.0f * Time.deltaTime;
 				transform.localPosition += Vector3.right * 1.2f * Time.deltaTime;

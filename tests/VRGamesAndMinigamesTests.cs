@@ -290,6 +290,18 @@ namespace Tests
 				Assert.Equal(8f, fence.FencePosition);
 				Assert.True(fence.TurnComing());
 			}
+
+			// A fall into the first gap drops fast, then slowly down to a local height of 2.5, before the respawn.
+			[Fact]
+			public void FenceFallEndsInTheSlowDrop()
+			{
+				app.Lock("sysatro_murphyfence");
+				Transform murphy = UnityEngine.Object.FindObjectOfType<MurphyFenceMurphy>().transform;
+				app.Do("tap FencePlayButton; wait 2.5");
+				float lowest = float.MaxValue;
+				for (int i = 0; i < 30; i++) { app.Do("wait 0.1"); lowest = Mathf.Min(lowest, murphy.localPosition.y); }
+				Assert.InRange(lowest, 2.4f, 2.6f);
+			}
 		}
 	}
 }
